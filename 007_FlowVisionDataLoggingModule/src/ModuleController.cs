@@ -1,0 +1,270 @@
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+using Cyvira.Infrastructure;
+using Cyvira.Infrastructure.Exceptions;
+using FlowVision.DataLoggingModule.Properties;
+using System.Collections.Generic;
+using Cyvira.Devices;
+using Cyvira.Devices.Common.Events;
+using FlowVision.DataLoggingModule.WorkItems;
+using FlowVision.Infrastructure.Interface;
+using FlowVision.Infrastructure.Interface.ViewItems;
+using Cyvira.Logging;
+using System.ComponentModel;
+using Microsoft.Practices.CompositeUI.Collections;
+
+namespace FlowVision.DataLoggingModule
+{
+    /// <summary>
+    /// Controller for the Logs window; items come from the shared view item factory rather than
+    /// being created here.
+    /// </summary>
+    public class ModuleController : BasicModuleController<LogWrapper>
+    {
+        private readonly List<ToolStripStatusLabel> LoggingMenu = new List<ToolStripStatusLabel>();
+
+        public ModuleController()
+            : base("Logs", "Logs")
+        {
+            WindowTitle = "Logs";
+            WindowIcon = Resources.log;
+            WindowId = Guid.Parse("7c313167-9143-46af-bf41-d10f73242dd7");
+        }
+
+        /// <summary>
+        /// The setter ignores assignments, so this list always reflects the factory's shared log
+        /// collection.
+        /// </summary>
+        public override List<LogWrapper> Items
+        {
+            get { return ViewItemFactory.Factory.Logs; }
+            protected set { }
+        }
+
+        public override void Run()
+        {
+            base.Run();
+
+            // Refresh the view whenever a log's online or logging state changes.
+            Items.ForEach(i => i.PropertyChanged += OnPropertyChanged);
+
+            // Toggles the selected log; the error handler is attached before starting and detached
+            // after stopping, so errors are only handled while a log runs.
+            DockableWindow.AddButton("Start/Stop", Resources.clock, () =>
+            {
+                if (DockableWindow.SelectedItem != null)
+                {
+                    try
+                    {
+                        var w = (LogWrapper)DockableWindow.SelectedItem;
+                        if (w.IsLogging)
+                        {
+                            w.StopLogging();
+                            w.OnError -= Item_OnError;
+                        }
+                        else
+                        {
+                            w.OnError += Item_OnError;
+                            w.StartLogging();
+                        }
+                        OnItemsRefreshing();
+                    }
+                    catch (Exception ex)
+                    {
+                        ExceptionViewer.GlobalExceptionViewer.Show(ex);
+                        DebugLogger.Log("Failed to start/stop the data logger:", ex);
+                    }
+                }
+            });
+
+            // File-system logs open their directory and Access logs open their database file
+            // through the shell; other log types do nothing.
+            DockableWindow.AddButton("Open File/Folder", Resources.folder, () =>
+            {
+                if (DockableWindow.SelectedItem != null)
+                {
+                    try
+                    {
+                        var m = (LogWrapper)DockableWindow.SelectedItem;
+
+                        if (m.LogType == PredefinedLogType.MultiFileSystem || m.LogType == PredefinedLogType.SingleFileSystem)
+                        {
+                            var textLog = m.Log as TextFileLog;
+                            if (textLog != null)
+                            {
+                                var w = new Process { StartInfo = { FileName = textLog.LogToDirectory } };
+                                w.Start();
+                            }
+                        }
+                        else if (m.LogType == PredefinedLogType.Access)
+                        {
+                            var w = m.Log as SinkedLog;
+                            if (w != null)
+                            {
+                                var accessSink = w.DataSink as AccessDataSink;
+                                if (accessSink != null)
+                                {
+                                    var p = new Process { StartInfo = { FileName = accessSink.FilePath } };
+                                    p.Start();
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ExceptionViewer.GlobalExceptionViewer.Show("Unable to open log folder.", ex);
+                        DebugLogger.Log("Failed to open log folder:", ex);
+                    }
+                }
+            });
+
+            // Each log gets its own try block so one failing start does not stop the rest from
+            // starting at launch.
+            foreach (var item in Items)
+            {
+                try
+                {
+                    item.ApplicationStarted();
+                }
+                catch (Exception ex)
+                {
+                    ExceptionViewer.GlobalExceptionViewer.Show("Unable to start logging.", ex);
+                    DebugLogger.Log("Failed to start logs:", ex);
+                }
+            }
+        }
+
+        protected override void CreateAndPopulateItems()
+        {
+            var p = WorkItem.RootWorkItem.Items.Get<DeviceFactory>("DeviceFactory");
+
+            base.CreateAndPopulateItems();
+        }
+
+        protected override void OnItemAdding()
+        {
+            // One shared work item key is reused, so repeated adds show the same new-log work item
+            // instead of creating another.
+            var c = WorkItem.Items.Get<NewDataLogWorkItem>("NewLog");
+            if (c == null)
+                c = WorkItem.Items.AddNew<NewDataLogWorkItem>("NewLog");
+
+            c.Show(WorkItem.Workspaces["MainWorkspace"], null);
+        }
+
+        protected override void OnItemEditing(LogWrapper item)
+        {
+            // Editing a running log is refused; the user must stop it first.
+            if (item.IsLogging)
+            {
+                MessageBox.Show("Cannot edit log while its running! Stop the log and try again.");
+                return;
+            }
+
+            // Edit work items are keyed by log name, so each log gets at most one editor at a
+            // time.
+            var c = WorkItem.Items.Get<NewDataLogWorkItem>("EditLog-" + item.Name);
+            if (c == null)
+                c = WorkItem.Items.AddNew<NewDataLogWorkItem>("EditLog-" + item.Name);
+
+            c.Show(WorkItem.Workspaces["MainWorkspace"], item);
+        }
+
+        protected override void OnItemRemoving(LogWrapper item)
+        {
+            // A log is stopped before the base class removes it.
+            item.StopLogging();
+            base.OnItemRemoving(item);
+        }
+
+        /// <summary>
+        /// Selecting an item toggles logging the same way as the Start/Stop button, but failures
+        /// show a message box instead of the exception viewer.
+        /// </summary>
+        protected override void OnItemSelected(LogWrapper item)
+        {
+            try
+            {
+                if (item.IsLogging)
+                {
+                    item.StopLogging();
+                    item.OnError -= Item_OnError;
+                }
+                else
+                {
+                    item.OnError += Item_OnError;
+                    item.StartLogging();
+                }
+                OnItemsRefreshing();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("There was an error logging. " + ex.Message, "Logging Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                DebugLogger.Log("Failed to open log:", ex);
+            }
+        }
+
+        private void t_StoppedLogging(object sender, EventArgs<string> e)
+        {
+            // Removing inside the loop is followed immediately by return, so the enumerator is
+            // never advanced after the list changes; when a match is found, the refresh below is
+            // skipped.
+            foreach (var m in LoggingMenu)
+            {
+                if (((LogWrapper)m.Tag) == ((LogWrapper)sender))
+                {
+                    LoggingMenu.Remove(m);
+                    return;
+                }
+            }
+
+            OnItemsRefreshing();
+        }
+
+        private void t_StartedLogging(object sender, EventArgs<string> e)
+        {
+            var l = new ToolStripStatusLabel("Logging " + e.Data) { Tag = (sender as LogWrapper) };
+            LoggingMenu.Add(l);
+
+            OnItemsRefreshing();
+        }
+
+        private void Item_OnError(object sender, EventArgs<Exception> e)
+        {
+            // Errors from a log that has already stopped are ignored, so a burst of errors reports
+            // only once.
+            if (!((LogWrapper)sender).IsLogging)
+                return;
+
+            ((LogWrapper)sender).StopLogging();            
+            // The exception logger is optional; the message box and debug log always run.
+            if (ExceptionLogger != null)
+                ExceptionLogger.LogException(e.Data);
+            MessageBox.Show("There was an error logging. " + e.Data.Message, "Logging Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            DebugLogger.Log("Log error occurred:", e.Data);
+        }
+
+        private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if(e.PropertyName == "IsOnline" || e.PropertyName == "IsLogging")
+                OnItemsRefreshing();
+        }
+
+        protected override void OnWorkItemTerminating()
+        {
+            try
+            {
+                // Every log is stopped before the base termination runs; if any stop throws, the
+                // exception propagates and the base termination is skipped.
+                Items.ForEach(i => i.StopLogging());
+            }
+            catch
+            {
+                throw;
+            }
+
+            base.OnWorkItemTerminating();
+        }
+    }
+}
