@@ -11,7 +11,6 @@ using System.Threading;
 using Cyvira.Devices.Common.Attributes;
 using System.Collections.Immutable;
 using Cyvira.Devices.CommunicationProviders;
-using Measurement = Cyvira.Devices.Common.Measurement;
 using Cyvira.Devices.Common.Events;
 
 namespace Cyvira.Devices

@@ -1,7 +1,5 @@
 using Cyvira.Devices.Common;
 using Cyvira.Devices.Common.Extensions;
-using Cyvira.Devices.Common.Interfaces;
-using Cyvira.Devices.Common.PropertyBag;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -9,9 +7,7 @@ using System.ComponentModel.DataAnnotations;
 using System.IO.Ports;
 using System.Linq;
 using System.Runtime.Serialization;
-using Device = Cyvira.Devices.Common.Device;
 using static System.TimeZone;
-using DataFrame = Cyvira.Devices.Common.DataFrame;
 
 namespace Cyvira.Devices
 {

@@ -37,7 +37,6 @@ namespace Cyvira.Devices.CommunicationProviders
                 StopBits = StopBits.One,
                 Handshake = Handshake.None,
                 NewLine = "\r",
-                ReceivedBytesThreshold = 1,
                 DtrEnable = true,
                 RtsEnable = true,
             };

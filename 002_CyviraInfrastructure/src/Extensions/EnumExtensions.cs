@@ -6,13 +6,13 @@ namespace Cyvira.Infrastructure.Extensions
 {
     public static class EnumExtensions
     {
-        public static string GetEnumDescription(object value)
+        public static string GetEnumDescription(this object value)
         {
             var attributes = value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
             return attributes.Length == 0 ? value.ToString() : ((System.ComponentModel.DescriptionAttribute)attributes[0]).Description;
         }
 
-        public static T GetEnumFromDescription<T>(string stringValue) where T : struct
+        public static T GetEnumFromDescription<T>(this string stringValue) where T : struct
         {
             Type enumType = typeof(T);
             foreach (Enum val in Enum.GetValues(enumType))
@@ -31,7 +31,7 @@ namespace Cyvira.Infrastructure.Extensions
             return returnValue;
         }
 
-        public static IEnumerable<string> GetEnumDescriptions<T>(IEnumerable<T> enums)
+        public static IEnumerable<string> GetEnumDescriptions<T>(this IEnumerable<T> enums)
         {
             Collection<string> returnValue = new Collection<string>();
             foreach (var val in enums)

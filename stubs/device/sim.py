@@ -1,0 +1,219 @@
+# A stand-in for a serial gas mass-flow controller (unit A) and meter (unit B), or a Modbus RTU slave,
+# used here because no real device is attached: it serves the "\r" line protocol the device code speaks
+# on a pseudo-terminal linked as ./COM<n>. Run: python3 sim.py [--port COM7] [--dir .] [--modbus COM8] [--quiet]
+import argparse, os, select, signal, struct, sys, time, tty
+
+GASES = ["Air", "Ar", "CH4", "CO", "CO2", "C2H6", "H2", "He", "N2", "N2O", "Ne", "O2", "C3H8", "nC4H10",
+         "C2H2", "C2H4", "iC4H10", "Kr", "Xe", "SF6", "C-25", "C-10", "C-8", "C-2", "C-75", "He-25",
+         "He-75", "A1025", "Star29", "P-5"]
+
+
+class Unit:
+    def __init__(self, uid, controller, serial):
+        self.uid, self.sp, self.total, self.locked = uid, 0.0, 0.0, False
+        # 16: pressure/temperature/volumetric/gas/mass enabled; 20: mass control (0 = meter);
+        # 32/40/44: range 100.00 at 2 places; 45: PSIA, C, CCM, SCCM; 46: gas 0; 48: total of mass, 2 places
+        self.regs = {16: 199, 20: 1024 if controller else 0, 32: 20490, 40: 20490, 44: 20490,
+                     45: 0, 46: 0, 48: 514, 76: serial}
+        self.info = {0: "M00 Sim Instruments", 4: "M04 Mdl " + ("MC" if controller else "M") + "-100SCCM-D",
+                     5: "M05 Serial No. %d" % serial, 6: "M06 Date Mfg. 01/15/2024", 7: "M07 Calibrated By SIM"}
+
+    def reg(self, n):
+        return self.regs.get(n, 0)
+
+    def bit(self, n, mask):
+        return self.reg(n) & mask == mask
+
+    def control_range(self):
+        c = self.reg(20)
+        n = 44 if c & 1024 == 1024 else 32 if c & 768 == 768 else 40 if c & 256 == 256 else None
+        if n is None:
+            return None
+        v = self.reg(n)
+        places = min(v & 7, 4)
+        return (v & 0xFFF0) / 2.048 / 10 ** places
+
+    def frame(self, mass):
+        on = lambda en, hide: self.bit(16, en) and not self.bit(16, hide)
+        gas = self.reg(46) & 0xFF
+        f = [self.uid]
+        if on(1, 256): f.append("%+07.2f" % 14.70)
+        if on(2, 512): f.append("%+07.2f" % 25.00)
+        if on(4, 1024): f.append("%+07.2f" % mass)
+        if on(128, 32768): f.append("%+07.2f" % mass)
+        if self.control_range() is not None: f.append("%+07.2f" % self.sp)
+        if self.reg(48) & 0x300: f.append("%+08.2f" % self.total)
+        if self.bit(19, 32768): f.append("%+07.2f" % (100.0 * self.sp / (self.control_range() or 100)))
+        if on(64, 16384): f.append(GASES[gas] if gas < len(GASES) else "??GAS??")
+        if self.locked: f.append("LCK")
+        return " ".join(f)
+
+
+class LineSim:
+    def __init__(self):
+        self.a, self.b = Unit("A", True, 12345), Unit("B", False, 12346)
+        self.units, self.last = {"A": self.a, "B": self.b}, time.monotonic()
+
+    def mass(self):
+        return self.a.sp  # the meter B sits downstream of controller A and sees the same flow
+
+    def tick(self):
+        now = time.monotonic()
+        dt, self.last = now - self.last, now
+        for u in self.units.values():
+            u.total = (u.total + self.mass() * dt / 60.0) % 1000000  # SCCM over time -> SCC
+
+    def handle(self, cmd):
+        """Returns the reply lines for one command, or None for no reply."""
+        self.tick()
+        u = self.units.get(cmd[:1])
+        if u is None:
+            return None
+        rest = cmd[1:]
+        if rest == "":
+            return [u.frame(self.mass())]
+        if rest.startswith("$$R") and rest[3:].isdigit():
+            n = int(rest[3:])
+            return ["%s   %03d = %d" % (u.uid, n, u.reg(n))]
+        if rest.startswith("$$W") and "=" in rest:
+            n, v = rest[3:].split("=", 1)
+            u.regs[int(n)] = int(v)
+            return ["%s   %03d = %d" % (u.uid, int(n), u.reg(int(n)))]
+        if rest in ("$$V", "$$P"):
+            return [u.frame(self.mass())]
+        if rest == "$$T":
+            u.total = 0.0
+            return [u.frame(self.mass())]
+        if rest in ("$$L", "$$U"):
+            u.locked = rest == "$$L"
+            return [u.frame(self.mass())]
+        if rest == "??G*":
+            return ["%s G%02d %s" % (u.uid, i, g) for i, g in enumerate(GASES)] + [""]
+        if rest.startswith("??G") and rest[3:].isdigit():
+            i = int(rest[3:])
+            return ["%s G%02d %s" % (u.uid, i, GASES[i])] if i < len(GASES) else None
+        if rest.startswith("??M") and rest[3:].isdigit() and int(rest[3:]) in u.info:
+            return [u.uid + " " + u.info[int(rest[3:])]]
+        if rest == "ve":
+            return [u.uid + "   5v10.0-R22"]
+        if rest.startswith(" ") and rest.strip().isdigit():
+            r = u.control_range()
+            if r is not None:
+                u.sp = int(rest) / 64000.0 * r
+            return [u.frame(self.mass())]
+        return None
+
+    def feed(self, buf):
+        """Consumes complete "\r"-ended commands from buf; returns (reply bytes, leftover)."""
+        out = b""
+        while b"\r" in buf:
+            line, buf = buf.split(b"\r", 1)
+            cmd = line.decode("ascii", "replace").strip("\n\0")
+            reply = self.handle(cmd) if cmd else None
+            if reply is not None:
+                out += "".join(l + "\r" for l in reply).encode("ascii")
+            log(cmd, reply)
+        return out, buf
+
+
+def crc16(data):
+    crc = 0xFFFF
+    for b in data:
+        crc ^= b
+        for _ in range(8):
+            crc = (crc >> 1) ^ 0xA001 if crc & 1 else crc >> 1
+    return struct.pack("<H", crc)
+
+
+class ModbusSim:
+    def __init__(self):
+        self.bank = {}
+
+    def feed(self, buf):
+        out = b""
+        while len(buf) >= 8:
+            fn = buf[1]
+            size = 9 + buf[6] if fn == 16 and len(buf) >= 7 else 8
+            if len(buf) < size:
+                break
+            req, rest = buf[:size], buf[size:]
+            if crc16(req[:-2]) != req[-2:]:
+                buf = buf[1:]  # out of step: drop a byte and look again
+                continue
+            buf = rest
+            sid, (addr, count) = req[0], struct.unpack(">HH", req[2:6])
+            if fn == 3:
+                body = bytes([sid, 3, 2 * count]) + b"".join(
+                    struct.pack(">H", self.bank.get(addr + i, 0)) for i in range(count))
+            elif fn == 16:
+                for i in range(count):
+                    self.bank[addr + i] = struct.unpack(">H", req[7 + 2 * i:9 + 2 * i])[0]
+                body = bytes([sid, 16]) + req[2:6]
+            else:
+                body = bytes([sid, fn | 0x80, 1])
+            out += body + crc16(body)
+            log("fn %d addr %d count %d" % (fn, addr, count), [body.hex()])
+        return out, buf
+
+
+QUIET = False
+SILENT = False
+
+
+def log(cmd, reply):
+    if not QUIET:
+        print("%r -> %r" % (cmd, reply), file=sys.stderr, flush=True)
+
+
+def main():
+    global QUIET
+    ap = argparse.ArgumentParser(description="serial device stand-in on a pseudo-terminal")
+    ap.add_argument("--port", default="COM7")
+    ap.add_argument("--dir", default=".")
+    ap.add_argument("--modbus", metavar="PORT", help="run a Modbus RTU slave on this port instead")
+    ap.add_argument("--quiet", action="store_true")
+    args = ap.parse_args()
+    QUIET = args.quiet
+    master, slave = os.openpty()
+    tty.setraw(slave)  # no echo, no CR/LF translation
+    link = os.path.join(args.dir, args.modbus or args.port)
+    if os.path.islink(link):
+        os.unlink(link)
+    os.symlink(os.ttyname(slave), link)
+    sim = ModbusSim() if args.modbus else LineSim()
+
+    def stop(*_):
+        if os.path.islink(link):
+            os.unlink(link)
+        sys.exit(0)
+
+    def toggle(*_):
+        global SILENT
+        SILENT = not SILENT
+        print("silent" if SILENT else "answering", file=sys.stderr, flush=True)
+
+    signal.signal(signal.SIGTERM, stop)
+    signal.signal(signal.SIGINT, stop)
+    signal.signal(signal.SIGUSR1, toggle)
+    if not QUIET:
+        print("%s -> %s (pid %d)" % (link, os.ttyname(slave), os.getpid()), file=sys.stderr, flush=True)
+    buf = b""
+    while True:
+        try:
+            ready = select.select([master], [], [], 0.5)[0]
+        except InterruptedError:
+            continue
+        if not ready:
+            if isinstance(sim, ModbusSim):
+                buf = b""  # a silent gap ends a Modbus frame
+            continue
+        data = os.read(master, 4096)
+        if SILENT:  # a disconnected device hears nothing and says nothing
+            continue
+        out, buf = sim.feed(buf + data)
+        if out:
+            os.write(master, out)
+
+
+if __name__ == "__main__":
+    main()
