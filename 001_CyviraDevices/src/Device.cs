@@ -1368,7 +1368,7 @@ namespace Cyvira.Devices
             }
             else // Use the decimal address reader
             {
-                ReadAddressAsDecimal(location);
+                return (int)ReadAddressAsDecimal(location);
             }
 
             if (error != null)

@@ -115,18 +115,17 @@ namespace Cyvira.Devices
 		}
 
 		/// <summary>
-		/// A three-part key is read as identifier-baud-COMport. Both numbers are parsed from the
-		/// third part, so the second part is never read.
+		/// A key is read as identifier-serial-COMport-baud, as Device.RepositoryKey builds it.
 		/// </summary>
 		public IDeviceExtended GetDeviceByRepositoryKey(string repoKey)
 		{
 			DebugLogger.Log("Getting device by repo key...");
 			var variables = repoKey.Split('-');
-			if (variables.Length == 3)
+			if (variables.Length == 4)
 			{
 				int comPort;
 				int baudRate;
-				if (int.TryParse(variables[2].Replace("COM", ""), out comPort) && int.TryParse(variables[2],
+				if (int.TryParse(variables[2].Replace("COM", ""), out comPort) && int.TryParse(variables[3],
 						out baudRate))
 				{
 					DebugLogger.Log("Found it.");
