@@ -20,7 +20,7 @@ namespace FlowVision.Tests
             while (!File.Exists(Path.Combine(dir, "stubs", "device", "sim.py")))
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             link = Path.Combine(Environment.CurrentDirectory, port);
-            var info = new ProcessStartInfo("python3", $"{Path.Combine(dir, "stubs", "device", "sim.py")} {(modbus ? "--modbus" : "--port")} {port} --dir {Environment.CurrentDirectory} --quiet")
+            var info = new ProcessStartInfo("/usr/bin/python3", $"{Path.Combine(dir, "stubs", "device", "sim.py")} {(modbus ? "--modbus" : "--port")} {port} --dir {Environment.CurrentDirectory} --quiet")
             { UseShellExecute = false };
             info.EnvironmentVariables.Remove("LD_PRELOAD");
             process = Process.Start(info);
