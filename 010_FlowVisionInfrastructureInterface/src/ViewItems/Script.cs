@@ -1,0 +1,6 @@
+namespace FlowVision.Infrastructure.Interface.ViewItems
+{
+    public class Script
+    {
+    }
+}
