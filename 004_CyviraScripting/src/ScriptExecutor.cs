@@ -75,11 +75,9 @@ namespace Cyvira.Scripting
 
         private void ScriptToRun_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            switch (e.PropertyName)
-            {
-                case "CanRunCommands":
-                    break;
-            }
+            // A device going offline (the script can no longer run) stops a run.
+            if (e.PropertyName == "CanRunCommands" && IsScriptRunning && !ScriptToRun.CanRunCommands)
+                Stop();
         }
 
         /// <summary>
