@@ -11,6 +11,7 @@ GASES = ["Air", "Ar", "CH4", "CO", "CO2", "C2H6", "H2", "He", "N2", "N2O", "Ne",
 class Unit:
     def __init__(self, uid, controller, serial):
         self.uid, self.sp, self.total, self.locked = uid, 0.0, 0.0, False
+        self.zero = 0.3  # flow read at no flow until a tare ($$V) zeroes it
         # 16: pressure/temperature/volumetric/gas/mass enabled; 20: mass control (0 = meter);
         # 32/40/44: range 100.00 at 2 places; 45: PSIA, C, CCM, SCCM; 46: gas 0; 48: total of mass, 2 places
         self.regs = {16: 199, 20: 1024 if controller else 0, 32: 20490, 40: 20490, 44: 20490,
@@ -39,8 +40,8 @@ class Unit:
         f = [self.uid]
         if on(1, 256): f.append("%+07.2f" % 14.70)
         if on(2, 512): f.append("%+07.2f" % 25.00)
-        if on(4, 1024): f.append("%+07.2f" % mass)
-        if on(128, 32768): f.append("%+07.2f" % mass)
+        if on(4, 1024): f.append("%+07.2f" % (mass + self.zero))
+        if on(128, 32768): f.append("%+07.2f" % (mass + self.zero))
         if self.control_range() is not None: f.append("%+07.2f" % self.sp)
         if self.reg(48) & 0x300: f.append("%+08.2f" % self.total)
         if self.bit(19, 32768): f.append("%+07.2f" % (100.0 * self.sp / (self.control_range() or 100)))
@@ -79,6 +80,8 @@ class LineSim:
             n, v = rest[3:].split("=", 1)
             u.regs[int(n)] = int(v)
             return ["%s   %03d = %d" % (u.uid, int(n), u.reg(int(n)))]
+        if rest == "$$V":
+            u.zero = 0.0
         if rest in ("$$V", "$$P"):
             return [u.frame(self.mass())]
         if rest == "$$T":

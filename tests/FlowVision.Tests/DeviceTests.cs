@@ -1,0 +1,188 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Cyvira.Devices;
+using Cyvira.Devices.CommunicationProviders;
+using Cyvira.Infrastructure.Storage;
+using Xunit;
+
+namespace FlowVision.Tests
+{
+    /// <summary>
+    /// Device jobs through DeviceFactory and the serial providers against stubs/device/sim.py. Each test
+    /// has its own COM number: the provider factory keeps one open port per number for the process.
+    /// </summary>
+    public class DeviceTests
+    {
+        private static DeviceFactory NewFactory() =>
+            new DeviceFactory(new LowLevelDeviceCommunicationProviderFactory(false), new StaticUnitProvider().GetUnits());
+
+        private static void Until(Func<bool> done, int ms = 5000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(clock.ElapsedMilliseconds < ms, "timed out");
+                Thread.Sleep(50);
+            }
+        }
+
+        [Fact]
+        public void LoadedDevice_PollsWithUnitsAndInformation_ListsGases_AuditsRegisters()
+        {
+            using (new Simulator("COM21"))
+            {
+                var factory = NewFactory();
+                var a = factory.GetDevice("A", 21, 19200);
+                var frame = a.Poll();
+                Assert.Equal(new[] { "PSIA", "°C", "CCM", "SCCM", "SCCM", "SCC" },
+                    new[] { frame.Pressure, frame.Temperature, frame.VolumetricFlow, frame.MassFlow, frame.SetPoint, frame.Total }.Select(m => m.Units));
+                Assert.Equal(14.70m, frame.Pressure.Reading);
+                Assert.Equal(2, frame.MassFlow.Decimals);
+                Assert.Equal("Air", frame.Gas);
+                Assert.Equal(new[] { "Sim Instruments", "MC-100SCCM-D", "12345", "01/15/2024", "SIM" },
+                    new[] { a.Manufacturer, a.Model, ((DeviceExtended)a).SerialNumber.ToString(), a.MfgDate, a.CalibratedBy });
+
+                Assert.Equal(30, a.AvailableGasses.Count);
+                Assert.False(a.HasCustomGasList);
+                Assert.Equal("N2", a.GetGasList()[8]);
+
+                var mass = new EPROMAddress(44, a.ReadAddress(44));
+                Assert.True(new EPROMAddressAudit(mass, 0.9m, 1.1m, new EPROMAddress(32, a.ReadAddress(32))).Passed);
+                var gasSetup = new EPROMAddress(16, a.ReadAddress(16));
+                Assert.False(new EPROMAddressAudit(gasSetup, 0, 100).Passed);
+                Assert.Equal("Address 16 (199) is outside of the normal range of 0 to 100", gasSetup.Error.Error);
+
+                var frames = 0;
+                a.OnPollCompleted += (s, e) => frames++;
+                Thread.Sleep(300);
+                Assert.Equal(0, frames);
+                factory.StartPollingDevices();
+                Until(() => frames > 1);
+                factory.StopPollingDevices();
+            }
+        }
+
+        [Fact]
+        public void Controller_TakesSetPointTareTotalGasAndLock_MeterRefusesSetPoint()
+        {
+            using (new Simulator("COM22"))
+            {
+                var factory = NewFactory();
+                var a = factory.GetDevice("A", 22, 19200);
+                var b = factory.GetDevice("B", 22, 19200);
+
+                Assert.Equal(0.3m, a.Poll().MassFlow.Reading);
+                a.Tare();
+                b.Tare();
+                Assert.Equal(0m, a.Poll().MassFlow.Reading);
+
+                a.ChangeSetPointPercentage(50);
+                Assert.Equal(50m, a.Poll().SetPoint.Reading);
+                a.ChangeSetPointUnits(25.5m);
+                var frame = a.Poll();
+                Assert.Equal(new[] { 25.5m, 25.5m }, new[] { frame.SetPoint.Reading, frame.MassFlow.Reading });
+                Assert.Equal(25.5m, b.Poll().MassFlow.Reading);
+                Assert.Throws<InvalidOperationException>(() => b.ChangeSetPointPercentage(10));
+                Assert.Throws<ArgumentOutOfRangeException>(() => a.ChangeSetPointPercentage(103));
+                Assert.Throws<ArgumentOutOfRangeException>(() => a.ChangeSetPointUnits(103m));
+
+                Until(() => a.Poll().Total.Reading > 0.2m);
+                a.ResetTotalizer();
+                Assert.True(a.Poll().Total.Reading < 0.2m);
+
+                a.SelectedGas = a.AvailableGasses.FindByGasNumber(8);
+                Assert.Equal("N2", a.Poll().Gas);
+                Assert.Equal("N2", a.SelectedGas.ShortGasName);
+
+                a.LockScreen();
+                Assert.Equal(new[] { "LCK" }, a.Poll().Status);
+                a.UnlockScreen();
+                Assert.Empty(a.Poll().Status);
+                factory.StopPollingDevices();
+            }
+        }
+
+        [Fact]
+        public void SavedDevices_LoadBack_AndAreFoundByRepositoryKey()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "fv-devices-" + Guid.NewGuid().ToString("N"));
+            using (new Simulator("COM23"))
+            {
+                var factory = NewFactory();
+                factory.GetDevice("A", 23, 19200);
+                factory.GetDevice("B", 23, 19200);
+                factory.SaveDevices(new StandardFileStore(dir), "devices.xml");
+
+                var loaded = NewFactory();
+                loaded.LoadDevices(new StandardFileStore(dir), "devices.xml");
+                Assert.Equal(new[] { "A|23|19200", "B|23|19200" }, loaded.Devices.Select(d => d.UniqueIdentifier).OrderBy(k => k));
+                Assert.All(loaded.Devices, d => Assert.True(d.IsOnline));
+                var a = loaded.Devices.First(d => d.DeviceIdentifier == "A");
+                Assert.Equal("Air", a.Poll().Gas);
+                Assert.Equal("A-12345-COM23-19200", a.RepositoryKey);
+                loaded.StopPollingDevices();
+
+                // A saved log names its device by this key; a factory not yet polling it loads it.
+                var other = NewFactory();
+                Assert.Equal("A|23|19200", other.GetDeviceByRepositoryKey(a.RepositoryKey).UniqueIdentifier);
+                other.StopPollingDevices();
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void DeviceOnPort_IsFoundByCheckerFactoryAndMonitor_AndLostWhenSilent()
+        {
+            using (var sim = new Simulator("COM24"))
+            {
+                var providers = new LowLevelDeviceCommunicationProviderFactory(false);
+                var port = providers.GetProvider(24, 19200);
+                var checker = new StandardDeviceCOMChecker();
+                Assert.True(checker.CheckForDeviceOnCOMPort(port, "A"));
+                Assert.False(checker.CheckForDeviceOnCOMPort(port, "Z"));
+
+                var factory = NewFactory();
+                Assert.True(factory.IsDeviceOnline(24, "A", 19200));
+                Assert.False(factory.IsExistingDevice(24, "A", 19200));
+                factory.GetDevice("A", 24, 19200);
+                Assert.True(factory.IsExistingDevice(24, "A", 19200));
+                Assert.False(factory.IsExistingDevice(24, "A", 9600));
+                factory.StopPollingDevices();
+
+                using (var monitor = new DeviceMonitor { LowLevelDeviceCommunicationProvider = port })
+                {
+                    bool connected = false, disconnected = false;
+                    monitor.OnDeviceConnected += (s, e) => connected = true;
+                    monitor.OnDeviceDisconnected += (s, e) => disconnected = true;
+                    monitor.DeviceIdentifiers.Add("A");
+                    monitor.StartMonitoring();
+                    Until(() => connected && !monitor.IsMoitoring);
+                    monitor.StartMonitoring();
+                    sim.ToggleSilence();
+                    Until(() => disconnected, 10000);
+                }
+            }
+        }
+
+        [Fact]
+        public void PortLists_AreEmpty_WhenNoPortIsNamedCom()
+        {
+            Assert.Empty(new COMPortFactory().GetPorts());
+            Assert.Empty(new LowLevelDeviceCommunicationProviderFactory(false).GetPorts());
+        }
+
+        [Fact]
+        public void Modbus_WritesAndReadsHoldingRegisters()
+        {
+            using (new Simulator("COM25", modbus: true))
+            {
+                var modbus = new ModbusSerialCommunicationProvider("COM25");
+                Assert.Equal(new ushort[] { 1234 }, modbus.WriteRegister(1, 5, 1234));
+                Assert.Equal(new ushort[] { 1234, 0 }, modbus.ReadRegisters(1, 5, 2));
+            }
+        }
+    }
+}
