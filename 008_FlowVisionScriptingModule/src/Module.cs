@@ -71,9 +71,6 @@ namespace FlowVision.ScriptingModule
             try
             {
                 base.Run();
-                // Subscribes only to scripts present at Run time; scripts added later by import or
-                // the new-script window do not get this handler.
-                Items.ForEach(i => i.PropertyChanged += ScriptPropertyChanged);
 
                 DockableWindow.AddButton("Export", null, () => ExportScript());
                 DockableWindow.AddButton("Import", null, () => ImportScript());
@@ -82,6 +79,13 @@ namespace FlowVision.ScriptingModule
             {
                 throw e;
             }
+        }
+
+        // Runs on each refresh, so scripts added later by import or the new-script window are
+        // watched too.
+        protected override void CreateAndPopulateItems()
+        {
+            Items.ForEach(i => { i.PropertyChanged -= ScriptPropertyChanged; i.PropertyChanged += ScriptPropertyChanged; });
         }
 
         private void ScriptPropertyChanged(object sender, PropertyChangedEventArgs e)

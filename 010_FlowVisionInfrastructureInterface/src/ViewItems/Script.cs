@@ -125,6 +125,6 @@ namespace FlowVision.Infrastructure.Interface.ViewItems
         [OnDeserialized]
         private void OnDeserialized(StreamingContext context) => WatchCommands();
 
-        public override string ToString() => Name + (IsRunning ? " (running)" : "") + (IsOnline ? "" : " (offline)");
+        public override string ToString() => Name + (IsOnline ? "" : " (offline)");
     }
 }
