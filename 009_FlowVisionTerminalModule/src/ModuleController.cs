@@ -5,7 +5,6 @@ using System.Linq;
 using Cyvira.Devices.CommunicationProviders;
 using Cyvira.Infrastructure;
 using FlowVision.Infrastructure.Interface;
-using FlowVision.Infrastructure.Interface.DataItems;
 using FlowVision.Infrastructure.Interface.ViewItems;
 using FlowVision.TerminalModule.Properties;
 using FlowVision.TerminalModule.WorkItems;
@@ -81,6 +80,14 @@ namespace FlowVision.TerminalModule {
 
 		protected override void OnItemRemoving(Terminal item) {
             var providerFactory = WorkItem.RootWorkItem.Items.Get<ICommunicationProviderFactory>("CommunicationProviderFactory");
+
+            // The port's devices and console go first, or their polling would open it again; a
+            // provider left in the factory would come back as a terminal on the next refresh.
+            var devices = ViewItemFactory.Factory.DeviceFactory;
+            devices.Devices.Where(d => "COM" + d.COMPort == item.CommunicationProvider?.Name).ToList().ForEach(devices.RemoveDevice);
+            ViewItemFactory.Factory.Devices.RemoveAll(w => !devices.Devices.Contains(w.InternalDevice));
+            WorkItem.Items.Get<TerminalWorkItem>(item.WorkItemIdentifier)?.Terminate();
+            providerFactory.RemoveProvider(item.CommunicationProvider);
 
             base.OnItemRemoving(item);
 		}

@@ -35,5 +35,10 @@ namespace Cyvira.Devices.CommunicationProviders
         /// <param name="id">The identifier of the communication provider to get.</param>
         /// <returns>A communications provider to talk to the device.</returns>
         ILowLevelDeviceCommunicationProvider GetProviderById(string id);
+
+        /// <summary>
+        /// Closes the provider's port and drops it from Providers.
+        /// </summary>
+        void RemoveProvider(ILowLevelDeviceCommunicationProvider provider);
     }
 }

@@ -176,6 +176,15 @@ namespace Cyvira.Devices.CommunicationProviders
             }
         }
 
+        public void RemoveProvider(ILowLevelDeviceCommunicationProvider provider)
+        {
+            lock (UsedProviders)
+            {
+                UsedProviders.Remove(provider as LowLevelDeviceCommunicationProvider);
+            }
+            provider?.Dispose();
+        }
+
         /// <summary>
         /// The get ports.
         /// </summary>
