@@ -15,7 +15,7 @@ namespace FlowVision.TerminalModule
 	[SmartPart]
 	public class TerminalView : UserControl, ISmartPartInfoProvider
 	{
-		private readonly TextBox output = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9) };
+		private readonly TextBox output = new TextBox { Multiline = true, ReadOnly = true, TabStop = false, ScrollBars = ScrollBars.Vertical, Dock = DockStyle.Fill, Font = new Font(FontFamily.GenericMonospace, 9) };
 		private readonly TextBox input = new TextBox { Dock = DockStyle.Fill };
 		private readonly Button sendButton = new Button { Text = "Send", Dock = DockStyle.Right };
 
