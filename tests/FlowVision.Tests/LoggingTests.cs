@@ -24,6 +24,8 @@ namespace FlowVision.Tests
         {
             A = Factory.GetDevice("A", 31, 19200);
             B = Factory.GetDevice("B", 31, 19200);
+            A.Tare();
+            B.Tare();
             Factory.StartPollingDevices();
         }
 
