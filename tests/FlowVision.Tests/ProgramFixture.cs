@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Cyvira.Devices.CommunicationProviders;
 using FlowVision.Infrastructure.Interface;
 using FlowVision.Shell;
 using Microsoft.Practices.CompositeUI;
@@ -28,6 +29,10 @@ namespace FlowVision.Tests
         public ProgramFixture(string dataDirectory = null)
         {
             DataDirectory = dataDirectory ?? Path.Combine(Path.GetTempPath(), "fv-" + Guid.NewGuid().ToString("N"));
+            // The providers are shared by the whole process; a program starts without the ones
+            // other tests left there (this collection runs after them, alone).
+            var left = new LowLevelDeviceCommunicationProviderFactory(false);
+            left.Providers.ToList().ForEach(left.RemoveProvider);
             Window = ShellForm.Start(DataDirectory);
             Window.Show();
             boxCloser.Tick += (s, e) => Forms().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => { MessageBoxes++; f.Close(); });
