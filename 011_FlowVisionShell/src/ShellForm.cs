@@ -28,6 +28,7 @@ namespace FlowVision.Shell
         private static readonly Action<WorkItem>[] Modules =
         {
             root => root.LoadModule<TerminalModule.Module>(),
+            root => root.LoadModule<ScriptingModule.Module>(),
         };
 
         private const string DevicesFile = "Devices.xml";
@@ -97,11 +98,14 @@ namespace FlowVision.Shell
         private void LoadLists()
         {
             Load(ViewItemFactory.Factory.Terminals, "Terminals.xml");
+            Load(ViewItemFactory.Factory.Scripts, "Scripts.xml");
+            ViewItemFactory.Factory.Scripts.ForEach(s => s.Rebuild(ViewItemFactory.Factory.Logs, devices.Devices));
         }
 
         private void SaveLists()
         {
             store.Serialize("Terminals.xml", ViewItemFactory.Factory.Terminals);
+            store.Serialize("Scripts.xml", ViewItemFactory.Factory.Scripts);
         }
 
         private void Load<T>(List<T> list, string fileName)
