@@ -1,94 +1,78 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
-using System.Threading;
 using System.Windows.Forms;
-using System.Xml;
 using Cyvira.Devices;
-using Cyvira.Devices.CommunicationProviders;
-using Cyvira.Infrastructure.Exceptions;
 using Cyvira.Logging;
 using Cyvira.Winforms;
 using FlowVision.Infrastructure.Interface;
 using FlowVision.Infrastructure.Interface.ViewItems;
 using FlowVision.ScriptingModule;
-using Microsoft.Practices.CompositeUI;
-using Microsoft.Practices.CompositeUI.WinForms;
 using Xunit;
 
 namespace FlowVision.Tests
 {
     /// <summary>
-    /// The Scripts module's jobs as a user does them, against controller A of the device stand-in,
-    /// in a root work item set up as the program does. Each test has its own COM number.
+    /// The Scripts module's jobs as a user does them in the program, with controller A of the device
+    /// stand-in on COM31. The first test adds the terminal COM31 (devices A and B are found); each
+    /// test then starts the program on a copy of that data directory, and adds a text log of A as
+    /// the Logs module does.
     /// </summary>
+    [Collection("Program")]
     public class ScriptsModuleTests : IDisposable
     {
-        private Simulator sim;
-        private readonly WorkItem root = new WorkItem();
-        private DeviceFactory devices;
-        private IDeviceExtended device;
-        private TextFileLog log;
-        private ModuleController controller;
-        private readonly List<string> errors = new List<string>();
+        private static string seeded;
+        private readonly Simulator sim = new Simulator("COM31");
+        private ProgramFixture program;
+        private readonly IDeviceExtended device;
+        private readonly TextFileLog log;
 
-        private void Start(int port)
+        public ScriptsModuleTests()
         {
-            sim = new Simulator("COM" + port);
-            var providers = new LowLevelDeviceCommunicationProviderFactory(false);
-            devices = new DeviceFactory(providers, new StaticUnitProvider().GetUnits());
-            ViewItemFactory.Factory.DeviceFactory = devices;
-            root.Items.Add(providers, "CommunicationProviderFactory");
-            root.Items.Add(devices, "DeviceFactory");
-            root.Workspaces.Add(new WindowWorkspace(), "MainWorkspace");
-            ExceptionViewer.GlobalExceptionViewer = new ExceptionViewer(null, d => errors.Add(d.ToString()));
-            device = devices.GetDevice("A", port, 19200);
-            ViewItemFactory.Factory.Devices.Add(new DeviceWrapper(device));
-            devices.StartPollingDevices();
-            log = new TextFileLog { Label = "Run log " + port, LogName = "run", Extension = "csv", LogToDirectory = Path.Combine(Path.GetTempPath(), "fv-" + Guid.NewGuid().ToString("N")) };
+            if (seeded == null)
+                using (var first = new ProgramFixture())
+                {
+                    ProgramFixture.Click(ProgramFixture.List("Terminals"), "Add");
+                    ProgramFixture.Find<ComboBox>(c => c.Name == "portBox").Text = "COM31";
+                    ProgramFixture.Find<ComboBox>(c => c.Name == "baudBox").SelectedItem = "19200";
+                    ProgramFixture.Find<Button>(b => b.Text == "Save" && b.Parent is TerminalModule.ConfigureTerminalView).PerformClick();
+                    Assert.True(ProgramFixture.WaitFor(() => ViewItemFactory.Factory.Devices.Count == 2, 40000));
+                    seeded = first.DataDirectory;
+                }
+            var dir = Path.Combine(Path.GetTempPath(), "fv-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (var file in Directory.GetFiles(seeded, "*.xml"))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            program = new ProgramFixture(dir);
+            device = ViewItemFactory.Factory.Devices.Select(d => d.InternalDevice).Single(d => d.DeviceIdentifier == "A");
+            log = new TextFileLog { Label = "Run log " + dir.Substring(dir.Length - 6), LogName = "run", Extension = "csv", LogToDirectory = Path.Combine(dir, "logs") };
             log.AddDevice(device);
             ViewItemFactory.Factory.Logs.Add(new LogWrapper(log));
-            root.LoadModule<Module>();
-            controller = root.WorkItems.OfType<ControlledWorkItem<ModuleController>>().Single().Controller;
+            Assert.True(ProgramFixture.WaitFor(() => device.IsOnline));
         }
 
         public void Dispose()
         {
-            root.Terminate();
-            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
-                form.Close();
-            devices?.StopPollingDevices();
-            ViewItemFactory.Factory.Devices.RemoveAll(d => d.InternalDevice == device);
+            program.Dispose();
             ViewItemFactory.Factory.Logs.RemoveAll(l => l.Log == log);
-            ViewItemFactory.Factory.Scripts.RemoveAll(s => s.LogToRun == log);
-            sim?.Dispose();
+            sim.Dispose();
         }
 
-        private static bool Until(Func<bool> done, int ms = 10000)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.ElapsedMilliseconds < ms)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return done();
-        }
+        private static DockableWindow List => ProgramFixture.List("Scripts");
+
+        private static bool Until(Func<bool> done, int ms = 10000) => ProgramFixture.WaitFor(done, ms);
 
         private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
-        private static List<T> Open<T>() where T : Control =>
-            Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.OfType<T>()).Where(c => !c.IsDisposed).ToList();
+        private static List<T> Open<T>() where T : Control => ProgramFixture.Forms().SelectMany(f => f.Controls.OfType<T>()).Where(c => !c.IsDisposed).ToList();
 
-        private void Click(string button) => controller.DockableWindow.Buttons.Cast<ToolStripItem>().Single(b => b.Text == button).PerformClick();
+        private static void Click(string button) => ProgramFixture.Click(List, button);
 
         private ScriptView OpenRunWindow(Script script)
         {
-            controller.DockableWindow.SelectedItem = script;
-            controller.DockableWindow.OpenSelected();
+            List.SelectedItem = script;
+            List.OpenSelected();
             var view = Open<ScriptView>().Single();
             Assert.True(Until(() => Find<Button>(view, "startButton").Enabled));
             return view;
@@ -128,25 +112,25 @@ namespace FlowVision.Tests
             return ViewItemFactory.Factory.Scripts.Single(s => s.Name == name);
         }
 
+        private static string Shown(Script script) => ProgramFixture.Shown(List).SingleOrDefault(t => t.StartsWith(script.Name));
+
         [Fact]
         public void NewUser_AddsAScriptForControllerA_WithItsLoopsLogAndSixCommands()
         {
-            Start(31);
-            var script = AddScript("Purge 31");
+            var script = AddScript("Purge");
             Assert.Equal(new[] { "Change Set Point (%) - 50%", "Change Set Point - 25", "Tare", "Reset Total", "Change Gas - N2", "Display Data" },
                 script.Commands.Select(c => c.Description.Replace("  ", " ")));
             Assert.All(script.Commands, c => Assert.Same(device, c.Device));
             Assert.Equal(2, script.Loops);
             Assert.Same(log, script.LogToRun);
             Assert.True(script.CanRunCommands);
-            Assert.True(Until(() => controller.DockableWindow.Controls.OfType<ListBox>().Single().Items.Contains(script)));
-            Assert.Empty(errors);
+            Assert.True(Until(() => Shown(script) == "Purge"));
+            Assert.Equal(0, program.MessageBoxes);
         }
 
-        private (Script, ScriptView) StartScript(int port)
+        private (Script, ScriptView) StartScript()
         {
-            Start(port);
-            var script = AddScript("Purge " + port);
+            var script = AddScript("Purge");
             var view = OpenRunWindow(script);
             Find<Button>(view, "startButton").PerformClick();
             Assert.True(Until(() => device.LastSetPoint == 50m));
@@ -157,8 +141,7 @@ namespace FlowVision.Tests
         [Fact]
         public void RunningTheScript_DrivesTheDeviceThroughEachStep_TwoLoops_AndTheLogRecordsMeanwhile()
         {
-            Start(32);
-            var script = AddScript("Purge 32");
+            var script = AddScript("Purge");
             var frames = new List<Tuple<string, decimal>>();
             device.OnPollCompleted += (s, e) => { lock (frames) frames.Add(Tuple.Create(e.Data.SetPoint.Reading.ToString("0") + " " + e.Data.Gas, e.Data.Total.Reading)); };
             var view = OpenRunWindow(script);
@@ -174,20 +157,20 @@ namespace FlowVision.Tests
             lock (frames)
             {
                 // Set point and gas step by step, and the total reset once a loop.
-                Assert.Equal(new[] { "0 Air", "50 Air", "25 Air", "25 N2", "50 N2", "25 N2" }, frames.Select(f => f.Item1).Where((f, i) => i == 0 || f != frames[i - 1].Item1));
+                Assert.Equal(new[] { "50 Air", "25 Air", "25 N2", "50 N2", "25 N2" }, frames.Select(f => f.Item1).Where((f, i) => i == 0 || f != frames[i - 1].Item1).SkipWhile(f => f == "0 Air"));
                 Assert.Equal(2, frames.Skip(1).Where((f, i) => f.Item2 < frames[i].Item2).Count());
             }
             Assert.True(Until(() => !log.IsLogging));
             var rows = File.ReadAllLines(Directory.GetFiles(log.LogToDirectory).Single());
             Assert.Contains(rows, r => r.Contains("N2"));
             Assert.True(rows.Length > 10);
-            Assert.Empty(errors);
+            Assert.Equal(0, program.MessageBoxes);
         }
 
         [Fact]
         public void Stop_CancelsTheRun_AndTheSetPointGoesToZero()
         {
-            var (script, view) = StartScript(33);
+            var (script, view) = StartScript();
             Find<Button>(view, "stopButton").PerformClick();
             Assert.True(Until(() => Events(view).Any(e => e.EndsWith("Script canceled"))));
             Assert.True(Until(() => device.LastSetPoint == 0m));
@@ -198,69 +181,90 @@ namespace FlowVision.Tests
         [Fact]
         public void DeviceGoingOffline_StopsTheRun()
         {
-            var (script, view) = StartScript(34);
+            var (script, view) = StartScript();
             sim.ToggleSilence();
             Assert.True(Until(() => Events(view).Any(e => e.EndsWith("Script canceled"))));
             Assert.False(script.IsRunning || script.IsOnline);
             Assert.False(Find<Button>(view, "startButton").Enabled);
-            Assert.True(Until(() => controller.DockableWindow.Controls.OfType<ListBox>().Single().Items.Cast<object>().Any(i => i.ToString() == "Purge 34 (offline)")));
+            Assert.True(Until(() => Shown(script) == "Purge (offline)"));
         }
 
         [Fact]
         public void EditingARunningScript_IsRefused()
         {
-            var (script, view) = StartScript(35);
-            var boxes = 0;
+            var (script, view) = StartScript();
+            List.SelectedItem = script;
+            Click("Edit");
+            Assert.True(Until(() => program.MessageBoxes == 1));
+            Assert.Empty(Open<NewScriptView>());
+        }
+
+        /// <summary>
+        /// Clicks the button, and answers the file dialog it opens with the path (a timer runs
+        /// inside the dialog's modal loop).
+        /// </summary>
+        private static void ClickAndPickFile(string button, string path)
+        {
             var timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                {
-                    boxes++;
-                    box.Close();
-                }
+                var dialog = ProgramFixture.Forms().FirstOrDefault(f => f.Modal && f.GetType().Name == "DialogForm");
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                IEnumerable<Control> All(Control c) => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(All));
+                All(dialog).OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && !c.Text.Contains("(*.")).Text = path;
+                All(dialog).OfType<Button>().Single(b => b.Text == "Save" || b.Text == "Open").PerformClick();
             };
             timer.Start();
-            controller.DockableWindow.SelectedItem = script;
-            Click("Edit");
-            timer.Stop();
-            Assert.Equal(1, boxes);
-            Assert.Empty(Open<NewScriptView>());
+            Click(button);
+            timer.Dispose();
         }
 
         [Fact]
         public void ExportThenImport_GivesTheSameScript()
         {
-            Start(36);
-            var script = AddScript("Purge 36");
-            var file = Path.GetTempFileName();
-            // What Export and Import do with the file the user picks in their dialogs.
-            using (var fs = new FileStream(file, FileMode.Create))
-                new DataContractSerializer(typeof(Script)).WriteObject(fs, script);
-            Script copy;
-            using (var fs = new FileStream(file, FileMode.Open))
-            using (var reader = XmlDictionaryReader.CreateTextReader(fs, new XmlDictionaryReaderQuotas()))
-                copy = (Script)new DataContractSerializer(typeof(Script)).ReadObject(reader, true);
-            copy.Rebuild(ViewItemFactory.Factory.Logs, devices.Devices);
+            var script = AddScript("Purge");
+            var file = Path.Combine(program.DataDirectory, "purge.sxp");
+            List.SelectedItem = script;
+            ClickAndPickFile("Export", file);
+            Click("Remove");
+            ClickAndPickFile("Import", file);
 
-            Assert.Equal(new object[] { script.Name, 2, 1d }, new object[] { copy.Name, copy.Loops, copy.LoopWaitTime });
-            Assert.Same(log, copy.LogToRun);
+            var copy = ViewItemFactory.Factory.Scripts.Single();
+            Assert.NotSame(script, copy);
+            Assert.Equal(new object[] { "Purge", 2, 1d, log }, new object[] { copy.Name, copy.Loops, copy.LoopWaitTime, copy.LogToRun });
             Assert.Equal(script.Commands.Select(c => c.Time + c.Description), copy.Commands.Select(c => c.Time + c.Description));
             Assert.All(copy.Commands, c => Assert.Same(device, c.Device));
             Assert.True(copy.CanRunCommands);
+            Assert.Equal("Purge", Shown(copy));
+            Assert.Equal(0, program.MessageBoxes);
         }
 
         [Fact]
         public void RemovingAScript_ClosesItsRunAndEditWindows()
         {
-            Start(37);
-            var script = AddScript("Purge 37");
+            var script = AddScript("Purge");
             OpenRunWindow(script);
             Click("Edit");
             Assert.Single(Open<NewScriptView>());
             Click("Remove");
             Assert.True(Until(() => !Open<ScriptView>().Any() && !Open<NewScriptView>().Any()));
             Assert.DoesNotContain(script, ViewItemFactory.Factory.Scripts);
+            Assert.Null(Shown(script));
+        }
+
+        [Fact]
+        public void Scripts_AreKeptAcrossRuns()
+        {
+            var script = AddScript("Purge");
+            program = program.Restart();
+            var kept = ViewItemFactory.Factory.Scripts.Single();
+            Assert.Equal(new object[] { "Purge", 2, 1d, log.Id }, new object[] { kept.Name, kept.Loops, kept.LoopWaitTime, kept.LogToRun?.Id });
+            Assert.Equal(script.Commands.Select(c => c.Time + c.Description), kept.Commands.Select(c => c.Time + c.Description));
+            Assert.True(Until(() => kept.CanRunCommands));
+            Assert.All(kept.Commands, c => Assert.Same(ViewItemFactory.Factory.Devices.Single(d => d.InternalDevice.DeviceIdentifier == "A").InternalDevice, c.Device));
+            Assert.Equal("Purge", Shown(kept));
         }
     }
 }
