@@ -78,16 +78,22 @@ namespace FlowVision.ScriptingModule
                 value.OnScriptCompleted += (s, e) => Report("Loop completed at " + e.EndDate.ToLongTimeString());
                 value.OnCanceling += (s, e) => Report("Script canceled");
                 value.OnScriptError += (s, e) => Report("Error: " + e.Data.GetBaseException().Message);
-                value.PropertyChanged += (s, e) => this.SafeInvoke(UpdateButtons);
+                value.PropertyChanged += (s, e) => Report(value.IsScriptRunning ? null : "Script stopped");
                 value.ScriptToRun.PropertyChanged += (s, e) => this.SafeInvoke(UpdateButtons);
                 UpdateButtons();
             }
         }
 
+        /// <summary>
+        /// Shows the text (none: null) as the status and in the list, and the buttons again.
+        /// </summary>
         private void Report(string text)
         {
             this.SafeInvoke(() =>
             {
+                UpdateButtons();
+                if (text == null)
+                    return;
                 statusLabel.Text = text;
                 eventsList.Items.Add(DateTime.Now.ToString("HH:mm:ss.f ") + text);
                 eventsList.TopIndex = eventsList.Items.Count - 1;
@@ -98,8 +104,8 @@ namespace FlowVision.ScriptingModule
         {
             startButton.Enabled = !Executor.IsScriptRunning && Executor.ScriptToRun.CanRunCommands;
             stopButton.Enabled = Executor.IsScriptRunning;
-            if (!Executor.IsScriptRunning && !Executor.ScriptToRun.CanRunCommands)
-                nextLabel.Text = "The script has no commands or a device is offline.";
+            if (!Executor.IsScriptRunning)
+                nextLabel.Text = Executor.ScriptToRun.CanRunCommands ? "" : "The script has no commands or a device is offline.";
         }
 
         private void startButton_Click(object sender, EventArgs e)

@@ -46,6 +46,8 @@ namespace Cyvira.Winforms.ScriptControls
             {
                 _Script = value;
                 commandControl.Script = value;
+                if (value != null)
+                    value.Commands.ListChanged += (o, e) => errorLabel.SafeText("");
                 nameTextBox.Text = value?.Name ?? "";
                 loopsUpDown.Value = Math.Min(Math.Max(value?.Loops ?? 1, 0), (int)loopsUpDown.Maximum);
                 waitUpDown.Value = Math.Min((decimal)Math.Max(value?.LoopWaitTime ?? 0, 0), waitUpDown.Maximum);
