@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Cyvira.Devices;
+using Cyvira.Devices.CommunicationProviders;
+using Cyvira.Logging;
+using Xunit;
+
+namespace FlowVision.Tests
+{
+    /// <summary>Runs stubs/mssql/tds_stub.py on a free loopback port; Records are the requests it got.</summary>
+    public sealed class TdsStub : IDisposable
+    {
+        private readonly Process process;
+        public readonly int Port = FreePort();
+        private readonly string record = Path.GetTempFileName();
+
+        public TdsStub()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", "mssql", "tds_stub.py")))
+                dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            var info = new ProcessStartInfo("/usr/bin/python3", $"{Path.Combine(dir, "stubs", "mssql", "tds_stub.py")} --port {Port} --record {record}")
+            { UseShellExecute = false };
+            info.EnvironmentVariables.Remove("LD_PRELOAD");
+            process = Process.Start(info);
+            for (var i = 0; i < 100; i++)
+                try { new TcpClient("127.0.0.1", Port).Close(); return; }
+                catch (SocketException) { Thread.Sleep(50); }
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static MSSQLDataSink Sink(int port)
+        {
+            var sink = MSSQLDataSink.Default;
+            sink.Host = "127.0.0.1," + port;
+            sink.SchemaName = "flowvision";
+            sink.User = "fv";
+            sink.Password = "secret";
+            return sink;
+        }
+
+        public string[] Records => File.ReadAllLines(record);
+
+        /// <summary>The named parameter values of a recorded call, in the order sent (null for NULL).</summary>
+        public static Dictionary<string, string> Params(string rpc) =>
+            Regex.Matches(rpc.Substring(rpc.IndexOf("\"params\"")), "\"(@\\w+)\": (?:null|\"([^\"]*)\")").Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Success ? m.Groups[2].Value : null);
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit(5000);
+            File.Delete(record);
+        }
+    }
+
+    public class MssqlTests
+    {
+        [Fact]
+        public void TestConnection_TrueAgainstTheServer_FalseWithTheClientsMessageWhenNothingListens()
+        {
+            using (var stub = new TdsStub())
+            {
+                Assert.True(TdsStub.Sink(stub.Port).TestConnection(out var message));
+                Assert.Equal("", message);
+                Assert.Equal("{\"type\": \"login\", \"user\": \"fv\", \"database\": \"flowvision\"}", Assert.Single(stub.Records));
+            }
+            var dead = TdsStub.Sink(TdsStub.FreePort());
+            dead.Host += ";Connect Timeout=2"; // the sink inserts Host as given; the default waits 15 s
+            Assert.False(dead.TestConnection(out var error));
+            Assert.Contains("Snix_Connect", error);
+        }
+
+        [Fact]
+        public void CreateTable_SendsItsStatementWithTableName()
+        {
+            using (var stub = new TdsStub())
+            {
+                TdsStub.Sink(stub.Port).CreateTable("Run 1");
+                var call = stub.Records.Last();
+                Assert.StartsWith("{\"type\": \"rpc\", \"proc\": \"sp_executesql\", \"args\": [\"if not exists (select * from sys.tables", call);
+                Assert.Contains("t.name = @TableName)CREATE TABLE [dbo].[Run 1]([DeviceName] [nvarchar](max) NOT NULL,", call);
+                Assert.Equal("Run 1", TdsStub.Params(call)["@TableName"]);
+            }
+        }
+
+        [Fact]
+        public void SinkedLog_OnTheSimulatedDevices_SendsOneInsertPerFrameWithTheFramesValues()
+        {
+            using (var stub = new TdsStub())
+            using (new Simulator("COM41"))
+            {
+                var factory = new DeviceFactory(new LowLevelDeviceCommunicationProviderFactory(false), new StaticUnitProvider().GetUnits());
+                var devices = new[] { factory.GetDevice("A", 41, 19200), factory.GetDevice("B", 41, 19200) };
+                factory.StartPollingDevices();
+                try
+                {
+                    devices[0].ChangeSetPointUnits(40m);
+                    for (var t = 0; devices.Any(d => ((Device)d).LastDataFrame?.MassFlow?.Reading != 40m); t += 50)
+                    {
+                        Assert.True(t < 10000, "set point not reached");
+                        Thread.Sleep(50);
+                    }
+                    var frames = new List<string>();
+                    EventHandler<Cyvira.Devices.Common.Events.EventArgs<DataFrame>> seen = (s, e) =>
+                    {
+                        var f = e.Data;
+                        lock (frames)
+                            frames.Add(string.Join("|", f.Identifier, f.Pressure?.GetFormattedReading(), f.Temperature?.GetFormattedReading(),
+                                f.VolumetricFlow?.GetFormattedReading(), f.MassFlow?.GetFormattedReading(), f.SetPoint?.GetFormattedReading(),
+                                f.Total?.GetFormattedReading(), f.Gas?.Trim()));
+                    };
+                    var log = new SinkedLog { Label = "run", DataSink = TdsStub.Sink(stub.Port) };
+                    foreach (var device in devices)
+                    {
+                        device.OnPollCompleted += seen;
+                        log.AddDevice(device);
+                    }
+                    log.StartLogging();
+                    Thread.Sleep(1500);
+                    log.StopLogging();
+                    Assert.Null(log.LoggingError);
+                    foreach (var device in devices)
+                        device.OnPollCompleted -= seen;
+                    Thread.Sleep(300);
+
+                    var inserts = stub.Records.Where(r => r.Contains("INSERT INTO [FlowVisionLog] ([DeviceName], [Pressure],")).Select(TdsStub.Params)
+                        .Select(p => string.Join("|", p["@DeviceName"], p["@Pressure"], p["@Temperature"], p["@VolumetricFlow"], p["@MassFlow"],
+                            p["@SetPoint"], p["@Total"], p["@Gas"])).ToList();
+                    Assert.True(inserts.Count >= 6, string.Join("\n", stub.Records));
+                    Assert.Contains(inserts, r => r.StartsWith("A|14.70|25.00|40.00|40.00|40.00|") && r.EndsWith("|Air"));
+                    Assert.Contains(inserts, r => r.StartsWith("B|14.70|25.00|40.00|40.00||") && r.EndsWith("|Air"));
+                    lock (frames)
+                        Assert.Contains("\n" + string.Join("\n", inserts) + "\n", "\n" + string.Join("\n", frames) + "\n");
+                }
+                finally
+                {
+                    factory.StopPollingDevices();
+                }
+            }
+        }
+    }
+}
