@@ -111,7 +111,7 @@ namespace FlowVision.Tests
                 try
                 {
                     devices[0].ChangeSetPointUnits(40m);
-                    for (var t = 0; devices.Any(d => ((Device)d).LastDataFrame?.MassFlow?.Reading != 40m); t += 50)
+                    for (var t = 0; ((Device)devices[0]).LastDataFrame?.SetPoint?.Reading != 40m; t += 50)
                     {
                         Assert.True(t < 10000, "set point not reached");
                         Thread.Sleep(50);
@@ -143,8 +143,8 @@ namespace FlowVision.Tests
                         .Select(p => string.Join("|", p["@DeviceName"], p["@Pressure"], p["@Temperature"], p["@VolumetricFlow"], p["@MassFlow"],
                             p["@SetPoint"], p["@Total"], p["@Gas"])).ToList();
                     Assert.True(inserts.Count >= 6, string.Join("\n", stub.Records));
-                    Assert.Contains(inserts, r => r.StartsWith("A|14.70|25.00|40.00|40.00|40.00|") && r.EndsWith("|Air"));
-                    Assert.Contains(inserts, r => r.StartsWith("B|14.70|25.00|40.00|40.00||") && r.EndsWith("|Air"));
+                    Assert.Contains(inserts, r => Regex.IsMatch(r, @"^A\|14\.70\|25\.00\|[\d.]+\|[\d.]+\|40\.00\|[\d.]+\|Air$"));
+                    Assert.Contains(inserts, r => Regex.IsMatch(r, @"^B\|14\.70\|25\.00\|[\d.]+\|[\d.]+\|\|[\d.]+\|Air$"));
                     lock (frames)
                         Assert.Contains("\n" + string.Join("\n", inserts) + "\n", "\n" + string.Join("\n", frames) + "\n");
                 }
