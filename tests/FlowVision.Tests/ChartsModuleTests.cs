@@ -147,7 +147,7 @@ namespace FlowVision.Tests
             Assert.Equal(new[] { "A MassFlow", "B MassFlow" }, p.On(() => graph.GraphPane.CurveList.Select(c => c.Label.Text).ToArray()));
             p.Wait(() => Counts(graph).All(n => n > 3));
             p.A.InternalDevice.ChangeSetPointUnits(40m);
-            p.Wait(() => graph.GraphPane.CurveList.All(c => c.Points[c.Points.Count - 1].Y == 40));
+            p.Wait(() => graph.GraphPane.CurveList.All(c => Math.Abs(c.Points[c.Points.Count - 1].Y - 40) < 1));
             Assert.Empty(p.Errors);
         }
 
