@@ -28,6 +28,7 @@ namespace FlowVision.Shell
         private static readonly Action<WorkItem>[] Modules =
         {
             root => root.LoadModule<TerminalModule.Module>(),
+            root => root.LoadModule<ChartingModule.Module>(),
         };
 
         private const string DevicesFile = "Devices.xml";
@@ -97,11 +98,13 @@ namespace FlowVision.Shell
         private void LoadLists()
         {
             Load(ViewItemFactory.Factory.Terminals, "Terminals.xml");
+            Load(ViewItemFactory.Factory.Charts, "Charts.xml");
         }
 
         private void SaveLists()
         {
             store.Serialize("Terminals.xml", ViewItemFactory.Factory.Terminals);
+            store.Serialize("Charts.xml", ViewItemFactory.Factory.Charts);
         }
 
         private void Load<T>(List<T> list, string fileName)

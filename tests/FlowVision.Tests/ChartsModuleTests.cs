@@ -1,199 +1,161 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Cyvira.Devices;
-using Cyvira.Devices.CommunicationProviders;
-using Cyvira.Infrastructure.Exceptions;
 using FlowVision.ChartingModule;
 using FlowVision.Infrastructure.Interface;
 using FlowVision.Infrastructure.Interface.ViewItems;
-using Microsoft.Practices.CompositeUI;
-using Microsoft.Practices.CompositeUI.WinForms;
+using FlowVision.TerminalModule;
 using Xunit;
 using ZedGraphControl = ZedGraph.ZedGraphControl;
 
 namespace FlowVision.Tests
 {
-    /// <summary>
-    /// The program with the Charts module loaded, its UI thread, and devices A and B on the simulator.
-    /// </summary>
-    public sealed class ChartsProgram : IDisposable
+    /// <summary>The Charts module in the program, with the simulator's A and B on COM7.</summary>
+    [Collection("Program")]
+    public class ChartsModuleTests
     {
-        private readonly Simulator sim = new Simulator("COM61");
-        public readonly List<ExceptionDisplayData> Errors = new List<ExceptionDisplayData>();
-        public Form Main;
-        public ModuleController Controller;
-        public DeviceWrapper A, B;
+        private static DockableWindow Charts => ProgramFixture.List("Charts");
 
-        public ChartsProgram()
+        private static T Control<T>(Control view, string name) where T : Control => (T)view.Controls[name];
+
+        /// <summary>Starts the program and adds the terminal COM7, as a new user does; waits for A and B.</summary>
+        private static ProgramFixture StartWithDevices()
         {
-            ExceptionViewer.GlobalExceptionViewer = new ExceptionViewer(null, Errors.Add);
-            var ready = new ManualResetEventSlim();
-            var ui = new Thread(() =>
-            {
-                Main = new Form();
-                Main.Load += (s, e) => ready.Set();
-                Application.Run(Main);
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            ready.Wait();
-            var providers = new LowLevelDeviceCommunicationProviderFactory(false);
-            var devices = new DeviceFactory(providers, new StaticUnitProvider().GetUnits());
-            ViewItemFactory.Factory.DeviceFactory = devices;
-            A = new DeviceWrapper(devices.GetDevice("A", 61, 19200));
-            B = new DeviceWrapper(devices.GetDevice("B", 61, 19200));
-            ViewItemFactory.Factory.Devices.AddRange(new[] { A, B });
-            devices.StartPollingDevices();
-            On(() =>
-            {
-                var root = new WorkItem();
-                root.Items.Add(providers, "CommunicationProviderFactory");
-                root.Items.Add(providers, "COMPortFactory");
-                root.Items.Add(devices, "DeviceFactory");
-                root.Workspaces.Add(new WindowWorkspace(Main), "MainWorkspace");
-                root.LoadModule<Module>();
-                Controller = root.WorkItems.OfType<ControlledWorkItem<ModuleController>>().Single().Controller;
-                return 0;
-            });
+            var program = new ProgramFixture();
+            ProgramFixture.Click(ProgramFixture.List("Terminals"), "Add");
+            ProgramFixture.Find<ComboBox>(c => c.Name == "portBox").Text = "COM7";
+            ProgramFixture.Find<Button>(b => b.Text == "Save" && b.Parent is ConfigureTerminalView).PerformClick();
+            Assert.True(ProgramFixture.WaitFor(() => ViewItemFactory.Factory.Devices.Count == 2, 40000));
+            return program;
         }
 
-        public T On<T>(Func<T> f) => (T)Main.Invoke(f);
-
-        public void Wait(Func<bool> done)
+        /// <summary>Add, a name, units SCCM, a mass flow series of each device, Save.</summary>
+        private static Chart NewChart(string name, params string[] devices)
         {
-            for (var i = 0; i < 100 && !On(done); i++)
-                Thread.Sleep(100);
-            Assert.True(On(done));
-        }
-
-        public Form Window(string title) => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title && f.Visible);
-
-        public ListBox List => Controller.DockableWindow.Controls.OfType<ListBox>().Single();
-
-        public void Click(string button, Chart selected = null) => On(() =>
-        {
-            Controller.DockableWindow.SelectedItem = selected;
-            Controller.DockableWindow.Buttons.Cast<ToolStripItem>().Single(b => b.Text == button).PerformClick();
-            return 0;
-        });
-
-        public Control Editor(string title) => Window(title).Controls.OfType<NewChartView>().Single();
-
-        /// <summary>Adds a series to the open editor, as a user picks device, reading and colour.</summary>
-        public void AddSeries(Control editor, DeviceWrapper device, MeasurementType reading) => On(() =>
-        {
-            ((ComboBox)editor.Controls["deviceCombo"]).SelectedItem = device;
-            ((ComboBox)editor.Controls["readingCombo"]).SelectedItem = reading;
-            ((Button)editor.Controls["addButton"]).PerformClick();
-            return 0;
-        });
-
-        public Chart NewChart(string name)
-        {
-            Click("Add");
-            On(() =>
+            ProgramFixture.Click(Charts, "Add");
+            var editor = ProgramFixture.Find<NewChartView>();
+            editor.Controls["nameBox"].Text = name;
+            editor.Controls["unitsBox"].Text = "SCCM";
+            foreach (var id in devices)
             {
-                var editor = Editor("New Chart");
-                editor.Controls["nameBox"].Text = name;
-                editor.Controls["unitsBox"].Text = "SCCM";
-                AddSeries(editor, A, MeasurementType.MassFlow);
-                AddSeries(editor, B, MeasurementType.MassFlow);
-                ((Button)editor.Controls["saveButton"]).PerformClick();
-                return 0;
-            });
+                Control<ComboBox>(editor, "deviceCombo").SelectedItem = ViewItemFactory.Factory.Devices.Single(d => d.InternalDevice.DeviceIdentifier == id);
+                Control<ComboBox>(editor, "readingCombo").SelectedItem = MeasurementType.MassFlow;
+                Control<Button>(editor, "addButton").PerformClick();
+            }
+            Control<Button>(editor, "saveButton").PerformClick();
             return ViewItemFactory.Factory.Charts.Single(c => c.Name == name);
         }
 
-        /// <summary>Opens the chart as a double click does and returns its graph.</summary>
-        public ZedGraphControl Open(Chart chart)
+        /// <summary>Opens the chart as a double click does; its graph.</summary>
+        private static ZedGraphControl Open(Chart chart)
         {
-            On(() =>
+            Charts.SelectedItem = chart;
+            Charts.OpenSelected();
+            return ProgramFixture.Find<ZedGraphControl>(g => g.GraphPane.Title.Text == chart.Name);
+        }
+
+        private static int[] Counts(ZedGraphControl graph) => graph.GraphPane.CurveList.Select(c => c.Points.Count).ToArray();
+
+        private static string[] Curves(ZedGraphControl graph) => graph.GraphPane.CurveList.Select(c => c.Label.Text).ToArray();
+
+        [Fact]
+        public void NewChartOfAAndBMassFlow_ShowsBothCurvesOnTheUiThread_FollowingASetPointSentInTheTerminal()
+        {
+            using (new Simulator("COM7"))
+            using (StartWithDevices())
             {
-                Controller.DockableWindow.SelectedItem = chart;
-                Controller.DockableWindow.OpenSelected();
-                return 0;
-            });
-            return On(() => Window(chart.Name).Controls.OfType<ChartView>().Single().Controls.OfType<ZedGraphControl>().Single());
-        }
+                var chart = NewChart("Flows", "A", "B");
+                Assert.Null(ProgramFixture.Find<NewChartView>());
+                Assert.Equal(new[] { "Flows" }, ProgramFixture.Shown(Charts));
 
-        public void Dispose()
-        {
-            ViewItemFactory.Factory.DeviceFactory.StopPollingDevices();
-            On(() => { Main.Close(); return 0; });
-            sim.Dispose();
-        }
-    }
-
-    public class ChartsModuleTests : IClassFixture<ChartsProgram>
-    {
-        private readonly ChartsProgram p;
-
-        public ChartsModuleTests(ChartsProgram program) { p = program; }
-
-        private int[] Counts(ZedGraphControl g) => p.On(() => g.GraphPane.CurveList.Select(c => c.Points.Count).ToArray());
-
-        [Fact]
-        public void NewChartOfAAndBMassFlow_ShowsBothCurvesFollowingTheSetPoint()
-        {
-            var chart = p.NewChart("Flows");
-            Assert.Null(p.On(() => p.Window("New Chart")));
-            Assert.Contains(chart, p.On(() => p.List.Items.Cast<object>().ToList()));
-            Assert.Equal(new[] { p.A.InternalDevice, p.B.InternalDevice }, chart.ChartSeries.Select(s => s.Device));
-
-            var graph = p.Open(chart);
-            Assert.Equal(new[] { "A MassFlow", "B MassFlow" }, p.On(() => graph.GraphPane.CurveList.Select(c => c.Label.Text).ToArray()));
-            p.Wait(() => Counts(graph).All(n => n > 3));
-            p.A.InternalDevice.ChangeSetPointUnits(40m);
-            p.Wait(() => graph.GraphPane.CurveList.All(c => Math.Abs(c.Points[c.Points.Count - 1].Y - 40) < 1));
-            Assert.Empty(p.Errors);
+                var graph = Open(chart);
+                var ui = Thread.CurrentThread;
+                var onUi = true;
+                chart.ChartSeries.ForEach(s => s.OnPointsUpdated += (o, e) => onUi &= Thread.CurrentThread == ui && o == s);
+                Assert.Equal(new[] { "A MassFlow", "B MassFlow" }, Curves(graph));
+                Assert.True(ProgramFixture.WaitFor(() => Counts(graph).All(n => n > 3)));
+                var terminals = ProgramFixture.List("Terminals");
+                terminals.SelectedItem = ViewItemFactory.Factory.Terminals.Single();
+                terminals.OpenSelected();
+                ProgramFixture.Find<TerminalView>().Send("A 25600");
+                Assert.True(ProgramFixture.WaitFor(() => graph.GraphPane.CurveList.All(c => Math.Abs(c.Points[c.Points.Count - 1].Y - 40) < 1)));
+                Assert.True(onUi);
+            }
         }
 
         [Fact]
-        public void PauseChartData_StopsNewPoints()
+        public void PauseChartData_StopsNewPoints_UntilUnchecked()
         {
-            var graph = p.Open(p.NewChart("Paused"));
-            p.Wait(() => Counts(graph).All(n => n > 1));
-            var pause = p.On(() => graph.Parent.Controls.OfType<CheckBox>().Single(c => c.Text == "Pause Chart Data"));
-            var before = p.On(() => { pause.Checked = true; return Counts(graph); });
-            Thread.Sleep(1000);
-            Assert.Equal(before, Counts(graph));
-            p.On(() => pause.Checked = false);
-            p.Wait(() => Counts(graph).Zip(before, (n, b) => n > b).All(x => x));
+            using (new Simulator("COM7"))
+            using (StartWithDevices())
+            {
+                var graph = Open(NewChart("Paused", "A", "B"));
+                Assert.True(ProgramFixture.WaitFor(() => Counts(graph).All(n => n > 1)));
+                var pause = ProgramFixture.Find<CheckBox>(c => c.Text == "Pause Chart Data");
+                pause.Checked = true;
+                var before = Counts(graph);
+                ProgramFixture.WaitFor(() => false, 1000);
+                Assert.Equal(before, Counts(graph));
+                pause.Checked = false;
+                Assert.True(ProgramFixture.WaitFor(() => Counts(graph).Zip(before, (n, b) => n > b).All(x => x)));
+            }
         }
 
         [Fact]
         public void EditingAChart_ClosesItsLiveWindowAndChangesIt()
         {
-            var chart = p.NewChart("Before");
-            p.Open(chart);
-            p.Click("Edit", chart);
-            Assert.Null(p.On(() => p.Window("Before")));
-            p.On(() =>
+            using (new Simulator("COM7"))
+            using (StartWithDevices())
             {
-                var editor = p.Editor("Edit Chart Before");
+                var chart = NewChart("Before", "A", "B");
+                var graph = Open(chart);
+                Charts.SelectedItem = chart;
+                ProgramFixture.Click(Charts, "Edit");
+                Assert.True(ProgramFixture.WaitFor(() => graph.IsDisposed));
+                var editor = ProgramFixture.Find<NewChartView>();
                 editor.Controls["nameBox"].Text = "After";
-                var series = (ListBox)editor.Controls["seriesList"];
-                series.SelectedIndex = 0;
-                ((Button)editor.Controls["removeButton"]).PerformClick();
-                ((Button)editor.Controls["saveButton"]).PerformClick();
-                return 0;
-            });
-            Assert.Equal("After", chart.Name);
-            Assert.Equal(p.B.InternalDevice, chart.ChartSeries.Single().Device);
-            Assert.Equal(new[] { "B MassFlow" }, p.On(() => p.Open(chart).GraphPane.CurveList.Select(c => c.Label.Text).ToArray()));
-            Assert.Empty(p.Errors);
+                Control<ListBox>(editor, "seriesList").SelectedIndex = 0;
+                Control<Button>(editor, "removeButton").PerformClick();
+                Control<Button>(editor, "saveButton").PerformClick();
+
+                Assert.Equal(new[] { "After" }, ProgramFixture.Shown(Charts));
+                Assert.Equal("B", chart.ChartSeries.Single().Device.DeviceIdentifier);
+                Assert.Equal(new[] { "B MassFlow" }, Curves(Open(chart)));
+            }
         }
 
         [Fact]
         public void RemovingAChart_TakesItOffTheList()
         {
-            var chart = p.NewChart("Gone");
-            p.Click("Remove", chart);
-            Assert.DoesNotContain(chart, ViewItemFactory.Factory.Charts);
-            Assert.DoesNotContain(chart, p.On(() => p.List.Items.Cast<object>().ToList()));
+            using (new ProgramFixture())
+            {
+                var chart = NewChart("Gone");
+                Assert.Single(ProgramFixture.Shown(Charts));
+                Charts.SelectedItem = chart;
+                ProgramFixture.Click(Charts, "Remove");
+                Assert.Empty(ProgramFixture.Shown(Charts));
+                Assert.Empty(ViewItemFactory.Factory.Charts);
+            }
+        }
+
+        [Fact]
+        public void Charts_AreKeptAcrossRuns_AndBoundToTheLoadedDevices()
+        {
+            using (new Simulator("COM7"))
+            {
+                var program = StartWithDevices();
+                NewChart("Kept", "A", "B");
+                using (program.Restart())
+                {
+                    var chart = ViewItemFactory.Factory.Charts.Single();
+                    Assert.Equal(new[] { "Kept" }, ProgramFixture.Shown(Charts));
+                    Assert.Equal(ViewItemFactory.Factory.Devices.Select(d => d.InternalDevice), chart.ChartSeries.Select(s => s.Device));
+                    var graph = Open(chart);
+                    Assert.True(ProgramFixture.WaitFor(() => Counts(graph).All(n => n > 1)));
+                }
+            }
         }
     }
 }
