@@ -28,6 +28,7 @@ namespace FlowVision.Shell
         private static readonly Action<WorkItem>[] Modules =
         {
             root => root.LoadModule<TerminalModule.Module>(),
+            root => root.LoadModule<ChartingModule.Module>(),
             root => root.LoadModule<ScriptingModule.Module>(),
         };
 
@@ -98,6 +99,7 @@ namespace FlowVision.Shell
         private void LoadLists()
         {
             Load(ViewItemFactory.Factory.Terminals, "Terminals.xml");
+            Load(ViewItemFactory.Factory.Charts, "Charts.xml");
             Load(ViewItemFactory.Factory.Scripts, "Scripts.xml");
             ViewItemFactory.Factory.Scripts.ForEach(s => s.Rebuild(ViewItemFactory.Factory.Logs, devices.Devices));
         }
@@ -105,6 +107,7 @@ namespace FlowVision.Shell
         private void SaveLists()
         {
             store.Serialize("Terminals.xml", ViewItemFactory.Factory.Terminals);
+            store.Serialize("Charts.xml", ViewItemFactory.Factory.Charts);
             store.Serialize("Scripts.xml", ViewItemFactory.Factory.Scripts);
         }
 
