@@ -15,7 +15,7 @@ namespace FlowVision.Tests
 {
     /// <summary>
     /// The Scripts module's jobs as a user does them in the program, with controller A of the device
-    /// stand-in on COM31. The first test adds the terminal COM31 (devices A and B are found); each
+    /// stand-in on COM61. The first test adds the terminal COM61 (devices A and B are found); each
     /// test then starts the program on a copy of that data directory, and adds a text log of A as
     /// the Logs module does.
     /// </summary>
@@ -23,7 +23,7 @@ namespace FlowVision.Tests
     public class ScriptsModuleTests : IDisposable
     {
         private static string seeded;
-        private readonly Simulator sim = new Simulator("COM31");
+        private readonly Simulator sim = new Simulator("COM61");
         private ProgramFixture program;
         private readonly IDeviceExtended device;
         private readonly TextFileLog log;
@@ -34,7 +34,7 @@ namespace FlowVision.Tests
                 using (var first = new ProgramFixture())
                 {
                     ProgramFixture.Click(ProgramFixture.List("Terminals"), "Add");
-                    ProgramFixture.Find<ComboBox>(c => c.Name == "portBox").Text = "COM31";
+                    ProgramFixture.Find<ComboBox>(c => c.Name == "portBox").Text = "COM61";
                     ProgramFixture.Find<ComboBox>(c => c.Name == "baudBox").SelectedItem = "19200";
                     ProgramFixture.Find<Button>(b => b.Text == "Save" && b.Parent is TerminalModule.ConfigureTerminalView).PerformClick();
                     Assert.True(ProgramFixture.WaitFor(() => ViewItemFactory.Factory.Devices.Count == 2, 40000));
