@@ -46,9 +46,6 @@ namespace FlowVision.DataLoggingModule
         {
             base.Run();
 
-            // Refresh the view whenever a log's online or logging state changes.
-            Items.ForEach(i => i.PropertyChanged += OnPropertyChanged);
-
             // Toggles the selected log; the error handler is attached before starting and detached
             // after stopping, so errors are only handled while a log runs.
             DockableWindow.AddButton("Start/Stop", Resources.clock, () =>
@@ -125,6 +122,7 @@ namespace FlowVision.DataLoggingModule
             {
                 try
                 {
+                    item.OnError += Item_OnError;
                     item.ApplicationStarted();
                 }
                 catch (Exception ex)
@@ -138,6 +136,10 @@ namespace FlowVision.DataLoggingModule
         protected override void CreateAndPopulateItems()
         {
             var p = WorkItem.RootWorkItem.Items.Get<DeviceFactory>("DeviceFactory");
+
+            // Refresh the view whenever a log's online or logging state changes, logs added since
+            // the last refresh included.
+            Items.ForEach(i => { i.PropertyChanged -= OnPropertyChanged; i.PropertyChanged += OnPropertyChanged; });
 
             base.CreateAndPopulateItems();
         }
