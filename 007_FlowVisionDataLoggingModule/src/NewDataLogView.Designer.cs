@@ -58,8 +58,7 @@ namespace FlowVision.DataLoggingModule
             this.saveButton = new Button { Name = "saveButton", Text = "Save", Location = new Point(518, 594), Size = new Size(100, 26) };
 
             this.SuspendLayout();
-            this.AutoScaleDimensions = new SizeF(6F, 13F);
-            this.AutoScaleMode = AutoScaleMode.Font;
+            this.AutoScroll = true;
             this.Controls.AddRange(new Control[] { this.nameLabel, this.nameBox, this.typeLabel, this.typeCombo, this.devicesLabel,
                 this.devicesList, this.startLabel, this.manualRadio, this.withApplicationRadio, this.textGroup, this.sinkGroup, this.saveButton });
             this.Name = "NewDataLogView";

@@ -204,5 +204,32 @@ namespace FlowVision.Tests
                 new MySqlCommand("DROP TABLE " + table, c).ExecuteNonQuery();
             }
         }
+
+        [Fact]
+        public void ALogWithoutDevicesDoesNotStart_OpenFolderHandsTheFolderOn_ALogErrorIsShownAndStopsTheLog()
+        {
+            Items.Clear();
+            Start();
+            var empty = Add("Empty", PredefinedLogType.SingleFileSystem, new string[0], editor => { });
+            Click("Start/Stop", empty);
+            Assert.False(empty.IsLogging);
+            Assert.Contains("No devices have been selected for logging", errors.Single());
+
+            var folder = Path.Combine(dir, "run");
+            var text = Add("Flows", PredefinedLogType.MultiFileSystem, new[] { "A" }, editor =>
+            {
+                Find<TextBox>(editor, "folderBox").Text = folder;
+                Find<TextBox>(editor, "fileBox").Text = "flows";
+            });
+            Click("Start/Stop", text);
+            Until(() => Directory.Exists(folder) && File.ReadAllLines(Directory.GetFiles(folder).Single()).Length > 1);
+            errors.Clear();
+            Click("Open File/Folder", text);
+            Assert.Contains("Unable to open log folder.", errors.Single()); // Mono opens no folder here
+            Directory.Delete(folder, true);
+            Until(() => { lock (messages) return messages.Any(); });
+            Assert.StartsWith("There was an error logging. Could not find a part of the path", messages.Single());
+            Until(() => Logs.DockableWindow.Controls.OfType<ListBox>().Single().Items.Cast<object>().Last().ToString() == "Flows (stopped)");
+        }
     }
 }
