@@ -9,6 +9,7 @@ using Cyvira.Devices.CommunicationProviders;
 using Cyvira.Infrastructure;
 using Cyvira.Infrastructure.Exceptions;
 using Cyvira.Infrastructure.Storage;
+using Cyvira.Logging;
 using FlowVision.Infrastructure.Interface;
 using FlowVision.Infrastructure.Interface.ViewItems;
 using Microsoft.Practices.CompositeUI;
@@ -28,9 +29,12 @@ namespace FlowVision.Shell
         private static readonly Action<WorkItem>[] Modules =
         {
             root => root.LoadModule<TerminalModule.Module>(),
+            root => root.LoadModule<DataLoggingModule.Module>(),
         };
 
         private const string DevicesFile = "Devices.xml";
+
+        private const string LogsFile = "Logs.xml";
 
         private readonly IFileStore store;
         private readonly LowLevelDeviceCommunicationProviderFactory providers;
@@ -97,11 +101,35 @@ namespace FlowVision.Shell
         private void LoadLists()
         {
             Load(ViewItemFactory.Factory.Terminals, "Terminals.xml");
+            ViewItemFactory.Factory.Logs.Clear();
+            try
+            {
+                // Each log finds its devices among the loaded ones; one it cannot is kept all the same.
+                foreach (var log in store.Deserialize<LogCollection>(LogsFile))
+                {
+                    try
+                    {
+                        log.Rebuild(devices);
+                    }
+                    catch (Exception ex)
+                    {
+                        ExceptionViewer.GlobalExceptionViewer.Log("Unable to find the devices of log " + log.Label + ".", ex);
+                    }
+                    ViewItemFactory.Factory.Logs.Add(new LogWrapper(log));
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionViewer.GlobalExceptionViewer.Show("Unable to load " + LogsFile + ".", ex);
+            }
         }
 
         private void SaveLists()
         {
             store.Serialize("Terminals.xml", ViewItemFactory.Factory.Terminals);
+            var logs = new LogCollection();
+            logs.AddRange(ViewItemFactory.Factory.Logs.Select(l => l.Log));
+            store.Serialize(LogsFile, logs);
         }
 
         private void Load<T>(List<T> list, string fileName)
