@@ -243,7 +243,9 @@ namespace FlowVision.DataLoggingModule
             // The exception logger is optional; the message box and debug log always run.
             if (ExceptionLogger != null)
                 ExceptionLogger.LogException(e.Data);
-            MessageBox.Show("There was an error logging. " + e.Data.Message, "Logging Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            // Shown on the list window's thread: this is the devices' polling thread, which the
+            // other logs still need while the message is open.
+            DockableWindow.BeginInvoke((Action)(() => MessageBox.Show("There was an error logging. " + e.Data.Message, "Logging Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
             DebugLogger.Log("Log error occurred:", e.Data);
         }
 

@@ -89,7 +89,7 @@ namespace FlowVision.Tests
         }
 
         [Fact]
-        public void NewUser_AddsTextAndMySqlLogs_RunsThem_EditWhileRunningRefused_LogsComeBackAfterARestart_RemoveStops()
+        public void NewUser_AddsTextAndMySqlLogs_RunsThem_EditWhileRunningRefused_LogsComeBackAfterARestart_ErrorsShown_RemoveStops()
         {
             using (new Simulator("COM51"))
             {
@@ -136,11 +136,16 @@ namespace FlowVision.Tests
                     Assert.False(db.IsLogging);
                     Until(() => ProgramFixture.Shown(Logs).SequenceEqual(new[] { "Flows (logging)", "Database (stopped)" }));
                     var flows = Log("Flows");
-                    Assert.True(flows.IsLogging);
+                    boxes = program.MessageBoxes;
+                    Directory.Delete(dir, true);
+                    Until(() => !flows.IsLogging && program.MessageBoxes == boxes + 1);
 
-                    Click("Remove", flows);
-                    Assert.Equal(new[] { "Database (stopped)" }, ProgramFixture.Shown(Logs));
-                    Assert.False(flows.IsLogging);
+                    Click("Start/Stop", Log("Database"));
+                    var database = Log("Database");
+                    Assert.True(database.IsLogging);
+                    Click("Remove", database);
+                    Assert.Equal(new[] { "Flows (stopped)" }, ProgramFixture.Shown(Logs));
+                    Assert.False(database.IsLogging);
                 }
                 Sql("DROP TABLE " + table);
             }
