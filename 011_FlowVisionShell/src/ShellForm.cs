@@ -29,6 +29,7 @@ namespace FlowVision.Shell
         private static readonly Action<WorkItem>[] Modules =
         {
             root => root.LoadModule<TerminalModule.Module>(),
+            root => root.LoadModule<ChartingModule.Module>(),
             root => root.LoadModule<DataLoggingModule.Module>(),
         };
 
@@ -101,6 +102,7 @@ namespace FlowVision.Shell
         private void LoadLists()
         {
             Load(ViewItemFactory.Factory.Terminals, "Terminals.xml");
+            Load(ViewItemFactory.Factory.Charts, "Charts.xml");
             ViewItemFactory.Factory.Logs.Clear();
             try
             {
@@ -127,6 +129,7 @@ namespace FlowVision.Shell
         private void SaveLists()
         {
             store.Serialize("Terminals.xml", ViewItemFactory.Factory.Terminals);
+            store.Serialize("Charts.xml", ViewItemFactory.Factory.Charts);
             var logs = new LogCollection();
             logs.AddRange(ViewItemFactory.Factory.Logs.Select(l => l.Log));
             store.Serialize(LogsFile, logs);
