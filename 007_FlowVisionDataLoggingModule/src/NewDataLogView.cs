@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Cyvira.Logging;
 using Cyvira.Logging.Sinks;
@@ -64,7 +65,16 @@ namespace FlowVision.DataLoggingModule
             var text = log as TextFileLog;
             var sinked = log as SinkedLog;
             if (sinked?.DataSink != null)
-                sinks[_log.LogType] = sinked.DataSink;
+            {
+                // The grid edits a copy, so closing the editor without Save leaves the log as it was.
+                var serializer = new DataContractSerializer(typeof(DataSink));
+                using (var copy = new MemoryStream())
+                {
+                    serializer.WriteObject(copy, sinked.DataSink);
+                    copy.Position = 0;
+                    sinks[_log.LogType] = (DataSink)serializer.ReadObject(copy);
+                }
+            }
 
             nameBox.Text = log?.Label ?? "";
             foreach (var type in TypeNames)
