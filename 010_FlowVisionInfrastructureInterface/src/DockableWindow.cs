@@ -15,7 +15,7 @@ namespace FlowVision.Infrastructure.Interface
     [SmartPart]
     public class DockableWindow : UserControl, ISmartPartInfoProvider
     {
-        private readonly ToolStrip buttons = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
+        private readonly ToolStrip buttons = new ToolStrip { GripStyle = ToolStripGripStyle.Hidden, LayoutStyle = ToolStripLayoutStyle.Flow };
         private readonly ListBox list = new ListBox { Dock = DockStyle.Fill, IntegralHeight = false };
         private readonly string title;
         private readonly Image icon;

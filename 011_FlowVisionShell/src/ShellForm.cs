@@ -56,7 +56,7 @@ namespace FlowVision.Shell
         private ShellForm(string dataDirectory)
         {
             Text = "FlowVision";
-            ClientSize = new Size(900, 480);
+            ClientSize = new Size(1080, 480);
             var dock = new DockWorkspace();
             Controls.Add(dock);
             Controls.Add(new StatusStrip { Items = { status } });
