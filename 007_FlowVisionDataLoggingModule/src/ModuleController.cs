@@ -46,9 +46,6 @@ namespace FlowVision.DataLoggingModule
         {
             base.Run();
 
-            // Refresh the view whenever a log's online or logging state changes.
-            Items.ForEach(i => i.PropertyChanged += OnPropertyChanged);
-
             // Toggles the selected log; the error handler is attached before starting and detached
             // after stopping, so errors are only handled while a log runs.
             DockableWindow.AddButton("Start/Stop", Resources.clock, () =>
@@ -125,6 +122,7 @@ namespace FlowVision.DataLoggingModule
             {
                 try
                 {
+                    item.OnError += Item_OnError;
                     item.ApplicationStarted();
                 }
                 catch (Exception ex)
@@ -138,6 +136,10 @@ namespace FlowVision.DataLoggingModule
         protected override void CreateAndPopulateItems()
         {
             var p = WorkItem.RootWorkItem.Items.Get<DeviceFactory>("DeviceFactory");
+
+            // Refresh the view whenever a log's online or logging state changes, logs added since
+            // the last refresh included.
+            Items.ForEach(i => { i.PropertyChanged -= OnPropertyChanged; i.PropertyChanged += OnPropertyChanged; });
 
             base.CreateAndPopulateItems();
         }
@@ -241,7 +243,9 @@ namespace FlowVision.DataLoggingModule
             // The exception logger is optional; the message box and debug log always run.
             if (ExceptionLogger != null)
                 ExceptionLogger.LogException(e.Data);
-            MessageBox.Show("There was an error logging. " + e.Data.Message, "Logging Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            // Shown on the list window's thread: this is the devices' polling thread, which the
+            // other logs still need while the message is open.
+            DockableWindow.BeginInvoke((Action)(() => MessageBox.Show("There was an error logging. " + e.Data.Message, "Logging Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
             DebugLogger.Log("Log error occurred:", e.Data);
         }
 

@@ -9,6 +9,7 @@ using Cyvira.Devices.CommunicationProviders;
 using Cyvira.Infrastructure;
 using Cyvira.Infrastructure.Exceptions;
 using Cyvira.Infrastructure.Storage;
+using Cyvira.Logging;
 using FlowVision.Infrastructure.Interface;
 using FlowVision.Infrastructure.Interface.ViewItems;
 using Microsoft.Practices.CompositeUI;
@@ -29,10 +30,13 @@ namespace FlowVision.Shell
         {
             root => root.LoadModule<TerminalModule.Module>(),
             root => root.LoadModule<ChartingModule.Module>(),
+            root => root.LoadModule<DataLoggingModule.Module>(),
             root => root.LoadModule<ScriptingModule.Module>(),
         };
 
         private const string DevicesFile = "Devices.xml";
+
+        private const string LogsFile = "Logs.xml";
 
         private readonly IFileStore store;
         private readonly LowLevelDeviceCommunicationProviderFactory providers;
@@ -53,7 +57,7 @@ namespace FlowVision.Shell
         private ShellForm(string dataDirectory)
         {
             Text = "FlowVision";
-            ClientSize = new Size(900, 480);
+            ClientSize = new Size(1080, 480);
             var dock = new DockWorkspace();
             Controls.Add(dock);
             Controls.Add(new StatusStrip { Items = { status } });
@@ -100,6 +104,27 @@ namespace FlowVision.Shell
         {
             Load(ViewItemFactory.Factory.Terminals, "Terminals.xml");
             Load(ViewItemFactory.Factory.Charts, "Charts.xml");
+            ViewItemFactory.Factory.Logs.Clear();
+            try
+            {
+                // Each log finds its devices among the loaded ones; one it cannot is kept all the same.
+                foreach (var log in store.Deserialize<LogCollection>(LogsFile))
+                {
+                    try
+                    {
+                        log.Rebuild(devices);
+                    }
+                    catch (Exception ex)
+                    {
+                        ExceptionViewer.GlobalExceptionViewer.Log("Unable to find the devices of log " + log.Label + ".", ex);
+                    }
+                    ViewItemFactory.Factory.Logs.Add(new LogWrapper(log));
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionViewer.GlobalExceptionViewer.Show("Unable to load " + LogsFile + ".", ex);
+            }
             Load(ViewItemFactory.Factory.Scripts, "Scripts.xml");
             ViewItemFactory.Factory.Scripts.ForEach(s => s.Rebuild(ViewItemFactory.Factory.Logs, devices.Devices));
         }
@@ -108,6 +133,9 @@ namespace FlowVision.Shell
         {
             store.Serialize("Terminals.xml", ViewItemFactory.Factory.Terminals);
             store.Serialize("Charts.xml", ViewItemFactory.Factory.Charts);
+            var logs = new LogCollection();
+            logs.AddRange(ViewItemFactory.Factory.Logs.Select(l => l.Log));
+            store.Serialize(LogsFile, logs);
             store.Serialize("Scripts.xml", ViewItemFactory.Factory.Scripts);
         }
 
