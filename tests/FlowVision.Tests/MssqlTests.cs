@@ -7,9 +7,14 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Windows.Forms;
 using Cyvira.Devices;
 using Cyvira.Devices.CommunicationProviders;
 using Cyvira.Logging;
+using FlowVision.DataLoggingModule;
+using FlowVision.Infrastructure.Interface;
+using FlowVision.Infrastructure.Interface.ViewItems;
+using FlowVision.TerminalModule;
 using Xunit;
 
 namespace FlowVision.Tests
@@ -152,6 +157,57 @@ namespace FlowVision.Tests
                 {
                     factory.StopPollingDevices();
                 }
+            }
+        }
+    }
+
+    /// <summary>An MSSQL log made in the Logs module's editor, run from its list window.</summary>
+    [Collection("Program")]
+    public class MssqlLogsModuleTests
+    {
+        private static T Find<T>(string name) where T : Control => ProgramFixture.Find<T>(c => c.Name == name);
+
+        [Fact]
+        public void LogsModule_MssqlLog_TestsCreatesTheTableAndLogsTheDevicesFrames()
+        {
+            using (var stub = new TdsStub())
+            using (new Simulator("COM43"))
+            using (var program = new ProgramFixture())
+            {
+                ProgramFixture.Click(ProgramFixture.List("Terminals"), "Add");
+                Find<ComboBox>("portBox").Text = "COM43";
+                Find<ComboBox>("baudBox").SelectedItem = "19200";
+                ProgramFixture.Find<Button>(b => b.Text == "Save" && b.Parent is ConfigureTerminalView).PerformClick();
+                Assert.True(ProgramFixture.WaitFor(() => ViewItemFactory.Factory.Devices.Count == 2, 40000));
+
+                var logs = ProgramFixture.List("Logs");
+                ProgramFixture.Click(logs, "Add");
+                Find<TextBox>("nameBox").Text = "Database";
+                var types = Find<ComboBox>("typeCombo");
+                types.SelectedItem = types.Items.Cast<TypeCombo>().Single(t => t.LogType == PredefinedLogType.MSSQL);
+                var devices = Find<CheckedListBox>("devicesList");
+                devices.SetItemChecked(devices.Items.Cast<DeviceWrapper>().ToList().FindIndex(d => d.InternalDevice.DeviceIdentifier == "A"), true);
+                var sink = (MSSQLDataSink)Find<PropertyGrid>("sinkGrid").SelectedObject;
+                sink.Host = "127.0.0.1," + stub.Port;
+                sink.SchemaName = "flowvision";
+                sink.User = "fv";
+                sink.Password = "secret";
+                sink.TableName = "Flows";
+                Find<Button>("testButton").PerformClick();
+                Find<Button>("createTableButton").PerformClick();
+                Find<Button>("saveButton").PerformClick();
+                Assert.True(ProgramFixture.WaitFor(() => program.MessageBoxes == 2));
+                Assert.Equal(new[] { "login", "rpc" }, stub.Records.Select(r => Regex.Match(r, "\"type\": \"(\\w+)").Groups[1].Value));
+                Assert.Equal("Flows", TdsStub.Params(stub.Records[1])["@TableName"]);
+
+                var log = ViewItemFactory.Factory.Logs.Single(l => l.Name == "Database");
+                logs.SelectedItem = log;
+                ProgramFixture.Click(logs, "Start/Stop");
+                Assert.True(ProgramFixture.WaitFor(() => stub.Records.Length > 4));
+                ProgramFixture.Click(logs, "Start/Stop");
+                Assert.False(log.IsLogging);
+                Assert.All(stub.Records.Skip(2), r => Assert.Matches(
+                    "INSERT INTO \\[Flows\\] .*\"params\": \\{\"@DeviceName\": \"A\", \"@Pressure\": \"14.70\", \"@Temperature\": \"25.00\"", r));
             }
         }
     }
