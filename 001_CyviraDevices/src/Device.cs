@@ -441,12 +441,13 @@ namespace Cyvira.Devices
                 PressureUnits = value.Units;
                 // Encodes the inverse of the getter. For a range of 100 at 2 places, 10000 * 2.048
                 // = 20480, plus 8 + 2 gives 20490. The added 8 sets bit 3, which the decode mask
-                // leaves out.
+                // leaves out. The product is cut to the bits from 0x0010 up, so it cannot run into
+                // the places: the range is kept to a step of 16 / 2.048 / 10^places.
                 var bin = 8 + value.DecimalPlaces;
                 // Unlike the mass and volumetric setters, the range here is taken as an absolute
                 // value before encoding.
                 var range = Math.Abs((int)(value.Range * (decimal)Math.Pow(10, value.DecimalPlaces)));
-                bin += (int)(range * 2.048);
+                bin += (int)(range * 2.048) & 0xFFF0;
                 SetAddress(40, bin);
             }
         }
@@ -467,10 +468,10 @@ namespace Cyvira.Devices
             set {
                 MassUnits = value.Units;
                 var bin = 8 + value.DecimalPlaces;
-                // Same encoding as the pressure scale: 8 + places + (int)(range * 10^places *
-                // 2.048).
+                // Same encoding as the pressure scale: 8 + places + ((int)(range * 10^places *
+                // 2.048) & 0xFFF0).
                 var range = (int)(value.Range * (decimal)Math.Pow(10, value.DecimalPlaces));
-                bin += (int)(range * 2.048);
+                bin += (int)(range * 2.048) & 0xFFF0;
                 SetAddress(44, bin);
             }
         }
@@ -492,7 +493,7 @@ namespace Cyvira.Devices
                 VolumetricUnits = value.Units;
                 var bin = 8 + value.DecimalPlaces;
                 var range = (int)(value.Range * (decimal)Math.Pow(10, value.DecimalPlaces));
-                bin += (int)(range * 2.048);
+                bin += (int)(range * 2.048) & 0xFFF0;
                 SetAddress(32, bin);
             }
         }
@@ -734,12 +735,12 @@ namespace Cyvira.Devices
             set {
                 int v = value.DecimalPlaces;
                 var u = value.Units;
-                // SwitchUnits returns -1 for an unmatched label. Passed through mask 0x04E0, that
-                // sets every bit of the mask.
+                // SwitchUnits returns -1 for an unmatched label. The unit code goes into bits
+                // 0xF0, the bits the getter reads.
                 var uv = SwitchUnits(u);
                 // The unit code and the decimal places are two separate read-modify-write cycles,
                 // so the register is written to the device twice.
-                IntegrateIntoAddress(48, uv, 0x04E0);
+                IntegrateIntoAddress(48, uv, 0xF0);
                 IntegrateIntoAddress(48, v, 0x07);
             } 
         }

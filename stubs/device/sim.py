@@ -13,8 +13,9 @@ class Unit:
         self.uid, self.sp, self.total, self.locked = uid, 0.0, 0.0, False
         self.zero = 0.3  # flow read at no flow until a tare ($$V) zeroes it
         # 16: pressure/temperature/volumetric/gas/mass enabled; 20: mass control (0 = meter);
-        # 32/40/44: range 100.00 at 2 places; 45: PSIA, C, CCM, SCCM; 46: gas 0; 48: total of mass, 2 places
-        self.regs = {16: 199, 20: 1024 if controller else 0, 32: 20490, 40: 20490, 44: 20490,
+        # 32/40/44: range 100.00 at 2 places; 45: PSIA, C, CCM, SCCM; 46: gas 0; 48: total of mass, 2 places;
+        # 7: the analog input's level (half of 65535)
+        self.regs = {7: 32768, 16: 199, 20: 1024 if controller else 0, 32: 20490, 40: 20490, 44: 20490,
                      45: 0, 46: 0, 48: 514, 76: serial}
         self.info = {0: "M00 Sim Instruments", 4: "M04 Mdl " + ("MC" if controller else "M") + "-100SCCM-D",
                      5: "M05 Serial No. %d" % serial, 6: "M06 Date Mfg. 01/15/2024", 7: "M07 Calibrated By SIM"}

@@ -106,6 +106,45 @@ namespace FlowVision.Tests
         }
 
         [Fact]
+        public void Settings_WriteTheRegisters_AndReadBackThroughTheGetters()
+        {
+            using (new Simulator("COM26"))
+            {
+                var factory = NewFactory();
+                var a = (DeviceExtended)factory.GetDevice("A", 26, 19200);
+
+                a.VolumetricScale = new Scale(20, "LPM", 1);
+                Assert.Equal(new object[] { 19.53125m, "LPM", 1 }, new object[] { a.VolumetricScale.Range, a.VolumetricScale.Units, a.VolumetricScale.DecimalPlaces });
+                Assert.Equal(8 + 1 + 400, a.ReadAddress(32));
+                Assert.Equal(512, a.ReadAddress(45) & 0xF40);
+
+                a.TotalizerScale = new Scale(0, "SCI", 2);
+                a.TotalizerScale = new Scale(0, "SCF", 1);
+                Assert.Equal(new object[] { "SCF", 1 }, new object[] { a.TotalizerScale.Units, a.TotalizerScale.DecimalPlaces });
+                Assert.Equal(512 + 64 + 1, a.ReadAddress(48));
+
+                a.PIDType = PIDType.PD2I;
+                a.ProportionalControlVariable = 100;
+                a.DifferentialControlVariable = 2500;
+                a.AccelerationControlVariable = 4000;
+                a.PressureAveraging = 10;
+                a.FlowAveraging = 5;
+                a.HideGas = true;
+                a.ValveOffset = 1234;
+                Assert.Equal(new object[] { PIDType.PD2I, 100, 2500, 4000, 10, 5, true, 1234 },
+                    new object[] { a.PIDType, a.ProportionalControlVariable, a.DifferentialControlVariable, a.AccelerationControlVariable, a.PressureAveraging, a.FlowAveraging, a.HideGas, a.ValveOffset });
+                Assert.Equal(new[] { 2, 100, 2500, 4000, 0x0A05, 199 | 16384, 1234 }, new[] { 85, 21, 22, 23, 47, 16, 53 }.Select(a.ReadAddress));
+                Assert.Null(a.Poll().Gas);
+
+                a.SetPrimaryAnalogOutputVolts(0, 5, 2.5);
+                a.SetSecondaryAnalogOutputVolts(0, 10, 2.5);
+                Assert.Equal(new[] { 12800, 6400 }, new[] { a.ReadAddress(82), a.ReadAddress(83) });
+                Assert.Equal(5.0, a.ReadAnalogInputVolts(0, 10), 3);
+                factory.StopPollingDevices();
+            }
+        }
+
+        [Fact]
         public void SavedDevices_LoadBack_AndAreFoundByRepositoryKey()
         {
             var dir = Path.Combine(Path.GetTempPath(), "fv-devices-" + Guid.NewGuid().ToString("N"));
