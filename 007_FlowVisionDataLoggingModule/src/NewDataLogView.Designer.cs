@@ -6,8 +6,9 @@ namespace FlowVision.DataLoggingModule
     partial class NewDataLogView
     {
         private System.ComponentModel.IContainer components = null;
-        private Label nameLabel, typeLabel, devicesLabel, startLabel, folderLabel, fileLabel, extensionLabel, delimiterLabel;
-        private TextBox nameBox, folderBox, fileBox, extensionBox, delimiterBox;
+        private Label nameLabel, typeLabel, devicesLabel, startLabel, folderLabel, fileLabel, extensionLabel, delimiterLabel, fpFileLabel;
+        private TextBox nameBox, folderBox, fileBox, extensionBox, delimiterBox, fpFileBox;
+        private CheckBox fpBox;
         private ComboBox typeCombo;
         private CheckedListBox devicesList;
         private RadioButton manualRadio, withApplicationRadio, bySizeRadio, byTimeRadio;
@@ -41,13 +42,16 @@ namespace FlowVision.DataLoggingModule
             this.extensionBox = new TextBox { Name = "extensionBox", Location = new Point(108, 82), Size = new Size(80, 20) };
             this.delimiterLabel = NewLabel("Delimiter", 10, 112);
             this.delimiterBox = new TextBox { Name = "delimiterBox", Location = new Point(108, 112), Size = new Size(80, 20) };
+            this.fpBox = new CheckBox { Name = "fpBox", Text = "Flow prover layout, with a measurement file", Location = new Point(240, 82), AutoSize = true };
+            this.fpFileLabel = NewLabel("Measurement file", 240, 112);
+            this.fpFileBox = new TextBox { Name = "fpFileBox", Location = new Point(370, 112), Size = new Size(218, 20), Enabled = false };
             this.splitPanel = new Panel { Name = "splitPanel", Location = new Point(6, 140), Size = new Size(590, 40) };
             this.bySizeRadio = new RadioButton { Name = "bySizeRadio", Text = "Split by size (KB)", Location = new Point(4, 10), AutoSize = true };
             this.byTimeRadio = new RadioButton { Name = "byTimeRadio", Text = "Split by time (minutes)", Location = new Point(160, 10), AutoSize = true };
             this.splitValue = new NumericUpDown { Name = "splitValue", Minimum = 1, Maximum = 10000000, Location = new Point(340, 8), Size = new Size(100, 20) };
             this.splitPanel.Controls.AddRange(new Control[] { this.bySizeRadio, this.byTimeRadio, this.splitValue });
             this.textGroup.Controls.AddRange(new Control[] { this.folderLabel, this.folderBox, this.fileLabel, this.fileBox,
-                this.extensionLabel, this.extensionBox, this.delimiterLabel, this.delimiterBox, this.splitPanel });
+                this.extensionLabel, this.extensionBox, this.delimiterLabel, this.delimiterBox, this.fpBox, this.fpFileLabel, this.fpFileBox, this.splitPanel });
 
             this.sinkGroup = new GroupBox { Name = "sinkGroup", Text = "Database", Location = new Point(12, 206), Size = new Size(606, 370), Visible = false };
             this.sinkGrid = new PropertyGrid { Name = "sinkGrid", ToolbarVisible = false, Location = new Point(10, 20), Size = new Size(586, 306) };

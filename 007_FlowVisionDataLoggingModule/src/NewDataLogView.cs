@@ -40,6 +40,7 @@ namespace FlowVision.DataLoggingModule
             testButton.Click += (s, e) => TestConnection();
             createTableButton.Click += (s, e) => CreateTable();
             saveButton.Click += (s, e) => Save();
+            fpBox.CheckedChanged += (s, e) => fpFileBox.Enabled = fpBox.Checked;
         }
 
         [CreateNew]
@@ -87,6 +88,8 @@ namespace FlowVision.DataLoggingModule
             fileBox.Text = text?.LogName ?? "";
             extensionBox.Text = text?.Extension ?? "csv";
             delimiterBox.Text = text?.Delimiter ?? ",";
+            fpBox.Checked = text?.IsFP ?? false;
+            fpFileBox.Text = text?.FPMeasLogName ?? "";
             byTimeRadio.Checked = text?.LogSplitter is LogSplitterByTime;
             bySizeRadio.Checked = !byTimeRadio.Checked;
             var byTime = text?.LogSplitter as LogSplitterByTime;
@@ -152,6 +155,10 @@ namespace FlowVision.DataLoggingModule
                 text.LogName = fileBox.Text;
                 text.Extension = extensionBox.Text;
                 text.Delimiter = delimiterBox.Text;
+                // The flow prover layout writes its measurements to a second file in the same folder.
+                text.IsFP = fpBox.Checked;
+                text.FPMeasLogName = fpFileBox.Text;
+                text.FPMeasLogToDirectory = folderBox.Text;
                 text.LogSplitter = !splitPanel.Enabled ? null : byTimeRadio.Checked
                     ? new LogSplitterByTime((double)splitValue.Value) : (ILogSplitter)new LogSplitterBySize((int)splitValue.Value);
                 text.LogScheduler = withApplicationRadio.Checked ? new ApplicationLogScheduler() : (ILogScheduler)new ManualLogScheduler();

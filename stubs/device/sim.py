@@ -1,7 +1,7 @@
 # A stand-in for a serial gas mass-flow controller (unit A) and meter (unit B), or a Modbus RTU slave,
 # used here because no real device is attached: it serves the "\r" line protocol the device code speaks
-# on a pseudo-terminal linked as ./COM<n>. Run: python3 sim.py [--port COM7] [--dir .] [--modbus COM8] [--quiet]
-import argparse, os, select, signal, struct, sys, time, tty
+# on a pseudo-terminal linked as ./COM<n>. Run: python3 sim.py [--port COM7] [--dir .] [--modbus COM8] [--fp] [--quiet]
+import argparse, math, os, select, signal, struct, sys, time, tty
 
 GASES = ["Air", "Ar", "CH4", "CO", "CO2", "C2H6", "H2", "He", "N2", "N2O", "Ne", "O2", "C3H8", "nC4H10",
          "C2H2", "C2H4", "iC4H10", "Kr", "Xe", "SF6", "C-25", "C-10", "C-8", "C-2", "C-75", "He-25",
@@ -51,10 +51,63 @@ class Unit:
         return " ".join(f)
 
 
+class FPUnit(Unit):
+    """A flow prover (unit F) with 6V firmware: its own poll and measurement frames, tares and the 6V units."""
+    # statistic -> (unit code, full scale), as ??D+ and fpf report them: absolute, flow temperature,
+    # volumetric (LPM), mass (SLPM), gauge and barometric pressure (PSI)
+    STATS = {2: (10, 30.0), 3: (2, 80.0), 4: (7, 10.0), 5: (7, 10.0), 6: (10, 15.0), 15: (10, 30.0)}
+
+    def __init__(self, uid, serial):
+        Unit.__init__(self, uid, False, serial)
+        self.regs.update({16: 135, 48: 0})  # pressure, temperature, volumetric and mass shown; no gas, no total
+        self.info[4] = "M04 Mdl FP-10LPM"
+        self.gauge = 0.2  # gauge pressure read at rest until a pressure tare (pc) zeroes it
+        self.meas, self.status, self.end = 0, "C", 0.0
+
+    def readings(self):
+        return "%+07.2f %+07.2f %+07.2f" % (14.70 + self.gauge, self.gauge, 14.70), \
+               "%+07.3f %+07.3f %+05.1f" % (2.5 + self.zero, 2.4 + self.zero, 45.0)
+
+    def frame(self, mass):
+        # id, absolute, gauge, barometric, stream and probe temperature, unused, volumetric, mass, RH
+        pressures, flows = self.readings()
+        return "%s %s %+07.2f %+07.2f 0 %s" % (self.uid, pressures, 25.0, 24.8, flows)
+
+    def measurement(self):
+        left = max(0, math.ceil(self.end - time.monotonic()))
+        if self.status == "M" and left == 0:
+            self.status = "C"
+        pressures, flows = self.readings()
+        return "%s %d %s %d:%02d:%02d %s %+07.2f %s PROBE" % (
+            self.uid, self.meas, self.status, left // 3600, left // 60 % 60, left % 60, pressures, 24.8, flows)
+
+    def command(self, rest):
+        if rest == "ve":
+            return [self.uid + "   6v10.0-R22 N25"]
+        if rest.startswith("mb ") and rest[3:].isdigit():
+            self.meas, self.status, self.end = self.meas + 1, "M", time.monotonic() + int(rest[3:])
+        elif rest == "ma" and self.status == "M":
+            self.status = "A"
+        elif rest in ("v", "pc"):
+            if rest == "v":
+                self.zero = 0.0
+            else:
+                self.gauge = 0.0
+            return [self.frame(0)]
+        elif rest == "??D+":
+            return ["%d %d" % (stat, unit) for stat, (unit, _) in sorted(self.STATS.items())] + [""]
+        elif rest.startswith("fpf ") and len(rest.split()) == 3 and rest.split()[1].isdigit():
+            stat = self.STATS.get(int(rest.split()[1]))
+            return ["%s %.2f %s" % (self.uid, stat[1], rest.split()[2])] if stat else None
+        elif rest != "md":
+            return None
+        return [self.measurement()]
+
+
 class LineSim:
-    def __init__(self):
+    def __init__(self, fp=False):
         self.a, self.b = Unit("A", True, 12345), Unit("B", False, 12346)
-        self.units, self.last = {"A": self.a, "B": self.b}, time.monotonic()
+        self.units, self.last = {"F": FPUnit("F", 12347)} if fp else {"A": self.a, "B": self.b}, time.monotonic()
 
     def mass(self):
         return self.a.sp  # the meter B sits downstream of controller A and sees the same flow
@@ -72,6 +125,9 @@ class LineSim:
         if u is None:
             return None
         rest = cmd[1:]
+        reply = u.command(rest) if isinstance(u, FPUnit) else None
+        if reply is not None:
+            return reply
         if rest == "":
             return [u.frame(self.mass())]
         if rest.startswith("$$R") and rest[3:].isdigit():
@@ -175,6 +231,7 @@ def main():
     ap.add_argument("--port", default="COM7")
     ap.add_argument("--dir", default=".")
     ap.add_argument("--modbus", metavar="PORT", help="run a Modbus RTU slave on this port instead")
+    ap.add_argument("--fp", action="store_true", help="serve one flow prover F with 6V firmware instead of A and B")
     ap.add_argument("--quiet", action="store_true")
     args = ap.parse_args()
     QUIET = args.quiet
@@ -184,7 +241,7 @@ def main():
     if os.path.islink(link):
         os.unlink(link)
     os.symlink(os.ttyname(slave), link)
-    sim = ModbusSim() if args.modbus else LineSim()
+    sim = ModbusSim() if args.modbus else LineSim(args.fp)
 
     def stop(*_):
         if os.path.islink(link):

@@ -32,7 +32,7 @@ namespace FlowVision.Tests
         }
 
         /// <summary>Add, a name, units SCCM, a mass flow series of each device, Save.</summary>
-        private static Chart NewChart(string name, params string[] devices)
+        internal static Chart NewChart(string name, params string[] devices)
         {
             ProgramFixture.Click(Charts, "Add");
             var editor = ProgramFixture.Find<NewChartView>();
@@ -49,7 +49,7 @@ namespace FlowVision.Tests
         }
 
         /// <summary>Opens the chart as a double click does; its graph.</summary>
-        private static ZedGraphControl Open(Chart chart)
+        internal static ZedGraphControl Open(Chart chart)
         {
             Charts.SelectedItem = chart;
             Charts.OpenSelected();

@@ -145,6 +145,81 @@ namespace FlowVision.Tests
         }
 
         [Fact]
+        public void FlowProver_PollsItsFrames_MeasuresUntilComplete_Aborts_AndStopsAFailedMeasurement()
+        {
+            using (var sim = new Simulator("COM27", fp: true))
+            {
+                var factory = NewFactory();
+                var f = (DeviceExtended)factory.GetDevice("F", 27, 19200);
+                Assert.True(f.IsFP && f.Is6VOrHigher);
+                Assert.Null(f.Poll());
+                var frame = f.LastDataFrameFP;
+                Assert.Equal(new object[] { "F", 14.9, 0.2, 14.7, 24.8, "Probe", 2.8, 2.7, 45.0 },
+                    new object[] { frame.UnitID, frame.AbsolutePressure, frame.GaugePressure, frame.BaroPressure, frame.Temperature, frame.TempSource, frame.VolumetricFlow, frame.MassFlow, frame.RelativeHumidity });
+                var polled = 0;
+                f.FPPollCompleted += p => polled++;
+                factory.StartPollingDevices();
+                Until(() => polled > 1);
+
+                var updates = new System.Collections.Concurrent.ConcurrentQueue<FPDataFrame>();
+                Tuple<FPDataFrame, int, int> completed = null;
+                f.FPMeasurementUpdated += m => updates.Enqueue(m);
+                f.FPMeasurementCompleted += (m, start, end) => completed = Tuple.Create(m, start, end);
+                f.FPStartMeasurement(1);
+                Until(() => completed != null);
+                Assert.Equal(new object[] { FPDataFrame.MeasurementStatus.Completed, 1, "Probe" }, new object[] { completed.Item1.Status, completed.Item1.MeasurementID, completed.Item1.TempSource });
+                Assert.InRange(completed.Item3 - completed.Item2, 500, 4000);
+                Assert.Contains(updates, m => m.Status == FPDataFrame.MeasurementStatus.Measuring && m.TimeRemaining == TimeSpan.FromSeconds(1));
+
+                completed = null;
+                f.FPStartMeasurement(30);
+                Until(() => f.IsFPMeasurementRunning);
+                f.FPAbortMeasurement();
+                Until(() => f.LastMeasurementDataFrameFP.Status == FPDataFrame.MeasurementStatus.Aborted);
+
+                // A measurement poll that fails is reported, and the measurement is aborted: the
+                // device answers again by then. (Under load a late reply can fail a poll before the
+                // silence; then the device hears the abort anyway.)
+                string failed = null;
+                var silent = false;
+                void Silence(bool on) { lock (sim) if (silent != on) { silent = on; sim.ToggleSilence(); } }
+                f.FPMeasurementFailed += m => { failed = m; Silence(false); };
+                f.FPStartMeasurement(30);
+                Until(() => f.IsFPMeasurementRunning);
+                Silence(true);
+                Until(() => failed != null, 15000);
+                Silence(false);
+                Assert.Equal("Failed to get measurement data. Aborting measurement.", failed);
+                Until(() => f.PollFPMeasurementFrame().Status == FPDataFrame.MeasurementStatus.Aborted);
+                Assert.Null(completed);
+                factory.StopPollingDevices();
+            }
+        }
+
+        [Fact]
+        public void FlowProver_TaresFlowOrPressure_AndReadsItsScalesFromThe6VUnits()
+        {
+            using (new Simulator("COM28", fp: true))
+            {
+                var factory = NewFactory();
+                var f = (DeviceExtended)factory.GetDevice("F", 28, 19200);
+                Until(() => f.Units != null);
+                Assert.Equal(new[] { 2, 3, 4, 5, 6, 15 }, f.Units.Keys.OrderBy(k => k));
+                Assert.Equal(new object[] { 10m, "SLPM", 10m, "LPM", 15m, "PSI", 30m, "PSI", "°C" },
+                    new object[] { f.MassScale.Range, f.MassScale.Units, f.VolumetricScale.Range, f.VolumetricScale.Units, f.PressureScale.Range, f.PressureScale.Units, f.BaroPressureScale.Range, f.BaroPressureScale.Units, f.TemperatureUnits });
+
+                f.FPTare();
+                f.Poll();
+                Assert.Equal(new[] { 2.5, 2.4, 0.2 }, new[] { f.LastDataFrameFP.VolumetricFlow, f.LastDataFrameFP.MassFlow, f.LastDataFrameFP.GaugePressure });
+                f.HideVolumetric = f.HideMass = true;
+                f.FPTare();
+                f.Poll();
+                Assert.Equal(0.0, f.LastDataFrameFP.GaugePressure);
+                factory.StopPollingDevices();
+            }
+        }
+
+        [Fact]
         public void SavedDevices_LoadBack_AndAreFoundByRepositoryKey()
         {
             var dir = Path.Combine(Path.GetTempPath(), "fv-devices-" + Guid.NewGuid().ToString("N"));

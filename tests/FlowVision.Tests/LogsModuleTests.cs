@@ -111,7 +111,7 @@ namespace FlowVision.Tests
                 Logs.OpenSelected();
                 Assert.True(text.IsLogging);
                 var file = Directory.GetFiles(dir).Single();
-                Until(() => File.ReadAllLines(file).Count(l => l.StartsWith("A,")) > 1 && File.ReadAllLines(file).Any(l => l.StartsWith("B,")));
+                Until(() => ProgramFixture.ReadLines(file).Count(l => l.StartsWith("A,")) > 1 && ProgramFixture.ReadLines(file).Any(l => l.StartsWith("B,")));
 
                 var boxes = program.MessageBoxes;
                 Click("Edit", text);
@@ -166,7 +166,7 @@ namespace FlowVision.Tests
                 var folder = Path.Combine(dir, "run");
                 var text = Add("Flows", PredefinedLogType.MultiFileSystem, new[] { "A" }, () => TextFile(folder));
                 Click("Start/Stop", text);
-                Until(() => Directory.Exists(folder) && File.ReadAllLines(Directory.GetFiles(folder).Single()).Length > 1);
+                Until(() => Directory.Exists(folder) && ProgramFixture.ReadLines(Directory.GetFiles(folder).Single()).Length > 1);
                 Click("Open File/Folder", text);
                 Until(() => File.ReadAllText(errors).Contains("Unable to open log folder."));
 

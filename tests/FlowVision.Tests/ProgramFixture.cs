@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Cyvira.Devices.CommunicationProviders;
 using FlowVision.Infrastructure.Interface;
+using FlowVision.Infrastructure.Interface.ViewItems;
 using FlowVision.Shell;
 using Microsoft.Practices.CompositeUI;
 using Xunit;
@@ -59,6 +60,16 @@ namespace FlowVision.Tests
             return true;
         }
 
+        /// <summary>
+        /// A file's lines, read while a log may be appending to it: File.ReadAllLines shares the file
+        /// for reading only, so under Mono the log's next append fails with a sharing violation.
+        /// </summary>
+        public static string[] ReadLines(string path)
+        {
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
         public static IEnumerable<Form> Forms() => Application.OpenForms.Cast<Form>().ToList();
 
         /// <summary>The first control of type T in the open windows that matches.</summary>
@@ -75,6 +86,29 @@ namespace FlowVision.Tests
         public static string[] Shown(DockableWindow list) => Find<ListBox>(l => l.Parent == list).Items.Cast<object>().Select(i => i.ToString()).ToArray();
 
         public static void Click(DockableWindow list, string button) => list.Buttons.Cast<ToolStripItem>().First(b => b.Text == button).PerformClick();
+
+        /// <summary>
+        /// Starts the program on a copy of the data directory in which a first run (made once, kept in
+        /// seeded) added the terminal on the port and found that many devices there.
+        /// </summary>
+        public static ProgramFixture StartOnACopy(ref string seeded, string port, int devices)
+        {
+            if (seeded == null)
+                using (var first = new ProgramFixture())
+                {
+                    Click(List("Terminals"), "Add");
+                    Find<ComboBox>(c => c.Name == "portBox").Text = port;
+                    Find<ComboBox>(c => c.Name == "baudBox").SelectedItem = "19200";
+                    Find<Button>(b => b.Text == "Save" && b.Parent is TerminalModule.ConfigureTerminalView).PerformClick();
+                    Assert.True(WaitFor(() => ViewItemFactory.Factory.Devices.Count == devices, 40000));
+                    seeded = first.DataDirectory;
+                }
+            var dir = Path.Combine(Path.GetTempPath(), "fv-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (var file in Directory.GetFiles(seeded, "*.xml"))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            return new ProgramFixture(dir);
+        }
 
         /// <summary>Closes the window (it saves) and starts the program again on the same directory.</summary>
         public ProgramFixture Restart()

@@ -32,21 +32,8 @@ namespace FlowVision.Tests
 
         public ScriptsModuleTests()
         {
-            if (seeded == null)
-                using (var first = new ProgramFixture())
-                {
-                    ProgramFixture.Click(ProgramFixture.List("Terminals"), "Add");
-                    ProgramFixture.Find<ComboBox>(c => c.Name == "portBox").Text = "COM61";
-                    ProgramFixture.Find<ComboBox>(c => c.Name == "baudBox").SelectedItem = "19200";
-                    ProgramFixture.Find<Button>(b => b.Text == "Save" && b.Parent is TerminalModule.ConfigureTerminalView).PerformClick();
-                    Assert.True(ProgramFixture.WaitFor(() => ViewItemFactory.Factory.Devices.Count == 2, 40000));
-                    seeded = first.DataDirectory;
-                }
-            var dir = Path.Combine(Path.GetTempPath(), "fv-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            foreach (var file in Directory.GetFiles(seeded, "*.xml"))
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-            program = new ProgramFixture(dir);
+            program = ProgramFixture.StartOnACopy(ref seeded, "COM61", 2);
+            var dir = program.DataDirectory;
             device = ViewItemFactory.Factory.Devices.Select(d => d.InternalDevice).Single(d => d.DeviceIdentifier == "A");
             log = new TextFileLog { Label = "Run log " + dir.Substring(dir.Length - 6), LogName = "run", Extension = "csv", LogToDirectory = Path.Combine(dir, "logs") };
             log.AddDevice(device);
@@ -71,7 +58,7 @@ namespace FlowVision.Tests
 
         private static void Click(string button) => ProgramFixture.Click(List, button);
 
-        private ScriptView OpenRunWindow(Script script)
+        internal static ScriptView OpenRunWindow(Script script)
         {
             List.SelectedItem = script;
             List.OpenSelected();
@@ -80,23 +67,27 @@ namespace FlowVision.Tests
             return view;
         }
 
-        private static List<string> Events(ScriptView view) => Find<ListBox>(view, "eventsList").Items.Cast<string>().ToList();
+        internal static List<string> Events(ScriptView view) => Find<ListBox>(view, "eventsList").Items.Cast<string>().ToList();
+
+        private Script AddScript(string name) => AddScript(name, 2, log.Label, device,
+            "0|Change Set Point (%)|50", "2|Change Set Point|25", "2.5|Tare|", "3|Reset Total|", "3.5|Change Gas|N2", "4|Display Data|");
 
         /// <summary>
-        /// Adds a script as a user does: Add, the fields, each command, Save.
+        /// Adds a script as a user does: Add, the fields, each command (time|action|parameter) of
+        /// the device, Save.
         /// </summary>
-        private Script AddScript(string name)
+        internal static Script AddScript(string name, int loops, string logLabel, IDeviceExtended device, params string[] steps)
         {
             Click("Add");
             var editor = Open<NewScriptView>().Single();
             Find<TextBox>(editor, "nameTextBox").Text = name;
-            Find<NumericUpDown>(editor, "loopsUpDown").Value = 2;
+            Find<NumericUpDown>(editor, "loopsUpDown").Value = loops;
             Find<NumericUpDown>(editor, "waitUpDown").Value = 1;
             var logs = Find<ComboBox>(editor, "logComboBox");
-            logs.SelectedIndex = logs.FindStringExact(log.Label);
+            logs.SelectedIndex = logs.FindStringExact(logLabel);
             var deviceCombo = Find<ComboBox>(editor, "deviceComboBox");
             deviceCombo.SelectedItem = deviceCombo.Items.Cast<ComboItem<IDeviceExtended>>().Single(i => i.Value == device);
-            foreach (var step in new[] { "0|Change Set Point (%)|50", "2|Change Set Point|25", "2.5|Tare|", "3|Reset Total|", "3.5|Change Gas|N2", "4|Display Data|" })
+            foreach (var step in steps)
             {
                 var part = step.Split('|');
                 Find<TextBox>(editor, "timeTextBox").Text = part[0];
@@ -149,7 +140,8 @@ namespace FlowVision.Tests
             var view = OpenRunWindow(script);
             Find<Button>(view, "startButton").PerformClick();
             Assert.True(Until(() => log.IsLogging));
-            Assert.True(Until(() => !script.IsRunning, 20000));
+            // Two loops of 4 s and the 1 s between them take 10.5 s on a loaded machine.
+            Assert.True(Until(() => !script.IsRunning, 60000));
 
             var events = Events(view);
             Assert.Equal(2, events.Count(e => e.Contains("Loop completed")));
@@ -185,7 +177,12 @@ namespace FlowVision.Tests
         {
             var (script, view) = StartScript();
             sim.ToggleSilence();
-            Assert.True(Until(() => Events(view).Any(e => e.EndsWith("Script canceled"))));
+            // The wait follows the program: A is offline after three polls that time out, each
+            // waiting its turn on the line behind B's polls, the register pollers and the script's
+            // commands (seen: 1.8 to 7.9 s); the run stops once the command in flight has timed out
+            // as well (up to 6.5 s more).
+            Assert.True(Until(() => !device.IsOnline, 30000));
+            Assert.True(Until(() => Events(view).Any(e => e.EndsWith("Script canceled")), 30000));
             Assert.False(script.IsRunning || script.IsOnline);
             Assert.False(Find<Button>(view, "startButton").Enabled);
             Assert.True(Until(() => Shown(script) == "Purge (offline)"));

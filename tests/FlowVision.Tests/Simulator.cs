@@ -14,13 +14,13 @@ namespace FlowVision.Tests
         private readonly Process process;
         private readonly string link;
 
-        public Simulator(string port, bool modbus = false)
+        public Simulator(string port, bool modbus = false, bool fp = false)
         {
             var dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "device", "sim.py")))
                 dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             link = Path.Combine(Environment.CurrentDirectory, port);
-            var info = new ProcessStartInfo("/usr/bin/python3", $"{Path.Combine(dir, "stubs", "device", "sim.py")} {(modbus ? "--modbus" : "--port")} {port} --dir {Environment.CurrentDirectory} --quiet")
+            var info = new ProcessStartInfo("/usr/bin/python3", $"{Path.Combine(dir, "stubs", "device", "sim.py")} {(modbus ? "--modbus" : "--port")} {port} --dir {Environment.CurrentDirectory} --quiet{(fp ? " --fp" : "")}")
             { UseShellExecute = false };
             info.EnvironmentVariables.Remove("LD_PRELOAD");
             process = Process.Start(info);
