@@ -82,26 +82,26 @@ class FPUnit(Unit):
             self.uid, self.meas, self.status, left // 3600, left // 60 % 60, left % 60, pressures, 24.8, flows)
 
     def command(self, rest):
+        """The prover's own commands; None leaves the rest ($$R, ??G, ??M, the poll) to LineSim."""
+        words = rest.split()
         if rest == "ve":
             return [self.uid + "   6v10.0-R22 N25"]
-        if rest.startswith("mb ") and rest[3:].isdigit():
-            self.meas, self.status, self.end = self.meas + 1, "M", time.monotonic() + int(rest[3:])
-        elif rest == "ma" and self.status == "M":
-            self.status = "A"
-        elif rest in ("v", "pc"):
-            if rest == "v":
-                self.zero = 0.0
-            else:
-                self.gauge = 0.0
-            return [self.frame(0)]
-        elif rest == "??D+":
+        if rest == "??D+":
             return ["%d %d" % (stat, unit) for stat, (unit, _) in sorted(self.STATS.items())] + [""]
-        elif rest.startswith("fpf ") and len(rest.split()) == 3 and rest.split()[1].isdigit():
-            stat = self.STATS.get(int(rest.split()[1]))
-            return ["%s %.2f %s" % (self.uid, stat[1], rest.split()[2])] if stat else None
-        elif rest != "md":
-            return None
-        return [self.measurement()]
+        if words[:1] == ["fpf"] and len(words) == 3 and words[1].isdigit() and int(words[1]) in self.STATS:
+            return ["%s %.2f %s" % (self.uid, self.STATS[int(words[1])][1], words[2])]
+        if rest == "v":
+            self.zero = 0.0
+        if rest == "pc":
+            self.gauge = 0.0
+        if rest in ("v", "pc"):
+            return [self.frame(0)]
+        if words[:1] == ["mb"] and len(words) == 2 and words[1].isdigit():
+            self.meas, self.status, self.end = self.meas + 1, "M", time.monotonic() + int(words[1])
+        if rest == "ma" and self.status == "M":
+            self.status = "A"
+        # mb, ma and md are answered with the measurement frame
+        return [self.measurement()] if words[:1] in (["mb"], ["ma"], ["md"]) else None
 
 
 class LineSim:
