@@ -147,7 +147,7 @@ namespace FlowVision.Tests
         {
             var log = TextLog(TempDir(), d.A);
             log.StartLogging();
-            Directory.Delete(log.LogToDirectory, true);
+            ProgramFixture.DeleteLogFolder(log.LogToDirectory);
             Wait(() => !log.IsLogging);
             Assert.IsAssignableFrom<IOException>(log.LoggingError);
         }

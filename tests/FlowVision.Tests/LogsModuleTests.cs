@@ -137,7 +137,7 @@ namespace FlowVision.Tests
                     Until(() => ProgramFixture.Shown(Logs).SequenceEqual(new[] { "Flows (logging)", "Database (stopped)" }));
                     var flows = Log("Flows");
                     boxes = program.MessageBoxes;
-                    Directory.Delete(dir, true);
+                    ProgramFixture.DeleteLogFolder(dir);
                     Until(() => !flows.IsLogging && program.MessageBoxes == boxes + 1);
 
                     Click("Start/Stop", Log("Database"));
@@ -171,7 +171,7 @@ namespace FlowVision.Tests
                 Until(() => File.ReadAllText(errors).Contains("Unable to open log folder."));
 
                 var boxes = program.MessageBoxes;
-                Directory.Delete(folder, true);
+                ProgramFixture.DeleteLogFolder(folder);
                 Until(() => ProgramFixture.Shown(Logs).Last() == "Flows (stopped)" && program.MessageBoxes > boxes);
                 Assert.Contains("Could not find a part of the path", File.ReadAllText(errors));
             }

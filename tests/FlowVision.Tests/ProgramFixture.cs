@@ -70,6 +70,16 @@ namespace FlowVision.Tests
                 return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
         }
 
+        /// <summary>
+        /// Deletes the folder of a log that is writing: a row appended while the files are deleted
+        /// makes the folder not empty, so it is deleted again until it is gone.
+        /// </summary>
+        public static void DeleteLogFolder(string path)
+        {
+            while (Directory.Exists(path))
+                try { Directory.Delete(path, true); } catch (IOException) { }
+        }
+
         public static IEnumerable<Form> Forms() => Application.OpenForms.Cast<Form>().ToList();
 
         /// <summary>The first control of type T in the open windows that matches.</summary>
