@@ -36,9 +36,8 @@ namespace FlowVision.TerminalModule {
         public override void Run() {
             var terminals = Items;
 
-            // Subscribes only the terminals present at Run. Terminals added later by
-            // CreateAndPopulateItems are not hooked up, so their online changes do not trigger a
-            // refresh.
+            // Subscribes the terminals present at Run; CreateAndPopulateItems hooks up the ones it
+            // adds later and unhooks the ones it removes.
             terminals.ForEach(t => t.PropertyChanged += T_PropertyChanged);
 
             base.Run();
@@ -88,6 +87,7 @@ namespace FlowVision.TerminalModule {
             ViewItemFactory.Factory.Devices.RemoveAll(w => !devices.Devices.Contains(w.InternalDevice));
             WorkItem.Items.Get<TerminalWorkItem>(item.WorkItemIdentifier)?.Terminate();
             providerFactory.RemoveProvider(item.CommunicationProvider);
+            item.PropertyChanged -= T_PropertyChanged;
 
             base.OnItemRemoving(item);
 		}
@@ -102,22 +102,24 @@ namespace FlowVision.TerminalModule {
                 ICommunicationProviderFactory cpf = WorkItem.RootWorkItem.Items.Get<ICommunicationProviderFactory>("CommunicationProviderFactory");
 
                 // Attempt to add provider to any terminals that lost communication due to closing of the port.
-                try {
-                    foreach (var t in Items.Where(t => t.CommunicationProvider == null)) {
+                foreach (var t in Items.Where(t => t.CommunicationProvider == null)) {
+                    try {
                         t.SetCommunicationProvider(cpf.GetProviderById(t.CommunicationProviderId));
                     }
+                    catch(Exception e) { DebugLogger.Log("Failed to bind communication providers to terminals:", e); }
                 }
-                catch(Exception e) { DebugLogger.Log("Failed to bind communication providers to terminals:", e); }
 
 				// A provider gets a new terminal only if no existing terminal already references
 				// it.
 				foreach (var p in cpf.Providers.Where(p => !Items.Any(i => i.CommunicationProvider == p))) {
-					Items.Add(new Terminal(p));
+					var terminal = new Terminal(p);
+					terminal.PropertyChanged += T_PropertyChanged;
+					Items.Add(terminal);
 				}
 
             // ToList takes a copy first, because removing items while enumerating Items directly
             // would throw.
-            Items.Where(t => t.CommunicationProvider == null).ToList().ForEach(r => Items.Remove(r));
+            Items.Where(t => t.CommunicationProvider == null).ToList().ForEach(r => { r.PropertyChanged -= T_PropertyChanged; Items.Remove(r); });
             }
             catch (Exception e) {
                 throw new Exception("Unable to refresh terminals.", e);

@@ -48,7 +48,7 @@ namespace Cyvira.Infrastructure.Storage
         public void WriteTextToFile(string fileName, string contents, System.Text.Encoding encoding)
         {
             using (var file = new IsolatedStorageFileStream(fileName, FileMode.Create, Store))
-            using (TextWriter writer = new StreamWriter(file))
+            using (TextWriter writer = new StreamWriter(file, encoding))
                 writer.Write(contents);
         }
 
@@ -57,7 +57,7 @@ namespace Cyvira.Infrastructure.Storage
             if (!FileExistsAndIsNotEmpty(fileName))
                 return "";
             using (var file = new IsolatedStorageFileStream(fileName, FileMode.Open, Store))
-            using (TextReader reader = new StreamReader(file))
+            using (TextReader reader = new StreamReader(file, encoding))
                 return reader.ReadToEnd();
         }
     }
