@@ -2,6 +2,7 @@ using Cyvira.Devices.CommunicationProviders;
 using NorriLin.DeviceManagement.Communication.State;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Cyvira.Devices
 {
@@ -56,7 +57,7 @@ namespace Cyvira.Devices
             try
             {
                 var row = com.TransactData(deviceID + $"fpf {statID} {unitID}\r").Split(new char[] { ' ' });
-                if (row.Length > 1 && double.TryParse(row[1], out double scale))
+                if (row.Length > 1 && double.TryParse(row[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double scale))
                     return scale;
             }
             catch (Exception ex)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.ComponentModel;
+using System.Globalization;
 using System.Diagnostics.Contracts;
 using Cyvira.Infrastructure.Exceptions;
 using System.Runtime.Serialization;
@@ -1682,18 +1683,18 @@ namespace Cyvira.Devices
             // pressure, 4 or 5 temperature, 7 volumetric flow, 8 mass flow and 9 humidity.
             if (tokens.Count < 10)
                 throw new Exception("Failed to parse FP data frame. Not enough tokens.");
-            var absPressure = double.TryParse(tokens[1], out double p1) ? (double?)p1 : null;
-            var gaugePressure = double.TryParse(tokens[2], out double p2) ? (double?)p2 : null;
-            var baroPressure = double.TryParse(tokens[3], out double p3) ? (double?)p3 : null;
-            var humidity = double.TryParse(tokens[9], out double p9) ? (double?)p9 : null;
-            var extFlow = double.TryParse(tokens[8], out double p8) ? (double?)p8 : null;
-            var temperature = double.TryParse(tokens[5], out double temp1) ? (double?)temp1 : null;
+            var absPressure = double.TryParse(tokens[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double p1) ? (double?)p1 : null;
+            var gaugePressure = double.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double p2) ? (double?)p2 : null;
+            var baroPressure = double.TryParse(tokens[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double p3) ? (double?)p3 : null;
+            var humidity = double.TryParse(tokens[9], NumberStyles.Float, CultureInfo.InvariantCulture, out double p9) ? (double?)p9 : null;
+            var extFlow = double.TryParse(tokens[8], NumberStyles.Float, CultureInfo.InvariantCulture, out double p8) ? (double?)p8 : null;
+            var temperature = double.TryParse(tokens[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double temp1) ? (double?)temp1 : null;
             // Token 5 is preferred and labelled "Probe". If it does not parse, token 4 is used and
             // the source is labelled "Stream".
             var didWork = temperature != null;
             if (!didWork)
-                temperature = double.TryParse(tokens[4], out temp1) ? (double?)temp1 : null;
-            var intFlow = double.TryParse(tokens[7], out double p7) ? (double?)p7 : null;
+                temperature = double.TryParse(tokens[4], NumberStyles.Float, CultureInfo.InvariantCulture, out temp1) ? (double?)temp1 : null;
+            var intFlow = double.TryParse(tokens[7], NumberStyles.Float, CultureInfo.InvariantCulture, out double p7) ? (double?)p7 : null;
             res.UnitID = tokens[0];
             if (absPressure != null) res.AbsolutePressure = absPressure.Value;
             if (gaugePressure != null) res.GaugePressure = gaugePressure.Value;
@@ -1735,13 +1736,13 @@ namespace Cyvira.Devices
                     timeSpan = new TimeSpan(hours, minutes, seconds);
             }
 
-            var absPressure = double.TryParse(tokens[4], out double p1) ? (double?)p1 : null;
-            var gaugePressure = double.TryParse(tokens[5], out double p2) ? (double?)p2 : null;
-            var baroPressure = double.TryParse(tokens[6], out double p3) ? (double?)p3 : null;
-            var temperature = double.TryParse(tokens[7], out double temp1) ? (double?)temp1 : null;
-            var volumetric = double.TryParse(tokens[8], out double p8) ? (double?)p8 : null;
-            var mass = double.TryParse(tokens[9], out double p9) ? (double?)p9 : null;
-            var humidity = double.TryParse(tokens[10], out double p10) ? (double?)p10 : null;
+            var absPressure = double.TryParse(tokens[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double p1) ? (double?)p1 : null;
+            var gaugePressure = double.TryParse(tokens[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double p2) ? (double?)p2 : null;
+            var baroPressure = double.TryParse(tokens[6], NumberStyles.Float, CultureInfo.InvariantCulture, out double p3) ? (double?)p3 : null;
+            var temperature = double.TryParse(tokens[7], NumberStyles.Float, CultureInfo.InvariantCulture, out double temp1) ? (double?)temp1 : null;
+            var volumetric = double.TryParse(tokens[8], NumberStyles.Float, CultureInfo.InvariantCulture, out double p8) ? (double?)p8 : null;
+            var mass = double.TryParse(tokens[9], NumberStyles.Float, CultureInfo.InvariantCulture, out double p9) ? (double?)p9 : null;
+            var humidity = double.TryParse(tokens[10], NumberStyles.Float, CultureInfo.InvariantCulture, out double p10) ? (double?)p10 : null;
             // The source name is normalized to an initial capital, so "PROBE" becomes "Probe", to
             // match the labels used for poll frames.
             var tempSource = tokens[11].ToLower();
@@ -1808,13 +1809,13 @@ namespace Cyvira.Devices
                             // The valve drive uses decimal.Parse, so a non-numeric token throws
                             // here instead of producing the "not valid" message used for the other
                             // values.
-                            res.ValveDrive = decimal.Parse(pollValues[0]);
+                            res.ValveDrive = decimal.Parse(pollValues[0], CultureInfo.InvariantCulture);
                             LastValveDrive = res.ValveDrive;
                         }
                         else
                         {
                             decimal val = -1;
-                            if (decimal.TryParse(pollValues[0], out val))
+                            if (decimal.TryParse(pollValues[0], NumberStyles.Number, CultureInfo.InvariantCulture, out val))
                             {
                                 switch (measurement)
                                 {

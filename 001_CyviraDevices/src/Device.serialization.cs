@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Cyvira.Infrastructure;
 
@@ -39,7 +40,7 @@ namespace Cyvira.Devices
                     var validation = DeviceIdentifier + location.ToString("000");
                     if (!audit.StartsWith(validation))
                         throw new FormatException("Cannot read address " + location.ToString() + ". The response from the device appears to be invalid (" + response + ")."); 
-                    var d0 = decimal.Parse(SplitAtEquals(response));
+                    var d0 = decimal.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
                     return d0;
                 }
                 catch (Exception ex)

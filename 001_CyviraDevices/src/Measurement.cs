@@ -2,6 +2,7 @@ namespace Cyvira.Devices
 {
     using System;
     using System.ComponentModel.DataAnnotations;
+    using System.Globalization;
     using System.Linq;
     using System.Text.RegularExpressions;
 
@@ -23,9 +24,8 @@ namespace Cyvira.Devices
 
             if (determineDecimalPlaces)
             {
-                // Depends on the current culture printing a dot as the decimal separator; with a
-                // comma, the default is kept.
-                var split = reading.ToString().Split('.');
+                // The reading is printed with the invariant culture, so the separator is a dot.
+                var split = reading.ToString(CultureInfo.InvariantCulture).Split('.');
 
                 if (split.Count() == 2)
                 {
@@ -64,7 +64,7 @@ namespace Cyvira.Devices
 
         public static Measurement CreateAutoMeasurement(decimal reading, string units)
         {
-            var split = reading.ToString().Split('.');
+            var split = reading.ToString(CultureInfo.InvariantCulture).Split('.');
 
             // Example: 12.340 gives three decimals because decimal keeps trailing zeros in its
             // text.
@@ -146,7 +146,7 @@ namespace Cyvira.Devices
             if (match.Success)
             {
                 var reading = match.Value;
-                var readingDecimal = decimal.Parse(reading);
+                var readingDecimal = decimal.Parse(reading, CultureInfo.InvariantCulture);
 
                 var split = reading.Split('.');
 

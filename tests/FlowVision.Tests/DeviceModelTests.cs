@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Cyvira.Devices;
+using Cyvira.Devices.CommunicationProviders;
 using Xunit;
 
 namespace FlowVision.Tests
@@ -8,6 +10,9 @@ namespace FlowVision.Tests
     public class DeviceModelTests
     {
         private static readonly MeasurementConverter Converter = new MeasurementConverter(new StaticUnitProvider());
+
+        private static DeviceFactory NewFactory(LowLevelDeviceCommunicationProviderFactory providers) =>
+            new DeviceFactory(providers, new StaticUnitProvider().GetUnits());
 
         [Fact]
         public void MeasurementConverter_ConvertsFlowPressureAndTemperature()
@@ -19,6 +24,47 @@ namespace FlowVision.Tests
             var scale = Converter.ConvertPressureTo(new Scale(100m, "PSIA", 2), "Bar");
             Assert.Equal("Bar", scale.Units);
             Assert.Throws<ArgumentNullException>(() => Converter.ConvertPressureTo(new Measurement(1m, "PSIA"), ""));
+        }
+
+        [Fact]
+        public void Measurement_ReadsDottedReadings_UnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var parsed = Measurement.Parse("14.70 PSIA");
+                Assert.Equal(new object[] { 14.70m, 2, "PSIA" }, new object[] { parsed.Reading, parsed.Decimals, parsed.Units });
+                Assert.Equal(14.70m, Measurement.CreateAutoMeasurement(14.70m, "PSIA").Reading);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void FlowProver_ReadsItsFramesAndScalesUnderACommaCulture()
+        {
+            using (new Simulator("COM83", fp: true))
+            {
+                var providers = new LowLevelDeviceCommunicationProviderFactory(false);
+                var factory = NewFactory(providers);
+                var f = (DeviceExtended)factory.GetDevice("F", 83, 19200);
+                var culture = CultureInfo.CurrentCulture;
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                    f.Poll();
+                    Assert.Equal(new[] { 14.9, 14.9 }, new[] { f.LastDataFrameFP.AbsolutePressure, f.PollFPMeasurementFrame().AbsolutePressure });
+                    Assert.Equal(30m, Commands6V.GetDataFrameUnits(providers.GetProvider(83, 19200), "F")[2].Range);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+                factory.StopPollingDevices();
+            }
         }
 
         [Fact]
