@@ -736,9 +736,11 @@ namespace Cyvira.Devices
             set {
                 int v = value.DecimalPlaces;
                 var u = value.Units;
-                // SwitchUnits returns -1 for an unmatched label. The unit code goes into bits
-                // 0xF0, the bits the getter reads.
+                // SwitchUnits returns -1 for an unmatched label, which is refused. The unit code
+                // goes into bits 0xF0, the bits the getter reads.
                 var uv = SwitchUnits(u);
+                if (uv < 0)
+                    throw new ArgumentException("Unable to set the totalizer units to " + u + ".");
                 // The unit code and the decimal places are two separate read-modify-write cycles,
                 // so the register is written to the device twice.
                 IntegrateIntoAddress(48, uv, 0xF0);
@@ -770,8 +772,7 @@ namespace Cyvira.Devices
         public virtual Scale TemperatureScale { get { return new Scale(80, TemperatureUnits, 2); } }
 
         /// <summary>
-        /// Returns null for temperature control and for non-controllers. Callers that use .Range
-        /// must check for null first.
+        /// Returns null for non-controllers. Callers that use .Range must check for null first.
         /// </summary>
         [Browsable(false)]
         public virtual Scale SetPointScale {
@@ -783,6 +784,8 @@ namespace Cyvira.Devices
                         return VolumetricScale;
                     case MeasurementType.Pressure:
                         return PressureScale;
+                    case MeasurementType.Temperature:
+                        return TemperatureScale;
                 }
                 return null;
             } 
@@ -1030,7 +1033,7 @@ namespace Cyvira.Devices
             // This combines bit tests on register 20, the control setup register, which the
             // register poller refreshes.
             var m = GetAddress(20);
-            return !m.BitIsSet(14) && (m & 0x100) == 34;
+            return !m.BitIsSet(14) && (m & 34) == 34;
         }
 
         public double ReadAnalogInputVolts(double lowVolts, double highVolts)
@@ -1584,12 +1587,11 @@ namespace Cyvira.Devices
             if (units > fsf * ((decimal)1021 / 1000))
                 throw new ArgumentOutOfRangeException("Cannot change the set point to greater than the scale (" + fsf.ToString() + ").");
             // The set point is sent as counts out of 64000 for full scale. For example, 50 of a
-            // range of 100 sends 32000. Transport failures are only logged, and the caller is not
-            // told.
+            // range of 100 sends 32000. A transport failure is logged and thrown to the caller.
             var newFlowValue = (int)((units / SetPointScale.Range) * 64000);
 
             try { LowLevelDeviceCommunicationProvider.TransactData(DeviceIdentifier + " " + newFlowValue.ToString() + "\r"); }
-            catch (Exception ex) { DebugLogger.Log("Failed to change set point: ", ex); }
+            catch (Exception ex) { DebugLogger.Log("Failed to change set point: ", ex); throw new Exception("Unable to change the set point. The device did not respond.", ex); }
         }
 
         public virtual string ReadConfig(string type, int location)

@@ -322,7 +322,10 @@ namespace Cyvira.Scripting
                 {
                     if (Device.IsController) //Controller
                     {
-                        Device.ChangeSetPointUnits(0m);
+                        // A set point the device does not take is logged, so the cancel still
+                        // reaches the other controllers and the log.
+                        try { Device.ChangeSetPointUnits(0m); }
+                        catch (Exception ex) { DebugLogger.Log("Failed to zero the set point on cancel: ", ex); }
                     }
                 }
             }

@@ -28,6 +28,8 @@ class Unit:
 
     def control_range(self):
         c = self.reg(20)
+        if c & 1792 == 512:
+            return 80.0  # temperature control: the fixed range of 80
         n = 44 if c & 1024 == 1024 else 32 if c & 768 == 768 else 40 if c & 256 == 256 else None
         if n is None:
             return None

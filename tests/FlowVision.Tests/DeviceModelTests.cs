@@ -44,6 +44,36 @@ namespace FlowVision.Tests
         }
 
         [Fact]
+        public void Controller_PollsUnderACommaCulture_TakesATemperatureSetPoint_AndReportsAFailedOne()
+        {
+            using (var sim = new Simulator("COM81"))
+            {
+                var factory = NewFactory(new LowLevelDeviceCommunicationProviderFactory(false));
+                var a = (DeviceExtended)factory.GetDevice("A", 81, 19200);
+                var culture = CultureInfo.CurrentCulture;
+                try
+                {
+                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                    Assert.Equal(14.70m, a.Poll().Pressure.Reading);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
+
+                a.ControlType = MeasurementType.Temperature;
+                a.ChangeSetPointUnits(40m);
+                var setPoint = a.Poll().SetPoint;
+                Assert.Equal(new object[] { 40m, "°C" }, new object[] { setPoint.Reading, setPoint.Units });
+
+                sim.ToggleSilence();
+                Assert.Throws<Exception>(() => a.ChangeSetPointUnits(20m));
+                sim.ToggleSilence();
+                factory.StopPollingDevices();
+            }
+        }
+
+        [Fact]
         public void FlowProver_ReadsItsFramesAndScalesUnderACommaCulture()
         {
             using (new Simulator("COM83", fp: true))
@@ -63,6 +93,25 @@ namespace FlowVision.Tests
                 {
                     CultureInfo.CurrentCulture = culture;
                 }
+                factory.StopPollingDevices();
+            }
+        }
+
+        [Fact]
+        public void Registers_MarkAnalogIOSafe_RefuseAnUnknownTotalizerUnit_AndRead92()
+        {
+            using (new Simulator("COM82"))
+            {
+                var providers = new LowLevelDeviceCommunicationProviderFactory(false);
+                providers.GetProvider(82, 19200).TransactData("A$$W20=1058\r");
+                var factory = NewFactory(providers);
+                var a = (DeviceExtended)factory.GetDevice("A", 82, 19200);
+                Assert.True(a.AnalogIOSafe);
+
+                Assert.Throws<ArgumentException>(() => a.TotalizerScale = new Scale(0, "PSIA", 1));
+                Assert.Equal(514, a.ReadAddress(48));
+                a.WriteAddress(92, 7);
+                Assert.Equal(7, a.ReadAddress(92));
                 factory.StopPollingDevices();
             }
         }
