@@ -55,9 +55,9 @@ namespace Cyvira.Devices
             while (fam.Length >= 1)
             {
                 // Enum.TryParse also accepts numeric strings and comma lists, so any such name
-                // would parse too.
+                // would parse too. A negative member found this way is not representable either.
                 DeviceFamily result;
-                if (Enum.TryParse(fam, out result))
+                if (Enum.TryParse(fam, out result) && (int) result >= 0)
                     return result;
                 
                 // Dropping one trailing character per pass tries ever shorter prefixes, so "GP" is

@@ -286,29 +286,29 @@ namespace Cyvira.Devices
         /// </summary>
         public string GetFormattedSerialCommand()
         {
-            // The finished text is passed to string.Format as the format string, so a name
-            // containing { or } throws FormatException. Fields are separated by spaces, so a name
-            // containing a space shifts every field after it.
+            // The finished text is passed to string.Format as an argument, so a name containing {
+            // or } is kept as it is. Fields are separated by spaces, so a name containing a space
+            // shifts every field after it.
             if (Gas3Properties == null && Gas4Properties == null && Gas5Properties == null)
             {
                 //Normal mix gas command (2-gas)
-                return string.Format(this.GasName + " " + this.GasNumber.ToString() + " " + this.Gas1Properties.Percentage.ToString() + " " + this.Gas1Properties.Gas.GasNumber.ToString() + " " + this.Gas2Properties.Percentage.ToString() + " " + this.Gas2Properties.Gas.GasNumber.ToString());
+                return string.Format("{0}", this.GasName + " " + this.GasNumber.ToString() + " " + this.Gas1Properties.Percentage.ToString() + " " + this.Gas1Properties.Gas.GasNumber.ToString() + " " + this.Gas2Properties.Percentage.ToString() + " " + this.Gas2Properties.Gas.GasNumber.ToString());
             }
             else if (Gas4Properties == null && Gas5Properties == null)
             {
                 //3-gas mix
-                return string.Format(this.GasName + " " + this.GasNumber.ToString() + " " + this.Gas1Properties.Percentage.ToString() + " " + this.Gas1Properties.Gas.GasNumber.ToString() + " " + this.Gas2Properties.Percentage.ToString() + " " + this.Gas2Properties.Gas.GasNumber.ToString() + " " + this.Gas3Properties.Percentage.ToString() + " " + this.Gas3Properties.Gas.GasNumber.ToString());
+                return string.Format("{0}", this.GasName + " " + this.GasNumber.ToString() + " " + this.Gas1Properties.Percentage.ToString() + " " + this.Gas1Properties.Gas.GasNumber.ToString() + " " + this.Gas2Properties.Percentage.ToString() + " " + this.Gas2Properties.Gas.GasNumber.ToString() + " " + this.Gas3Properties.Percentage.ToString() + " " + this.Gas3Properties.Gas.GasNumber.ToString());
 
             }
             else if (Gas5Properties == null)
             {
                 //4-gas mix
-                return string.Format(this.GasName + " " + this.GasNumber.ToString() + " " + this.Gas1Properties.Percentage.ToString() + " " + this.Gas1Properties.Gas.GasNumber.ToString() + " " + this.Gas2Properties.Percentage.ToString() + " " + this.Gas2Properties.Gas.GasNumber.ToString() + " " + this.Gas3Properties.Percentage.ToString() + " " + this.Gas3Properties.Gas.GasNumber.ToString() + " " + this.Gas4Properties.Percentage.ToString() + " " + this.Gas4Properties.Gas.GasNumber.ToString());
+                return string.Format("{0}", this.GasName + " " + this.GasNumber.ToString() + " " + this.Gas1Properties.Percentage.ToString() + " " + this.Gas1Properties.Gas.GasNumber.ToString() + " " + this.Gas2Properties.Percentage.ToString() + " " + this.Gas2Properties.Gas.GasNumber.ToString() + " " + this.Gas3Properties.Percentage.ToString() + " " + this.Gas3Properties.Gas.GasNumber.ToString() + " " + this.Gas4Properties.Percentage.ToString() + " " + this.Gas4Properties.Gas.GasNumber.ToString());
 
             }
 
             //5-gas mix
-            return string.Format(this.GasName + " " + this.GasNumber.ToString() + " " + this.Gas1Properties.Percentage.ToString() + " " + this.Gas1Properties.Gas.GasNumber.ToString() + " " + this.Gas2Properties.Percentage.ToString() + " " + this.Gas2Properties.Gas.GasNumber.ToString() + " " + this.Gas3Properties.Percentage.ToString() + " " + this.Gas3Properties.Gas.GasNumber.ToString() + " " + this.Gas4Properties.Percentage.ToString() + " " + this.Gas4Properties.Gas.GasNumber.ToString() + " " + this.Gas5Properties.Percentage.ToString() + " " + this.Gas5Properties.Gas.GasNumber.ToString());
+            return string.Format("{0}", this.GasName + " " + this.GasNumber.ToString() + " " + this.Gas1Properties.Percentage.ToString() + " " + this.Gas1Properties.Gas.GasNumber.ToString() + " " + this.Gas2Properties.Percentage.ToString() + " " + this.Gas2Properties.Gas.GasNumber.ToString() + " " + this.Gas3Properties.Percentage.ToString() + " " + this.Gas3Properties.Gas.GasNumber.ToString() + " " + this.Gas4Properties.Percentage.ToString() + " " + this.Gas4Properties.Gas.GasNumber.ToString() + " " + this.Gas5Properties.Percentage.ToString() + " " + this.Gas5Properties.Gas.GasNumber.ToString());
 
         }
 
@@ -353,7 +353,7 @@ namespace Cyvira.Devices
 
         public override string ToString()
         {
-            return string.Format(GasName);
+            return string.Format("{0}", GasName);
         }
     }
 

@@ -354,7 +354,7 @@ namespace Cyvira.Devices
                 case "fahrenheit":
                 case "°f":
                 case "f":
-                    return new Measurement(Math.Round(reading.Reading - 32.00M) * 0.5556M, "°C", 2);
+                    return new Measurement((reading.Reading - 32.00M) * 0.5556M, "°C", 2);
                 case "kelvin":
                 case "°k":
                 case "k":

@@ -60,7 +60,7 @@ namespace Cyvira.Devices
             list.AddVolumetricUnit(1792, "GPM", 3.785411784m);
             list.AddVolumetricUnit(1856, "CCS", 0.06m);
             list.AddVolumetricUnit(2048, "GPH", 0.063090196m);
-            list.AddVolumetricUnit(2112, "mLPH", 0.0016667m);
+            list.AddVolumetricUnit(2112, "mLPH", 0.000016667m);
             list.AddVolumetricUnit(2304, "Grams/S", 1.000m);
             list.AddVolumetricUnit(2368, "Lbs/H", 1.000m);
             list.AddVolumetricUnit(2560, "Grams/M", 1.000m);
@@ -74,7 +74,7 @@ namespace Cyvira.Devices
             // counterparts, e.g. SCFM 28.31682 like CFM. Grams/S, Kg/H and others also appear in
             // the volumetric table, so names repeat across tables.
             list.AddMassUnit(0, "SCCM", 0.001m);
-            list.AddMassUnit(128, "SLPH", 1.000m);
+            list.AddMassUnit(128, "SLPH", 0.016667m);
             list.AddMassUnit(4096, "SuLPM", 0.000001m);
             list.AddMassUnit(4224, "SmLPM", 0.001m);
             list.AddMassUnit(8192, "SLPM", 1.000m);
@@ -94,7 +94,7 @@ namespace Cyvira.Devices
             list.AddMassUnit(36864, "Kg/M", 1.000m);
             list.AddMassUnit(36992, "SCCS", 0.06m);
             list.AddMassUnit(40960, "Kg/H", 1.000m);
-            list.AddMassUnit(41088, "NmLPH", 0.0016667m);
+            list.AddMassUnit(41088, "NmLPH", 0.000016667m);
             list.AddMassUnit(45056, "Lbs/M", 1.000m);
             list.AddMassUnit(45184, "SLPS", 60.0m);
             list.AddMassUnit(49152, "Lbs/H", 1.000m);

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using Cyvira.Devices;
 using Cyvira.Devices.CommunicationProviders;
+using NorriLin.DeviceManagement.Communication.State;
 using Xunit;
 
 namespace FlowVision.Tests
@@ -21,9 +22,18 @@ namespace FlowVision.Tests
             Assert.Equal(2m, Converter.ConvertVolumetricFlowTo(new Measurement(2000m, "CCM"), "LPM", "Air").Reading);
             Assert.Equal(29.00754m, Converter.ConvertPressureTo(new Measurement(2m, "Bar"), "PSIA").Reading, 4);
             Assert.Equal(212m, Converter.ConvertTemperatureTo(new Measurement(100m, "°C"), "°F").Reading, 2);
+            Assert.Equal(37m, Converter.ConvertTemperatureTo(new Measurement(98.6m, "°F"), "°C").Reading, 2);
             var scale = Converter.ConvertPressureTo(new Scale(100m, "PSIA", 2), "Bar");
             Assert.Equal("Bar", scale.Units);
             Assert.Throws<ArgumentNullException>(() => Converter.ConvertPressureTo(new Measurement(1m, "PSIA"), ""));
+        }
+
+        [Fact]
+        public void UnitFactors_TakePerHourFlowsToPerMinute()
+        {
+            Assert.Equal(1m, Converter.ConvertMassFlowTo(new Measurement(60m, "SLPH"), "SLPM", "Air").Reading, 4);
+            Assert.Equal(1m, Converter.ConvertVolumetricFlowTo(new Measurement(60000m, "mLPH"), "LPM", "Air").Reading, 4);
+            Assert.Equal(1m, Converter.ConvertMassFlowTo(new Measurement(60000m, "NmLPH"), "NLPM", "Air").Reading, 4);
         }
 
         [Fact]
@@ -41,6 +51,15 @@ namespace FlowVision.Tests
             {
                 CultureInfo.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void Lookups_GiveTheRepresentableParentFamily_AndTheStatisticNameAndUnits()
+        {
+            Assert.Equal(DeviceFamily.MC, DeviceFamily.MCE.ClosestRepresentableFamily());
+            Assert.Equal(DeviceFamily.PC, DeviceFamily.EPCP.ClosestRepresentableFamily());
+            Assert.Equal("Average External Absolute Pressure", FeatureProperties.Statistics.Find(s => s.Item1 == 79)?.Item2);
+            Assert.Same(FeatureProperties.Units.Pressure, FeatureProperties.UnitsByStatID(79));
         }
 
         [Fact]
@@ -132,6 +151,9 @@ namespace FlowVision.Tests
             Assert.Equal(6, GasList.Parse("hydrogen").GasNumber);
             Assert.Equal(-1, GasList.Parse("unobtainium").GasNumber);
             Assert.Equal("N2", GasList.GetAllGasses().FindByGasNumber(8).ShortGasName);
+
+            var mix = new GasMixture("{M}", 12, null, new GasProperty(new Gas(3, "CO"), 50), new GasProperty(new Gas(7, "He"), 50));
+            Assert.Equal(new[] { "{M}", "{M} 12 50 3 50 7", "" }, new[] { mix.ToString(), mix.GetFormattedSerialCommand(), new GasMixture().ToString() });
         }
     }
 }

@@ -52,7 +52,7 @@ namespace NorriLin.DeviceManagement.Communication.State
                                                                                     Tuple.Create(39,"Differential Pressure Setpoint"),
                                                                                     Tuple.Create(49,"External Volumetric Flow Setpoint"),
                                                                                     Tuple.Create(66,"Average Absolute Pressure"),
-                                                                                    Tuple.Create(66,"Average External Absolute Pressure"),
+                                                                                    Tuple.Create(79,"Average External Absolute Pressure"),
                                                                                     Tuple.Create(67,"Average Flow Temperature"),
                                                                                     Tuple.Create(68,"Average Volumetric Flow"),
                                                                                     Tuple.Create(69,"Average Mass Flow"),
@@ -301,6 +301,7 @@ namespace NorriLin.DeviceManagement.Communication.State
                 case 66:
                 case 70:
                 case 71:
+                case 79:
                 case 98:
                 case 102:
                 case 103:
