@@ -89,7 +89,8 @@ namespace Cyvira.Devices
         public bool HasCustomGasList { get; set; }
 
         /// <summary>
-        /// This sends a full poll on every read, and it returns null when gas is not shown.
+        /// This sends a full poll on every read, and it returns null when gas is not shown or the
+        /// poll gives no frame (a flow prover, or a failed poll).
         /// </summary>
         [Browsable(false)]
         public virtual string CurrentGas
@@ -98,7 +99,7 @@ namespace Cyvira.Devices
             {
                 if (!HasGas)
                     return null;
-                return Poll().Gas;
+                return Poll()?.Gas;
             }
         }
 
@@ -634,7 +635,7 @@ namespace Cyvira.Devices
                 // poll. This requires a poll round trip.
                 if (g == null) {
                     // Might be a custom gas, try to read the gas from the poll string
-                    var readGas = Poll().Gas;
+                    var readGas = Poll()?.Gas;
                     g = AvailableGasses.FindByShortGasName(readGas);
                     if(g == null)
                         throw new Exception("Could not find a gas that matches the address value of " + addValue.ToString());
@@ -1138,7 +1139,7 @@ namespace Cyvira.Devices
                         }
                         catch (Exception ex2)
                         {
-                            ExceptionViewer.GlobalExceptionViewer.Show(ex);
+                            ExceptionViewer.GlobalExceptionViewer.Show(ex2);
                             DebugLogger.Log("Failed to abort measurement:", ex2);
                             break;
                         }

@@ -158,7 +158,7 @@ namespace Cyvira.Devices
                 new DensityUnit() {Gas = "C2H2", Density=1.072f },
                 new DensityUnit() {Gas = "C2H4", Density=1.1533f },
                 new DensityUnit() {Gas = "i-C4H10", Density=2.4403f },
-                new DensityUnit() {Gas = "-C4H10", Density=2.4403f },
+                new DensityUnit() {Gas = "iC4H10", Density=2.4403f },
                 new DensityUnit() {Gas = "Krypton", Density=3.4274f },
                 new DensityUnit() {Gas = "Xe", Density=5.3954f },
                 new DensityUnit() {Gas = "SF6", Density=6.038f },

@@ -275,7 +275,7 @@ namespace NorriLin.DeviceManagement.Communication.State
             /// </summary>
             public static ImmutableList<Tuple<int, string>> ValveDrive { get; } = ImmutableList.ToImmutableList(new List<Tuple<int, string>>() {
                                                                                       Tuple.Create(1,"---"),
-                                                                                      Tuple.Create(2, "count"),
+                                                                                      Tuple.Create(62, "count"),
                                                                                       Tuple.Create(63, "%")});
         }
 
