@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.ComponentModel;
+using System.Globalization;
 using System.Diagnostics.Contracts;
 using Cyvira.Infrastructure.Exceptions;
 using System.Runtime.Serialization;
@@ -88,7 +89,8 @@ namespace Cyvira.Devices
         public bool HasCustomGasList { get; set; }
 
         /// <summary>
-        /// This sends a full poll on every read, and it returns null when gas is not shown.
+        /// This sends a full poll on every read, and it returns null when gas is not shown or the
+        /// poll gives no frame (a flow prover, or a failed poll).
         /// </summary>
         [Browsable(false)]
         public virtual string CurrentGas
@@ -97,7 +99,7 @@ namespace Cyvira.Devices
             {
                 if (!HasGas)
                     return null;
-                return Poll().Gas;
+                return Poll()?.Gas;
             }
         }
 
@@ -633,7 +635,7 @@ namespace Cyvira.Devices
                 // poll. This requires a poll round trip.
                 if (g == null) {
                     // Might be a custom gas, try to read the gas from the poll string
-                    var readGas = Poll().Gas;
+                    var readGas = Poll()?.Gas;
                     g = AvailableGasses.FindByShortGasName(readGas);
                     if(g == null)
                         throw new Exception("Could not find a gas that matches the address value of " + addValue.ToString());
@@ -735,9 +737,11 @@ namespace Cyvira.Devices
             set {
                 int v = value.DecimalPlaces;
                 var u = value.Units;
-                // SwitchUnits returns -1 for an unmatched label. The unit code goes into bits
-                // 0xF0, the bits the getter reads.
+                // SwitchUnits returns -1 for an unmatched label, which is refused. The unit code
+                // goes into bits 0xF0, the bits the getter reads.
                 var uv = SwitchUnits(u);
+                if (uv < 0)
+                    throw new ArgumentException("Unable to set the totalizer units to " + u + ".");
                 // The unit code and the decimal places are two separate read-modify-write cycles,
                 // so the register is written to the device twice.
                 IntegrateIntoAddress(48, uv, 0xF0);
@@ -769,8 +773,7 @@ namespace Cyvira.Devices
         public virtual Scale TemperatureScale { get { return new Scale(80, TemperatureUnits, 2); } }
 
         /// <summary>
-        /// Returns null for temperature control and for non-controllers. Callers that use .Range
-        /// must check for null first.
+        /// Returns null for non-controllers. Callers that use .Range must check for null first.
         /// </summary>
         [Browsable(false)]
         public virtual Scale SetPointScale {
@@ -782,6 +785,8 @@ namespace Cyvira.Devices
                         return VolumetricScale;
                     case MeasurementType.Pressure:
                         return PressureScale;
+                    case MeasurementType.Temperature:
+                        return TemperatureScale;
                 }
                 return null;
             } 
@@ -1029,7 +1034,7 @@ namespace Cyvira.Devices
             // This combines bit tests on register 20, the control setup register, which the
             // register poller refreshes.
             var m = GetAddress(20);
-            return !m.BitIsSet(14) && (m & 0x100) == 34;
+            return !m.BitIsSet(14) && (m & 34) == 34;
         }
 
         public double ReadAnalogInputVolts(double lowVolts, double highVolts)
@@ -1134,7 +1139,7 @@ namespace Cyvira.Devices
                         }
                         catch (Exception ex2)
                         {
-                            ExceptionViewer.GlobalExceptionViewer.Show(ex);
+                            ExceptionViewer.GlobalExceptionViewer.Show(ex2);
                             DebugLogger.Log("Failed to abort measurement:", ex2);
                             break;
                         }
@@ -1583,12 +1588,11 @@ namespace Cyvira.Devices
             if (units > fsf * ((decimal)1021 / 1000))
                 throw new ArgumentOutOfRangeException("Cannot change the set point to greater than the scale (" + fsf.ToString() + ").");
             // The set point is sent as counts out of 64000 for full scale. For example, 50 of a
-            // range of 100 sends 32000. Transport failures are only logged, and the caller is not
-            // told.
+            // range of 100 sends 32000. A transport failure is logged and thrown to the caller.
             var newFlowValue = (int)((units / SetPointScale.Range) * 64000);
 
             try { LowLevelDeviceCommunicationProvider.TransactData(DeviceIdentifier + " " + newFlowValue.ToString() + "\r"); }
-            catch (Exception ex) { DebugLogger.Log("Failed to change set point: ", ex); }
+            catch (Exception ex) { DebugLogger.Log("Failed to change set point: ", ex); throw new Exception("Unable to change the set point. The device did not respond.", ex); }
         }
 
         public virtual string ReadConfig(string type, int location)
@@ -1682,18 +1686,18 @@ namespace Cyvira.Devices
             // pressure, 4 or 5 temperature, 7 volumetric flow, 8 mass flow and 9 humidity.
             if (tokens.Count < 10)
                 throw new Exception("Failed to parse FP data frame. Not enough tokens.");
-            var absPressure = double.TryParse(tokens[1], out double p1) ? (double?)p1 : null;
-            var gaugePressure = double.TryParse(tokens[2], out double p2) ? (double?)p2 : null;
-            var baroPressure = double.TryParse(tokens[3], out double p3) ? (double?)p3 : null;
-            var humidity = double.TryParse(tokens[9], out double p9) ? (double?)p9 : null;
-            var extFlow = double.TryParse(tokens[8], out double p8) ? (double?)p8 : null;
-            var temperature = double.TryParse(tokens[5], out double temp1) ? (double?)temp1 : null;
+            var absPressure = double.TryParse(tokens[1], NumberStyles.Float, CultureInfo.InvariantCulture, out double p1) ? (double?)p1 : null;
+            var gaugePressure = double.TryParse(tokens[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double p2) ? (double?)p2 : null;
+            var baroPressure = double.TryParse(tokens[3], NumberStyles.Float, CultureInfo.InvariantCulture, out double p3) ? (double?)p3 : null;
+            var humidity = double.TryParse(tokens[9], NumberStyles.Float, CultureInfo.InvariantCulture, out double p9) ? (double?)p9 : null;
+            var extFlow = double.TryParse(tokens[8], NumberStyles.Float, CultureInfo.InvariantCulture, out double p8) ? (double?)p8 : null;
+            var temperature = double.TryParse(tokens[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double temp1) ? (double?)temp1 : null;
             // Token 5 is preferred and labelled "Probe". If it does not parse, token 4 is used and
             // the source is labelled "Stream".
             var didWork = temperature != null;
             if (!didWork)
-                temperature = double.TryParse(tokens[4], out temp1) ? (double?)temp1 : null;
-            var intFlow = double.TryParse(tokens[7], out double p7) ? (double?)p7 : null;
+                temperature = double.TryParse(tokens[4], NumberStyles.Float, CultureInfo.InvariantCulture, out temp1) ? (double?)temp1 : null;
+            var intFlow = double.TryParse(tokens[7], NumberStyles.Float, CultureInfo.InvariantCulture, out double p7) ? (double?)p7 : null;
             res.UnitID = tokens[0];
             if (absPressure != null) res.AbsolutePressure = absPressure.Value;
             if (gaugePressure != null) res.GaugePressure = gaugePressure.Value;
@@ -1735,13 +1739,13 @@ namespace Cyvira.Devices
                     timeSpan = new TimeSpan(hours, minutes, seconds);
             }
 
-            var absPressure = double.TryParse(tokens[4], out double p1) ? (double?)p1 : null;
-            var gaugePressure = double.TryParse(tokens[5], out double p2) ? (double?)p2 : null;
-            var baroPressure = double.TryParse(tokens[6], out double p3) ? (double?)p3 : null;
-            var temperature = double.TryParse(tokens[7], out double temp1) ? (double?)temp1 : null;
-            var volumetric = double.TryParse(tokens[8], out double p8) ? (double?)p8 : null;
-            var mass = double.TryParse(tokens[9], out double p9) ? (double?)p9 : null;
-            var humidity = double.TryParse(tokens[10], out double p10) ? (double?)p10 : null;
+            var absPressure = double.TryParse(tokens[4], NumberStyles.Float, CultureInfo.InvariantCulture, out double p1) ? (double?)p1 : null;
+            var gaugePressure = double.TryParse(tokens[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double p2) ? (double?)p2 : null;
+            var baroPressure = double.TryParse(tokens[6], NumberStyles.Float, CultureInfo.InvariantCulture, out double p3) ? (double?)p3 : null;
+            var temperature = double.TryParse(tokens[7], NumberStyles.Float, CultureInfo.InvariantCulture, out double temp1) ? (double?)temp1 : null;
+            var volumetric = double.TryParse(tokens[8], NumberStyles.Float, CultureInfo.InvariantCulture, out double p8) ? (double?)p8 : null;
+            var mass = double.TryParse(tokens[9], NumberStyles.Float, CultureInfo.InvariantCulture, out double p9) ? (double?)p9 : null;
+            var humidity = double.TryParse(tokens[10], NumberStyles.Float, CultureInfo.InvariantCulture, out double p10) ? (double?)p10 : null;
             // The source name is normalized to an initial capital, so "PROBE" becomes "Probe", to
             // match the labels used for poll frames.
             var tempSource = tokens[11].ToLower();
@@ -1808,13 +1812,13 @@ namespace Cyvira.Devices
                             // The valve drive uses decimal.Parse, so a non-numeric token throws
                             // here instead of producing the "not valid" message used for the other
                             // values.
-                            res.ValveDrive = decimal.Parse(pollValues[0]);
+                            res.ValveDrive = decimal.Parse(pollValues[0], CultureInfo.InvariantCulture);
                             LastValveDrive = res.ValveDrive;
                         }
                         else
                         {
                             decimal val = -1;
-                            if (decimal.TryParse(pollValues[0], out val))
+                            if (decimal.TryParse(pollValues[0], NumberStyles.Number, CultureInfo.InvariantCulture, out val))
                             {
                                 switch (measurement)
                                 {
