@@ -3,16 +3,12 @@ namespace Cyvira.Logging
     public class ApplicationLogScheduler : ILogScheduler
     {
         /// <summary>
-        /// Toggles logging once at startup: a log already running is stopped, and an idle one is
-        /// started.
+        /// Starts logging once at startup: an idle log is started, and one already running keeps
+        /// running.
         /// </summary>
         public void ApplicationStarted(ILog log)
         {
-            if (log.IsLogging)
-            {
-                log.StopLogging();
-            }
-            else
+            if (!log.IsLogging)
             {
                 log.StartLogging();
             }
