@@ -125,6 +125,7 @@ namespace Cyvira.Logging
                 Devices.Remove(device);
                 DeviceKeys.Remove(device.RepositoryKey);
                 device.OnDeviceOnlineChanged -= Device_OnDeviceOnlineChanged;
+                device.OnPollCompleted -= Device_OnPollCompleted;
             }
         }
 
@@ -141,8 +142,8 @@ namespace Cyvira.Logging
 
             lock (ThreadMutex)
             {
-                // Calling again while logging does nothing, so poll handlers are not attached
-                // twice and elapsed time is not reset.
+                // Calling again while logging does nothing, so elapsed time is not reset. Removing
+                // before adding keeps a single poll handler after a failed write left it attached.
                 if (!IsLogging)
                 {
                     Stopwatch = new Stopwatch();
@@ -150,6 +151,7 @@ namespace Cyvira.Logging
                     Stopwatch.Start();
                     foreach (var device in Devices)
                     {
+                        device.OnPollCompleted -= Device_OnPollCompleted;
                         device.OnPollCompleted += Device_OnPollCompleted;
                     }
                 }
@@ -202,6 +204,8 @@ namespace Cyvira.Logging
         public void Dispose()
         {
             StopLogging();
+            foreach (var device in Devices)
+                device.OnDeviceOnlineChanged -= Device_OnDeviceOnlineChanged;
         }
 
         public SinkedLog StartManually()
