@@ -95,14 +95,14 @@ namespace Cyvira.Devices
             return string.Format("{0} {1}", GetFormattedReading(), this.Units);
         }
 
-        public string GetFormattedReading()
+        public string GetFormattedReading(IFormatProvider provider = null)
         {
             if (!string.IsNullOrEmpty(this.Format))
             {
-                return this.Reading.ToString(this.Format);
+                return this.Reading.ToString(this.Format, provider);
             }
 
-            return this.Reading.ToString();
+            return this.Reading.ToString(provider);
         }
 
         public string GetFormattedReadingWithSignificantDigits()

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Runtime.Serialization;
 using Cyvira.Devices;
 
@@ -45,24 +46,24 @@ namespace Cyvira.Logging
 
                     cmd.Parameters.AddWithValue("@DeviceName", $"{data.Identifier}");
                     cmd.Parameters.AddWithValue("@Pressure",
-                        data.Pressure != null ? (object)data.Pressure.GetFormattedReading() : DBNull.Value);
+                        data.Pressure != null ? (object)data.Pressure.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
                     cmd.Parameters.AddWithValue("@Temperature",
-                        data.Temperature != null ? (object)data.Temperature.GetFormattedReading() : DBNull.Value);
+                        data.Temperature != null ? (object)data.Temperature.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
                     cmd.Parameters.AddWithValue("@VolumetricFlow",
-                        data.VolumetricFlow != null ? (object)data.VolumetricFlow.GetFormattedReading() : DBNull.Value);
+                        data.VolumetricFlow != null ? (object)data.VolumetricFlow.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
                     cmd.Parameters.AddWithValue("@MassFlow",
-                        data.MassFlow != null ? (object)data.MassFlow.GetFormattedReading() : DBNull.Value);
+                        data.MassFlow != null ? (object)data.MassFlow.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
                     cmd.Parameters.AddWithValue("@SetPoint",
-                        data.SetPoint != null ? (object)data.SetPoint.GetFormattedReading() : DBNull.Value);
+                        data.SetPoint != null ? (object)data.SetPoint.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
                     cmd.Parameters.AddWithValue("@Total",
-                        data.Total != null ? (object)data.Total.GetFormattedReading() : DBNull.Value);
+                        data.Total != null ? (object)data.Total.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
                     cmd.Parameters.AddWithValue("@Gas",
                         data.Gas != null ? (object)data.Gas.Trim() : DBNull.Value);
                     // Date and time are stored as culture-dependent text in nvarchar columns, so
                     // they sort as text, not as dates.
                     cmd.Parameters.AddWithValue("@Date", date.ToString("d"));
                     cmd.Parameters.AddWithValue("@Time", date.ToString("HH:mm:ss.fff"));
-                    cmd.Parameters.AddWithValue("@MS", ellapsedMilliseconds.ToString());
+                    cmd.Parameters.AddWithValue("@MS", ellapsedMilliseconds.ToString(CultureInfo.InvariantCulture));
 
                     cmd.Connection.Open();
 
@@ -96,10 +97,9 @@ namespace Cyvira.Logging
 
         public void CreateTable(string tableName)
         {
-            // The existence check looks for the schema literal 'myschema', while the table is
-            // created in dbo, so the check matches only a dbo table in that named schema.
+            // The existence check looks in dbo, the schema the table is created in.
             string sqlCmd =
-                "if not exists (select * from sys.tables t join sys.schemas s on (t.schema_id = s.schema_id) where s.name = 'myschema' and t.name = @TableName)";
+                "if not exists (select * from sys.tables t join sys.schemas s on (t.schema_id = s.schema_id) where s.name = 'dbo' and t.name = @TableName)";
             // No space or separator follows the IF condition; the CREATE TABLE becomes the
             // statement it guards.
             sqlCmd = sqlCmd + @"CREATE TABLE [dbo].[" + tableName + @"](";

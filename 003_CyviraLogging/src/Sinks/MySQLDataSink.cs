@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.Serialization;
 using Cyvira.Devices;
 using MySql.Data.MySqlClient;
@@ -60,21 +61,21 @@ namespace Cyvira.Logging.Sinks
                     command.Parameters.AddWithValue("@DeviceName", data.Identifier ?? "");
                     // Readings go in as formatted text and MySQL converts them to FLOAT(10,6); a
                     // missing reading becomes NULL.
-                    command.Parameters.AddWithValue("@Pressure", data.Pressure != null ? (object)data.Pressure.GetFormattedReading() : DBNull.Value);
-                    command.Parameters.AddWithValue("@Temperature", data.Temperature != null ? (object)data.Temperature.GetFormattedReading() : DBNull.Value);
-                    command.Parameters.AddWithValue("@VolumetricFlow", data.VolumetricFlow != null ? (object)data.VolumetricFlow.GetFormattedReading() : DBNull.Value);
-                    command.Parameters.AddWithValue("@MassFlow", data.MassFlow != null ? (object)data.MassFlow.GetFormattedReading() : DBNull.Value);
-                    command.Parameters.AddWithValue("@SetPoint", data.SetPoint != null ? (object)data.SetPoint.GetFormattedReading() : DBNull.Value);
-                    command.Parameters.AddWithValue("@Total", data.Total != null ? (object)data.Total.GetFormattedReading() : DBNull.Value);
+                    command.Parameters.AddWithValue("@Pressure", data.Pressure != null ? (object)data.Pressure.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
+                    command.Parameters.AddWithValue("@Temperature", data.Temperature != null ? (object)data.Temperature.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
+                    command.Parameters.AddWithValue("@VolumetricFlow", data.VolumetricFlow != null ? (object)data.VolumetricFlow.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
+                    command.Parameters.AddWithValue("@MassFlow", data.MassFlow != null ? (object)data.MassFlow.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
+                    command.Parameters.AddWithValue("@SetPoint", data.SetPoint != null ? (object)data.SetPoint.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
+                    command.Parameters.AddWithValue("@Total", data.Total != null ? (object)data.Total.GetFormattedReading(CultureInfo.InvariantCulture) : DBNull.Value);
                     command.Parameters.AddWithValue("@Gas", data.Gas != null ? (object)data.Gas.Trim() : DBNull.Value);
                     // "d" is the culture's short date pattern, so the stored date text depends on
                     // the machine's culture.
                     command.Parameters.AddWithValue("@Date", date.ToString("d"));
                     // Uses a 24-hour clock with milliseconds, for example 14:05:09.123.
                     command.Parameters.AddWithValue("@Time", date.ToString("HH:mm:ss.fff"));
-                    // Formatted with the current culture, so a comma decimal separator may reach
+                    // Formatted with the invariant culture, so a comma decimal separator cannot reach
                     // the FLOAT column.
-                    command.Parameters.AddWithValue("@MS", ellapsedMilliseconds.ToString());
+                    command.Parameters.AddWithValue("@MS", ellapsedMilliseconds.ToString(CultureInfo.InvariantCulture));
                     command.Connection.Open();
                     command.ExecuteNonQuery();
                 }
