@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -196,6 +197,11 @@ namespace Cyvira.Logging
                 this.DeviceKeys.Remove(device.RepositoryKey);
 
                 device.OnDeviceOnlineChanged -= Device_OnDeviceOnlineChanged;
+                // A device removed while logging writes no more rows.
+                device.OnPollCompleted -= DeviceOnPollCompleted;
+                device.FPPollCompleted -= DeviceFPPollCompleted;
+                if (device is Cyvira.Devices.Device)
+                    ((Device)device).FPMeasurementUpdated -= DeviceFPMeasurementUpdated;
             }
         }
 
@@ -252,8 +258,13 @@ namespace Cyvira.Logging
                             device.FPPollCompleted -= DeviceFPPollCompleted;
                             device.FPPollCompleted += DeviceFPPollCompleted;
 
-                            ((Device)device).FPMeasurementUpdated -= DeviceFPMeasurementUpdated;
-                            ((Device)device).FPMeasurementUpdated += DeviceFPMeasurementUpdated;
+                            // Measurements are logged only by a log in the FP layout, which has
+                            // the measurement file.
+                            if (this.IsFP)
+                            {
+                                ((Device)device).FPMeasurementUpdated -= DeviceFPMeasurementUpdated;
+                                ((Device)device).FPMeasurementUpdated += DeviceFPMeasurementUpdated;
+                            }
                         }
                         else
                         { 
@@ -427,6 +438,7 @@ namespace Cyvira.Logging
                     if (device is Cyvira.Devices.Device && ((Device)device).IsFP)
                     {
                         device.FPPollCompleted -= this.DeviceFPPollCompleted;
+                        ((Device)device).FPMeasurementUpdated -= this.DeviceFPMeasurementUpdated;
                     }
                     else
                     {
@@ -506,18 +518,19 @@ namespace Cyvira.Logging
                         // A null reading leaves an empty field, so every row keeps the header's
                         // column count.
                         string data = e.Data.Identifier + this.Delimiter;
-                        data += e.Data.Pressure?.GetFormattedReading() + this.Delimiter;
-                        data += e.Data.Temperature?.GetFormattedReading() + this.Delimiter;
-                        data += e.Data.VolumetricFlow?.GetFormattedReading() + this.Delimiter;
-                        data += e.Data.MassFlow?.GetFormattedReading() + this.Delimiter;
-                        data += e.Data.SetPoint?.GetFormattedReading() + this.Delimiter;
-                        data += e.Data.Total?.GetFormattedReading() + this.Delimiter;
+                        data += e.Data.Pressure?.GetFormattedReading(CultureInfo.InvariantCulture) + this.Delimiter;
+                        data += e.Data.Temperature?.GetFormattedReading(CultureInfo.InvariantCulture) + this.Delimiter;
+                        data += e.Data.VolumetricFlow?.GetFormattedReading(CultureInfo.InvariantCulture) + this.Delimiter;
+                        data += e.Data.MassFlow?.GetFormattedReading(CultureInfo.InvariantCulture) + this.Delimiter;
+                        data += e.Data.SetPoint?.GetFormattedReading(CultureInfo.InvariantCulture) + this.Delimiter;
+                        data += e.Data.Total?.GetFormattedReading(CultureInfo.InvariantCulture) + this.Delimiter;
                         data += (e.Data.Gas != null ? e.Data.Gas : "") + this.Delimiter;
                         // The "d" short date follows the current culture, and the elapsed
-                        // milliseconds count from the Watch restart in StartLogging.
+                        // milliseconds count from the Watch restart in StartLogging. Numbers use
+                        // the invariant culture, so a decimal comma cannot add columns.
                         data += DateTime.Now.ToString("d") + this.Delimiter;
                         data += DateTime.Now.ToString("HH:mm:ss.fff") + this.Delimiter;
-                        data += this.Watch.Elapsed.TotalMilliseconds.ToString();
+                        data += this.Watch.Elapsed.TotalMilliseconds.ToString(CultureInfo.InvariantCulture);
                         data += Environment.NewLine;
 
                         File.AppendAllText(this.LogFileFullPath, data);
@@ -555,27 +568,27 @@ namespace Cyvira.Logging
                     {
                         string data = frame.UnitID + this.Delimiter;
                         //Absolute Pressure
-                        data += frame.AbsolutePressure + this.Delimiter;
+                        data += frame.AbsolutePressure.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Gauge Pressure
-                        data += frame.GaugePressure + this.Delimiter;
+                        data += frame.GaugePressure.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Baro Pressure
-                        data += frame.BaroPressure + this.Delimiter;
+                        data += frame.BaroPressure.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Temperature
-                        data += frame.Temperature + this.Delimiter;
+                        data += frame.Temperature.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Temperature Source
                         data += frame.TempSource + this.Delimiter;
                         //VolumetricFlow
-                        data += frame.VolumetricFlow + this.Delimiter;
+                        data += frame.VolumetricFlow.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Mass Flow
-                        data += frame.MassFlow + this.Delimiter;
+                        data += frame.MassFlow.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Relative Humidity
-                        data += frame.RelativeHumidity + this.Delimiter;
+                        data += frame.RelativeHumidity.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Date
                         data += DateTime.Now.ToString("d") + this.Delimiter;
                         //Time
                         data += DateTime.Now.ToString("HH:mm:ss.fff") + this.Delimiter;
                         //Elapsed milliseconds
-                        data += this.Watch.Elapsed.TotalMilliseconds;
+                        data += this.Watch.Elapsed.TotalMilliseconds.ToString(CultureInfo.InvariantCulture);
                         data += Environment.NewLine;
 
                         File.AppendAllText(this.LogFileFullPath, data);
@@ -620,27 +633,27 @@ namespace Cyvira.Logging
                         //Measurement status
                         data += frame.Status + this.Delimiter;
                         //Absolute Pressure
-                        data += frame.AbsolutePressure + this.Delimiter;
+                        data += frame.AbsolutePressure.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Gauge Pressure
-                        data += frame.GaugePressure + this.Delimiter;
+                        data += frame.GaugePressure.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Baro Pressure
-                        data += frame.BaroPressure + this.Delimiter;
+                        data += frame.BaroPressure.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Temperature
-                        data += frame.Temperature + this.Delimiter;
+                        data += frame.Temperature.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Temperature Source
                         data += frame.TempSource + this.Delimiter;
                         //VolumetricFlow
-                        data += frame.VolumetricFlow + this.Delimiter;
+                        data += frame.VolumetricFlow.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Mass Flow
-                        data += frame.MassFlow + this.Delimiter;
+                        data += frame.MassFlow.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Relative Humidity
-                        data += frame.RelativeHumidity + this.Delimiter;
+                        data += frame.RelativeHumidity.ToString(CultureInfo.InvariantCulture) + this.Delimiter;
                         //Date
                         data += DateTime.Now.ToString("d") + this.Delimiter;
                         //Time
                         data += DateTime.Now.ToString("HH:mm:ss.fff") + this.Delimiter;
                         //Elapsed milliseconds
-                        data += this.Watch.Elapsed.TotalMilliseconds;
+                        data += this.Watch.Elapsed.TotalMilliseconds.ToString(CultureInfo.InvariantCulture);
                         data += Environment.NewLine;
 
                         File.AppendAllText(this.FPMeasLogFileFullPath, data);
@@ -696,15 +709,18 @@ namespace Cyvira.Logging
         }
 
         /// <summary>
-        /// Always builds a fresh timestamped path. File.Create truncates a file that has the same
-        /// name, and the header then replaces its contents.
+        /// Builds a fresh timestamped path. File.Create would truncate a file that has the same
+        /// name, so a second split within the same second keeps writing to the current file.
         /// </summary>
         private void PrepareSplitFile(string directory, string name, Action<string> fullPathSetter, Func<string> fullPathGetter, bool fpMeasurement = false)
         {
-            fullPathSetter(Path.Combine(directory, CleanFileName(name))
+            var fullPath = Path.Combine(directory, CleanFileName(name))
                     + DateTime.Now.ToString("yy-MM-dd_HH-mm-ss")
                     + (this.Extension.StartsWith(".") ? "" : ".")
-                    + this.Extension);
+                    + this.Extension;
+            if (fullPath == fullPathGetter())
+                return;
+            fullPathSetter(fullPath);
 
             try { File.Create(fullPathGetter()).Close(); }
             catch (Exception ex) { throw new Exception("Failed to create file: " + fullPathGetter(), ex); }
@@ -725,7 +741,12 @@ namespace Cyvira.Logging
 
         #region Disposable
 
-        public void Dispose() { StopLogging(); }
+        public void Dispose()
+        {
+            StopLogging();
+            foreach (var device in this.Devices)
+                device.OnDeviceOnlineChanged -= Device_OnDeviceOnlineChanged;
+        }
 
         #endregion
 
