@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -57,6 +58,30 @@ namespace FlowVision.Tests
             }
         }
 
+        /// <summary>Runs action on this thread under a culture that writes decimals with a comma.</summary>
+        public static void InGermanCulture(Action action)
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { action(); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        /// <summary>Keeps the frames it gets, or throws while Fail is set.</summary>
+        private class FramesSink : DataSink
+        {
+            public readonly List<DataFrame> Frames = new List<DataFrame>();
+            public bool Fail = true;
+
+            public override void LogData(DataFrame data, DateTime date, double ellapsedMilliseconds)
+            {
+                if (Fail)
+                    throw new IOException("unreachable");
+                lock (Frames)
+                    Frames.Add(data);
+            }
+        }
+
         private void SetPoint(decimal value)
         {
             d.A.ChangeSetPointUnits(value);
@@ -93,6 +118,7 @@ namespace FlowVision.Tests
             Thread.Sleep(1000);
             log.StartLogging();
             Thread.Sleep(500);
+            InGermanCulture(((Device)d.A).FireDataEvents);
             log.StopLogging();
 
             var lines = File.ReadAllLines(Assert.Single(Directory.GetFiles(log.LogToDirectory)));
@@ -153,7 +179,7 @@ namespace FlowVision.Tests
         }
 
         [Fact]
-        public void MySqlSink_TestsConnection_CreatesTable_AndLogsTheFramesValues()
+        public void MySqlSink_TestsConnection_CreatesTable_AndLogsTheFramesValues_AlsoUnderACommaCulture()
         {
             Assert.True(MySql().TestConnection(out var message), message);
             Assert.Equal("", message);
@@ -176,6 +202,7 @@ namespace FlowVision.Tests
                     Thread.Sleep(1000);
                     log.StopLogging();
                     Assert.Null(log.LoggingError);
+                    InGermanCulture(() => sink.LogData(((Device)d.A).LastDataFrame, DateTime.Now, 1.5));
 
                     var rows = new List<object[]>();
                     using (var reader = new MySqlCommand($"SELECT DeviceName, Pressure, MassFlow, SetPoint, Gas, ElapsedTime FROM {sink.TableName}", db).ExecuteReader())
@@ -183,10 +210,90 @@ namespace FlowVision.Tests
                             rows.Add(Enumerable.Range(0, 6).Select(reader.GetValue).ToArray());
                     Assert.Contains(rows, r => (string)r[0] == "A" && (float)r[1] == 14.7f && (float)r[2] == 25 && (float)r[3] == 25 && (string)r[4] == "Air");
                     Assert.Contains(rows, r => (string)r[0] == "B" && (float)r[2] == 25 && r[3] is DBNull);
+                    Assert.Contains(rows, r => (string)r[0] == "A" && (float)r[1] == 14.7f && (float)r[5] == 1.5f);
                 }
                 finally
                 {
                     new MySqlCommand($"DROP TABLE {sink.TableName}", db).ExecuteNonQuery();
+                }
+            }
+        }
+
+        [Fact]
+        public void SinkedLog_RestartedAfterAFailedWrite_WritesEachEventOnce_AndNoMoreOfARemovedDevice()
+        {
+            var sink = new FramesSink();
+            var log = new SinkedLog { DataSink = sink };
+            log.AddDevice(d.A);
+            log.AddDevice(d.B);
+            log.StartLogging();
+            Wait(() => !log.IsLogging);
+            sink.Fail = false;
+            var fired = 0;
+            EventHandler<Cyvira.Devices.Common.Events.EventArgs<DataFrame>> seen = (s, e) => Interlocked.Increment(ref fired);
+            d.A.OnPollCompleted += seen;
+            log.StartLogging();
+            Thread.Sleep(1000);
+            log.RemoveDevice(d.B);
+            Thread.Sleep(300);
+            var removed = sink.Frames.Count;
+            Thread.Sleep(1000);
+            log.StopLogging();
+            d.A.OnPollCompleted -= seen;
+            lock (sink.Frames)
+            {
+                Assert.InRange(sink.Frames.Count(f => f.Identifier == "A"), 1, fired);
+                Assert.Contains(sink.Frames.Skip(removed), f => f.Identifier == "A");
+                Assert.DoesNotContain(sink.Frames.Skip(removed), f => f.Identifier == "B");
+            }
+        }
+
+        [Fact]
+        public void TextLog_DeviceRemovedWhileLogging_WritesNoMoreRows()
+        {
+            var log = TextLog(TempDir(), d.A, d.B);
+            log.StartLogging();
+            Thread.Sleep(500);
+            log.RemoveDevice(d.B);
+            Thread.Sleep(300);
+            var removed = ProgramFixture.ReadLines(log.LogFileFullPath).Length;
+            Thread.Sleep(1000);
+            log.StopLogging();
+            var rows = File.ReadAllLines(log.LogFileFullPath).Skip(removed).ToList();
+            Assert.Contains(rows, r => r.StartsWith("A,"));
+            Assert.DoesNotContain(rows, r => r.StartsWith("B,"));
+        }
+
+        [Fact]
+        public void TextLog_AProversMeasurementGoesToTheFPLayoutsFile_AndLeavesAnotherLayoutLogging()
+        {
+            using (new Simulator("COM101", fp: true))
+            {
+                var factory = SimulatedDevices.NewFactory();
+                var prover = factory.GetDevice("F", 101, 19200);
+                factory.StartPollingDevices();
+                try
+                {
+                    Wait(() => prover.IsOnline && prover.LastDataFrameFP != null);
+                    var plain = TextLog(TempDir(), prover);
+                    var fp = TextLog(TempDir(), prover);
+                    fp.IsFP = true;
+                    fp.FPMeasLogName = "measurement";
+                    fp.FPMeasLogToDirectory = fp.LogToDirectory;
+                    plain.StartLogging();
+                    fp.StartLogging();
+                    prover.FPStartMeasurement(1);
+                    Wait(() => File.Exists(fp.FPMeasLogFileFullPath) && ProgramFixture.ReadLines(fp.FPMeasLogFileFullPath).Any(r => r.Contains(",Completed,")));
+                    InGermanCulture(((Device)prover).FireDataEvents);
+                    plain.StopLogging();
+                    fp.StopLogging();
+                    Assert.True(plain.LoggingError is null, plain.LoggingError?.ToString());
+                    var lines = File.ReadAllLines(fp.LogFileFullPath);
+                    Assert.All(lines, l => Assert.Equal(12, l.Split(',').Length));
+                }
+                finally
+                {
+                    factory.StopPollingDevices();
                 }
             }
         }
@@ -206,9 +313,11 @@ namespace FlowVision.Tests
         }
 
         [Fact]
-        public void Schedulers_ApplicationStartsAStoppedLog_ManualTogglesOnSelection()
+        public void Schedulers_ApplicationStartsAStoppedLogAndKeepsARunningOne_ManualTogglesOnSelection()
         {
             var withApp = TextLog(TempDir(), d.A).StartWithApplication();
+            withApp.ApplicationStarted();
+            Assert.True(withApp.IsLogging);
             withApp.ApplicationStarted();
             Assert.True(withApp.IsLogging);
             withApp.StopLogging();
@@ -223,13 +332,16 @@ namespace FlowVision.Tests
         }
 
         [Fact]
-        public void LogCollection_ReadsBackTheConcreteLogs_AndRebuildFindsTheDevicesByKey()
+        public void LogCollection_ReadsBackTheConcreteLogs_AFileOpenElsewhereReadsAsItsType_AndRebuildFindsTheDevicesByKey()
         {
             var store = new StandardFileStore(TempDir());
             var text = TextLog(TempDir(), d.A, d.B).SplitBySize(100).StartWithApplication();
             var sinked = new SinkedLog { Label = "db", DataSink = MySql() }.StartManually();
             sinked.AddDevice(d.B);
             store.Serialize("logs.xml", new LogCollection { text, sinked });
+            var file = Path.Combine(store.GetWorkingDirectory(), "logs.xml");
+            using (File.OpenRead(file))
+                Assert.Equal(new[] { text.Id, sinked.Id }, file.Deserialize<LogCollection>().Select(l => l.Id));
 
             var loaded = store.Deserialize<LogCollection>("logs.xml");
             var t = Assert.IsType<TextFileLog>(loaded[0]);

@@ -92,7 +92,7 @@ namespace FlowVision.Tests
         }
 
         [Fact]
-        public void CreateTable_SendsItsStatementWithTableName()
+        public void CreateTable_SendsItsStatementWithTableName_AndAnInsertUnderACommaCultureDottedNumbers()
         {
             using (var stub = new TdsStub())
             {
@@ -101,6 +101,12 @@ namespace FlowVision.Tests
                 Assert.StartsWith("{\"type\": \"rpc\", \"proc\": \"sp_executesql\", \"args\": [\"if not exists (select * from sys.tables", call);
                 Assert.Contains("t.name = @TableName)CREATE TABLE [dbo].[Run 1]([DeviceName] [nvarchar](max) NOT NULL,", call);
                 Assert.Equal("Run 1", TdsStub.Params(call)["@TableName"]);
+
+                var frame = new DataFrame { Identifier = "A", Pressure = new Measurement(14.7m, "PSIA", 2) };
+                LoggingTests.InGermanCulture(() => TdsStub.Sink(stub.Port).LogData(frame, DateTime.Now, 1.5));
+                var insert = TdsStub.Params(stub.Records.Last());
+                Assert.Equal("14.70", insert["@Pressure"]);
+                Assert.Equal("1.5", insert["@MS"]);
             }
         }
 
