@@ -17,6 +17,8 @@ namespace Cyvira.Devices
 
 		private Thread Thread { get; set; }
 
+		private ThreadStart Loop { get; set; }
+
 		public bool IsAlive => Thread != null && Thread.IsAlive;
 
 		public PollingThread(IDeviceExtended device)
@@ -24,7 +26,7 @@ namespace Cyvira.Devices
 			Device = device;
 			IsMonitoring = false;
 
-			Thread = new Thread(() =>
+			Thread = new Thread(Loop = () =>
 			{
 				do
 				{
@@ -34,15 +36,15 @@ namespace Cyvira.Devices
 						{
 							Device.Poll();
 						}
-
-						// Waits at least 10 ms, so a zero or negative throttle cannot make the
-						// loop spin.
-						Thread.Sleep(System.Math.Max(ThrottleMilliseconds, 10));
 					}
 					catch (System.Exception e )
 					{
 						DebugLogger.Log("Poll failed(" + Device?.DeviceIdentifier + "::"  + Device?.COMPort + "::" +  Device?.Baud + ")", e);
 					}
+
+					// Waits at least 10 ms, also after a failed poll, so a zero or negative throttle
+					// or a poll that keeps failing cannot make the loop spin.
+					Thread.Sleep(System.Math.Max(ThrottleMilliseconds, 10));
 				}
 				while (IsMonitoring);
 			})
@@ -51,11 +53,13 @@ namespace Cyvira.Devices
 
 		public void StartPolling()
 		{
-			// A Thread cannot be restarted once it finishes, so after StopPolling ends the loop
-			// this call does nothing.
+			// A loop that has not ended yet simply goes on. A Thread cannot be restarted once it
+			// finishes, so after StopPolling ends the loop a new thread runs it.
+			IsMonitoring = true;
 			if (!Thread.IsAlive)
 			{
-				IsMonitoring = true;
+				if (Thread.ThreadState.HasFlag(ThreadState.Stopped))
+					Thread = new Thread(Loop) {IsBackground = true, Name = Thread.Name};
 				Thread.Start();
 			}
 		}
@@ -63,6 +67,11 @@ namespace Cyvira.Devices
 		public void StopPolling()
 		{
 			IsMonitoring = false;
+		}
+
+		public void Abort()
+		{
+			Thread.Abort();
 		}
 	}
 }

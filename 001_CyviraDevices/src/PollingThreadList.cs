@@ -8,7 +8,7 @@ namespace Cyvira.Devices
 	internal class PollingThreadList : List<PollingThread>
 	{
 		/// <summary>
-		/// Guards changes to the list and the snapshot read by the update thread.
+		/// Guards changes to the list and every walk over it, the update thread's snapshot included.
 		/// </summary>
 		private readonly object CollectionMutex = new object();
 
@@ -18,14 +18,18 @@ namespace Cyvira.Devices
 
 		public int UpdateThrottleMS { get; set; }
 
-		public bool IsAlive => this.Any(t => t.IsAlive);
+		public bool IsAlive { get { lock (CollectionMutex) return this.Any(t => t.IsAlive); } }
 
 		public void AbortAll()
 		{
-			if (UpdateThread.IsAlive)
+			if (UpdateThread != null && UpdateThread.IsAlive)
 			{
 				UpdateThread.Abort();
 			}	
+			lock (CollectionMutex)
+			{
+				this.ForEach(t => t.Abort());
+			}
 		}
 
 		public void Add(IDeviceExtended device, int pollingThrottle)
@@ -68,6 +72,11 @@ namespace Cyvira.Devices
 		public void StartPolling()
 		{
 			IsMonitoring = true;
+			// The device threads are started each time, also when the update thread still runs.
+			lock (CollectionMutex)
+			{
+				this.ForEach(d => StartPolling(d.Device));
+			}
 			// Only one update thread is created. A new one is built only when none exists or the
 			// old one has stopped.
 			if (UpdateThread != null && UpdateThread.ThreadState != ThreadState.Stopped)
@@ -96,13 +105,15 @@ namespace Cyvira.Devices
 			UpdateThread.Start();
 			// This is set after Start, so the thread runs briefly as a foreground thread.
 			UpdateThread.IsBackground = true;
-			this.ForEach(d => StartPolling(d.Device));
 		}
 
 		public void StopPolling()
 		{
 			IsMonitoring = false;
-			this.ForEach(d => d.StopPolling());
+			lock (CollectionMutex)
+			{
+				this.ForEach(d => d.StopPolling());
+			}
 		}
 
 	}

@@ -220,6 +220,34 @@ namespace FlowVision.Tests
         }
 
         [Fact]
+        public void Polling_Resumes_WhenStartedAgainAtOnceOrAfterTheThreadsEnded()
+        {
+            using (new Simulator("COM91"))
+            {
+                var factory = NewFactory();
+                var a = factory.GetDevice("A", 91, 19200);
+                DataFrame last = null;
+                var polls = 0;
+                a.OnPollCompleted += (s, e) => { if (e.Data != last) { last = e.Data; polls++; } };
+                factory.StartPollingDevices();
+                Until(() => polls > 1);
+
+                // Started again at once, while the threads still sleep, and after they have ended;
+                // frames are counted once a thread that was stopping anyway would have ended.
+                foreach (var pause in new[] { 0, 1000 })
+                {
+                    factory.StopPollingDevices();
+                    Thread.Sleep(pause);
+                    factory.StartPollingDevices();
+                    Thread.Sleep(1000);
+                    polls = 0;
+                    Until(() => polls > 1);
+                }
+                factory.StopPollingDevices();
+            }
+        }
+
+        [Fact]
         public void SavedDevices_LoadBack_AndAreFoundByRepositoryKey()
         {
             var dir = Path.Combine(Path.GetTempPath(), "fv-devices-" + Guid.NewGuid().ToString("N"));
