@@ -52,11 +52,11 @@ namespace Cyvira.Devices
 
 				var provider = ProviderFactory.GetProvider(comPort, baudRate);
 
-				// A device that fails its serialization audit is dropped from polling and rebuilt
-				// below as a new device.
+				// A device that fails its serialization audit is removed as RemoveDevice does and
+				// rebuilt below as a new device.
 				if (device != null && !device.AuditSerialization()) // PROBLEM DEVICE
 				{
-					PollingThreads.Remove(device);
+					RemoveDevice(device);
 					device = null;
 				}
 
@@ -87,15 +87,15 @@ namespace Cyvira.Devices
 						Baud = baudRate
 					};
 
-					// Subscribers hear about the device before its first poll, so they see it even
-					// if that poll throws.
-					if (OnDeviceAdded != null)
-						OnDeviceAdded(this, new EventArgs<IDeviceExtended>(newDevice));
-					
 					// The first poll runs on the caller's thread while the lock is held, so any
 					// exception here surfaces as InvalidOperationException and the device is never
 					// added.
 					newDevice.Poll(); // This will hang the UI if the device is unreachable
+
+					// Subscribers hear about the device only after its first poll, as a device whose
+					// poll throws is never added.
+					if (OnDeviceAdded != null)
+						OnDeviceAdded(this, new EventArgs<IDeviceExtended>(newDevice));
 
 					newDevice.OnDeviceOnlineChanged += Device_OnDeviceOnlineChanged;
 
@@ -268,7 +268,7 @@ namespace Cyvira.Devices
 			// This raises OnDeviceOffline for each problem device after all handlers are attached.
 			problemDevices.ForEach(r => Device_OnDeviceOnlineChanged(r, new EventArgs<bool>(false))); // Force this device off.
 
-			foreach (var loadedDevice in PollingThreads.Select(p => p.Device))
+			foreach (var loadedDevice in deserializedDevices)
 			{
 				Devices.Add(loadedDevice);
 			}
