@@ -28,12 +28,18 @@ namespace Cyvira.Devices.CommunicationProviders
         {
             try
             {
-                // The LIKE pattern also matches longer numbers: COM1 matches "(COM10)", and the
-                // first match wins.
-                var searcher = new ManagementObjectSearcher("select * from Win32_PnPEntity Where Name Like '%(COM" + portNumber.ToString() + "%)%' ");
-                foreach (var device in searcher.Get())
+                // The LIKE pattern ends at the closing bracket, so COM1 does not match "(COM10)".
+                // The first match wins.
+                using (var searcher = new ManagementObjectSearcher("select * from Win32_PnPEntity Where Name Like '%(COM" + portNumber.ToString() + ")%' "))
+                using (var found = searcher.Get())
                 {
-                    return device["Name"].ToString();
+                    foreach (var device in found)
+                    {
+                        using (device)
+                        {
+                            return device["Name"].ToString();
+                        }
+                    }
                 }
                 // With no match, or on any WMI failure, the bare "COMn" name is returned, so
                 // listing ports never throws.

@@ -141,6 +141,10 @@ namespace Cyvira.Devices.CommunicationProviders
                 // The sleep comes after the reply has been read, so it only delays the caller's
                 // next command and does not wait for the device.
                 Thread.Sleep(delay);
+                if (address == 92)
+                {
+                    return (int)float.Parse(SplitAtEquals(response));
+                }
                 return int.Parse(SplitAtEquals(response));
             }
             catch (System.Exception ex)

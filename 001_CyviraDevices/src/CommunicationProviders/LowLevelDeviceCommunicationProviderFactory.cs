@@ -147,27 +147,30 @@ namespace Cyvira.Devices.CommunicationProviders
         public ILowLevelDeviceCommunicationProvider GetProviderById(string id)
         {
             // The id has the form "COM<n>-<baud>", as produced by SerialCommunicationProvider.Id,
-            // for example "COM3-19200". Unlike the GetProvider overloads, this lookup takes no
-            // lock on the shared list.
+            // for example "COM3-19200". Like the GetProvider overloads, this lookup locks the
+            // shared list.
             try
             {
                 var idPieces = id.Split(new char[] { '-' });
                 var portNumber = int.Parse(idPieces[0].Replace("COM", ""));
                 var baudRate = int.Parse(idPieces[1]);
 
-                var selectedProvider = UsedProviders.FirstOrDefault(p => p.PortNumber == portNumber);
+                lock (UsedProviders)
+                {
+                    var selectedProvider = UsedProviders.FirstOrDefault(p => p.PortNumber == portNumber);
 
-                if (selectedProvider == null)
-                {
-                    return this.AddProvider(new LowLevelDeviceCommunicationProvider(portNumber, baudRate, this.UseMonitor));
-                }
-                else
-                {
-                    if (selectedProvider.BaudRate != baudRate)
+                    if (selectedProvider == null)
                     {
-                        throw new InvalidOperationException("The port is already open with a different baud rate setting.");
+                        return this.AddProvider(new LowLevelDeviceCommunicationProvider(portNumber, baudRate, this.UseMonitor));
                     }
-                    return selectedProvider;
+                    else
+                    {
+                        if (selectedProvider.BaudRate != baudRate)
+                        {
+                            throw new InvalidOperationException("The port is already open with a different baud rate setting.");
+                        }
+                        return selectedProvider;
+                    }
                 }
             }
             catch (Exception ex)
@@ -223,13 +226,19 @@ namespace Cyvira.Devices.CommunicationProviders
         {
             try
             {
-                // Looks for a Plug and Play device whose WMI name contains "(COMn". The LIKE
-                // pattern also matches longer numbers, so COM1 can match COM10.
-                var searcher = new ManagementObjectSearcher("select * from Win32_PnPEntity Where Name Like '%(COM" + portNumber + "%)%' ");
-                foreach (ManagementBaseObject queryObj in searcher.Get())
+                // Looks for a Plug and Play device whose WMI name contains "(COMn)", so COM1 does
+                // not match COM10.
+                using (var searcher = new ManagementObjectSearcher("select * from Win32_PnPEntity Where Name Like '%(COM" + portNumber + ")%' "))
+                using (var found = searcher.Get())
                 {
-                    // Returns the first match only.
-                    return queryObj["Name"].ToString();
+                    foreach (ManagementBaseObject queryObj in found)
+                    {
+                        using (queryObj)
+                        {
+                            // Returns the first match only.
+                            return queryObj["Name"].ToString();
+                        }
+                    }
                 }
             }
             catch { }

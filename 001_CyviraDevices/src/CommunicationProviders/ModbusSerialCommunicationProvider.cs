@@ -1,3 +1,4 @@
+using System;
 using System.IO.Ports;
 using System.Threading;
 using Modbus.Device;
@@ -8,12 +9,17 @@ namespace Cyvira.Devices.CommunicationProviders
     /// This class is a provider, similar to SerialComPortProvider, but for communication with PCS.  Uses Modbus over RS-485
     /// design to be used with NModbus4 assembly.
     /// </summary>
-    public class ModbusSerialCommunicationProvider
+    public class ModbusSerialCommunicationProvider : IDisposable
     {
         /// <summary>
         /// Backing modbus supplied class
         /// </summary>
         private readonly IModbusSerialMaster _modbusSerialMaster;
+
+        /// <summary>
+        /// The port the modbus master talks through, closed by Dispose.
+        /// </summary>
+        private readonly SerialPort _port;
         
         /// <summary>
         /// Setup modbus with existing serial port.  Remember baud rate, etc. is setup outside this provider.
@@ -26,6 +32,7 @@ namespace Cyvira.Devices.CommunicationProviders
             if (!port.IsOpen)
                 port.Open();
 
+            _port = port;
             _modbusSerialMaster = ModbusSerialMaster.CreateRtu(port);
             LockObject = new object();
         }
@@ -48,9 +55,9 @@ namespace Cyvira.Devices.CommunicationProviders
         {
             LockObject = new object();
 
-            var port = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
-            port.Open();
-            _modbusSerialMaster = ModbusSerialMaster.CreateRtu(port);
+            _port = new SerialPort(portName, baudRate, parity, dataBits, stopBits);
+            _port.Open();
+            _modbusSerialMaster = ModbusSerialMaster.CreateRtu(_port);
         }
 
         /// <summary>
@@ -118,6 +125,20 @@ namespace Cyvira.Devices.CommunicationProviders
             // another caller can run between the write and the read.
             Thread.Sleep(20);
             return ReadRegister(slaveId, registerLocation);
+        }
+
+        /// <summary>
+        /// Closes the port, as the serial providers do.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (LockObject)
+            {
+                if (_port.IsOpen)
+                {
+                    _port.Close();
+                }
+            }
         }
     }
 }
