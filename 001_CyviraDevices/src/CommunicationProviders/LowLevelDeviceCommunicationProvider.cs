@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.Remoting.Contexts;
 using System.Threading;
 using Cyvira.Devices.Common.Events;
@@ -60,7 +61,7 @@ namespace Cyvira.Devices.CommunicationProviders
                 // with a plain integer.
                 if (address == 92)
                 {
-                    return (int)float.Parse(SplitAtEquals(response));
+                    return (int)float.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -110,7 +111,7 @@ namespace Cyvira.Devices.CommunicationProviders
             try
             {
                 var response = TransactData(deviceIdentifier + "$$R" + address + "\r");
-                return Decimal.Parse(SplitAtEquals(response));
+                return Decimal.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
             }
             catch (System.Exception ex)
             {
@@ -143,7 +144,7 @@ namespace Cyvira.Devices.CommunicationProviders
                 Thread.Sleep(delay);
                 if (address == 92)
                 {
-                    return (int)float.Parse(SplitAtEquals(response));
+                    return (int)float.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
                 }
                 return int.Parse(SplitAtEquals(response));
             }
@@ -224,7 +225,7 @@ namespace Cyvira.Devices.CommunicationProviders
                     {
                         if (address == 92)
                         {
-                            var floatValue = float.Parse(SplitAtEquals(response));
+                            var floatValue = float.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
                             valueResponse = (int)floatValue;
                             return true;
                         }
