@@ -106,20 +106,25 @@ namespace Cyvira.Scripting
         {
             get { return _Device; }
             // DeviceIdentifier is what gets saved. Assigning null leaves both DeviceIdentifier and
-            // IsDeviceOnline unchanged, so the identifier survives for a later Rebuild.
+            // IsDeviceOnline unchanged, so the identifier survives for a later Rebuild. Only the
+            // device assigned last reports its online state here.
             set
             {
+                if (_Device != null)
+                    _Device.OnDeviceOnlineChanged -= Device_OnDeviceOnlineChanged;
                 _Device = value;
                 if (_Device != null)
                 {
                     this.DeviceIdentifier = _Device.UniqueIdentifier;
                     this.IsDeviceOnline = Device.IsOnline;
-                    Device.OnDeviceOnlineChanged += ((object o, EventArgs<bool> ex) =>
-                    {
-                        IsDeviceOnline = ex.Data;
-                    });
+                    Device.OnDeviceOnlineChanged += Device_OnDeviceOnlineChanged;
                 }
             }
+        }
+
+        private void Device_OnDeviceOnlineChanged(object o, EventArgs<bool> ex)
+        {
+            IsDeviceOnline = ex.Data;
         }
 
         [IgnoreDataMember]
@@ -147,10 +152,10 @@ namespace Cyvira.Scripting
                 {
                     desc += " - " + this.ActionParametersString;
                 }
-                else if (this.ActionType == ActionType.ChangeGas)
+                else if (this.ActionType == ActionType.ChangeGas && this.ActionParameters.Count > 1)
                 {
-                    // Gas steps keep the code at index 0 and the name at index 1, so this needs at
-                    // least two parameters.
+                    // Gas steps keep the code at index 0 and the name at index 1; without both the
+                    // gas is not named.
                     desc += " - " + this.ActionParameters[1];
                 }
 
@@ -197,6 +202,7 @@ namespace Cyvira.Scripting
                         else if (this.ActionType == ActionType.Tare && ActionParameters.Count != 0) error = "The tare action does not require any inputs.";
                         else if (this.ActionType == ActionType.ResetTotal && ActionParameters.Count != 0) error = "The reset total action does not require any inputs.";
                         else if (this.ActionType == ActionType.DisplayData && ActionParameters.Count != 0) error = "The display data action does not require any inputs.";
+                        else if (this.ActionType == ActionType.ChangeGas && ActionParameters.Count < 2) error = "The change gas action requires a gas.";
                         else error = ValidateParameters();
                         break;
                     case "ActionType":
@@ -288,7 +294,7 @@ namespace Cyvira.Scripting
         }
 
         /// <summary>
-        /// Two commands never compare equal: equal times give -1. Any object that is not a
+        /// Compares by time, so equal times compare equal. Any object that is not a
         /// ScriptCommand gives 0.
         /// </summary>
         public int CompareTo(object o)
@@ -296,8 +302,7 @@ namespace Cyvira.Scripting
             ScriptCommand p = o as ScriptCommand;
             if (p == null) { return 0; }
 
-            if (this.Time > p.Time) { return 1; }
-            else { return -1; }
+            return this.Time.CompareTo(p.Time);
         }
 
         public void Rebuild(IScript parent, IEnumerable<IDeviceExtended> devices)

@@ -30,6 +30,7 @@ namespace Cyvira.Scripting
         /// </summary>
         public override void EndNew(int itemIndex)
         {
+            base.EndNew(itemIndex);
             Sort();
         }
     }

@@ -94,6 +94,9 @@ namespace Cyvira.Scripting
             {
                 return;
             }
+            // Marked running before the task starts, so a second Start before the task has run
+            // returns above instead of starting a second run.
+            IsScriptRunning = true;
             // A loop count of zero means run forever, which is reported here as -1; the loop below
             // reads Loops itself and treats anything below 1 as infinite.
             RemainingLoops = ScriptToRun.Loops == 0 ? -1 : ScriptToRun.Loops;

@@ -48,5 +48,65 @@ namespace FlowVision.Tests
             script.Commands.Add(new ScriptCommand(script) { Time = 0.5, ActionType = ActionType.DisplayData });
             Assert.Equal(new[] { "started", "next in loop 0 of 0", "error NullReferenceException", "canceled" }, Run(script));
         }
+
+        [Fact]
+        public void Executor_StartedTwiceAtOnce_RunsTheScriptOnce()
+        {
+            var executor = new ScriptExecutor(new Script { Name = "twice", Loops = 1 });
+            var passes = 0;
+            executor.OnScriptStarted += (s, e) => Interlocked.Increment(ref passes);
+            executor.Start();
+            executor.Start();
+            Thread.Sleep(1000);
+            Assert.Equal(1, passes);
+        }
+
+        [Fact]
+        public void Commands_CompareByTime_AndANewRowCanceledAfterItsCommitStays()
+        {
+            var list = new ScriptCommandList();
+            var late = new ScriptCommand { Time = 5 };
+            list.Add(late);
+            var added = list.AddNew();
+            list.EndNew(1);
+            list.CancelNew(1);
+            Assert.Equal(new[] { added, late }, list);
+            Assert.Equal(new[] { 0, 0, -1 }, new[] { late.CompareTo(late), late.CompareTo(new ScriptCommand { Time = 5 }), added.CompareTo(late) });
+        }
+
+        [Fact]
+        public void GasChange_WithoutItsGas_IsDescribedAndRefused()
+        {
+            var command = new ScriptCommand { ActionType = ActionType.ChangeGas };
+            Assert.Equal("Change Gas", command.Description);
+            Assert.NotEqual("", command["ActionParameters"]);
+        }
+
+        [Fact]
+        public void Command_GivenAnotherDevice_NoLongerFollowsTheFirst()
+        {
+            using (var first = new Simulator("COM111"))
+            using (var second = new Simulator("COM112"))
+            {
+                var factory = SimulatedDevices.NewFactory();
+                try
+                {
+                    var old = factory.GetDevice("A", 111, 19200);
+                    var command = new ScriptCommand { Device = old };
+                    command.Device = factory.GetDevice("A", 112, 19200);
+                    var offline = false;
+                    old.OnDeviceOnlineChanged += (s, e) => offline = !e.Data;
+                    first.ToggleSilence();
+                    var watch = Stopwatch.StartNew();
+                    while (!offline && watch.ElapsedMilliseconds < 30000) Thread.Sleep(50);
+                    Thread.Sleep(500);
+                    Assert.True(offline && command.IsDeviceOnline);
+                }
+                finally
+                {
+                    factory.StopPollingDevices();
+                }
+            }
+        }
     }
 }
