@@ -184,14 +184,20 @@ namespace FlowVision.ScriptingModule
                     var dcs = new DataContractSerializer(typeof(Script));
                     using (var reader = XmlDictionaryReader.CreateTextReader(fs, new XmlDictionaryReaderQuotas()))
                     {
-                        // The script is added to the list before Rebuild, so if Rebuild throws,
-                        // the script stays in the list but is not rebuilt and the list is not
-                        // refreshed.
+                        // The script is added to the list after Rebuild, so if Rebuild throws,
+                        // the list is left as it was.
                         var script = (Script)dcs.ReadObject(reader, true);
-                        Items.Add(script);
+                        // Run and edit windows are keyed by the identifier, so a script with the
+                        // identifier of a listed one is not added, as in the new-script window.
+                        if (Items.Any(s => s.WorkItemIdentifier == script.WorkItemIdentifier))
+                        {
+                            MessageBox.Show("Script with same name already exists. Please rename or remove it and import again.");
+                            return;
+                        }
                         // Rebuild binds the deserialized script to the current logs and devices,
                         // since only the serialized data comes back from the file.
                         script.Rebuild(ViewItemFactory.Factory.Logs, ViewItemFactory.Factory.DeviceFactory.Devices);
+                        Items.Add(script);
                         OnItemsRefreshing();
                     }
                 }
@@ -307,7 +313,7 @@ namespace FlowVision.ScriptingModule
             var list = new List<KeyValuePair<Assembly, Type>>();
             foreach (var Asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                MessageBox.Show(Asm.FullName);
+                System.Diagnostics.Debug.WriteLine(Asm.FullName);
                 foreach (var t in Asm.GetTypes())
                 {
                     if (t.IsClass && t.GetInterface("FlowVision.Infrastructure.Interface.IScriptableObjects") != null)

@@ -118,6 +118,7 @@ namespace FlowVision.Tests
             Assert.Same(log, script.LogToRun);
             Assert.True(script.CanRunCommands);
             Assert.True(Until(() => Shown(script) == "Purge"));
+            Assert.Empty(new NewScriptViewPresenter().GetScriptableObjects());
             Assert.Equal(0, program.MessageBoxes);
         }
 
