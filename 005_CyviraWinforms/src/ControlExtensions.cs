@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Cyvira.Devices.Common.Extensions;
@@ -155,8 +156,14 @@ namespace Cyvira.Winforms
         public static void RunAsTask(this Control control, Action action, Action<Exception> errorCallback)
         {
             // The task only hops back to the UI thread, so the action runs on the UI thread and
-            // blocks it.
-            var t = new Task(() => SafeInvoke(control, () => action.Invoke()));
+            // blocks it. SafeInvoke swallows what Invoke throws, so the action's own exception is
+            // kept and thrown again on the task, which then faults.
+            ExceptionDispatchInfo error = null;
+            var t = new Task(() =>
+            {
+                SafeInvoke(control, () => { try { action.Invoke(); } catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); } });
+                error?.Throw();
+            });
             t.ContinueWith(task =>
             {
                 // The continuation runs on a pool thread, so the callback must marshal itself to

@@ -122,6 +122,34 @@ namespace FlowVision.Tests
             Assert.Equal(0, program.MessageBoxes);
         }
 
+        [Fact]
+        public void EditingCommands_AndSavingThem_KeepsTheirDeviceAndAction()
+        {
+            var meter = ViewItemFactory.Factory.Devices.Select(d => d.InternalDevice).Single(d => d.DeviceIdentifier == "B");
+            var script = AddScript("Meter", 1, log.Label, meter, "0|Display Data|", "1|Change Gas|N2");
+            List.SelectedItem = script;
+            Click("Edit");
+            var editor = Open<NewScriptView>().Single();
+            // The gas change first, then Display Data while the fields still show the gas change.
+            foreach (var row in new[] { 1, 0 })
+            {
+                Find<ListView>(editor, "listView1").Items[row].Selected = true;
+                Find<Button>(editor, "button1").PerformClick();
+                Assert.Equal("", Find<Label>(editor, "errorLabel").Text);
+            }
+            Assert.Equal(new[] { "Display Data", "Change Gas - N2" }, script.Commands.Select(c => c.Description.Replace("  ", " ")));
+            Assert.All(script.Commands, c => Assert.Same(meter, c.Device));
+        }
+
+        [Fact]
+        public void AWindowsTask_ReportsTheFailureOfItsAction()
+        {
+            Exception failure = null;
+            program.Window.RunAsTask(() => { throw new InvalidOperationException("no device"); }, e => failure = e);
+            Assert.True(Until(() => failure != null));
+            Assert.Equal("no device", failure.GetBaseException().Message);
+        }
+
         private (Script, ScriptView) StartScript()
         {
             var script = AddScript("Purge");

@@ -59,12 +59,14 @@ namespace Cyvira.Winforms.ScriptControls
             set
             {
                 // The change handler is attached only when a different, non-null collection is
-                // set. Setting the same instance again adds no second handler.
+                // set. Setting the same instance again adds no second handler. A collection that
+                // has been replaced no longer rebinds the combo.
                 if (value != null && _Devices != value)
                 {
                     value.CollectionChanged += (o, ex) =>
                     {
-                        BindDevicesToCombo(value);
+                        if (_Devices == value)
+                            BindDevicesToCombo(value);
                     };
                 }
 
@@ -104,13 +106,19 @@ namespace Cyvira.Winforms.ScriptControls
             get { return _SelectedCommand; }
             set
             {
-                // A non-null command switches the form to edit mode. Null switches it to add mode
-                // with time "0". The device and action combos are not touched here.
+                // A non-null command switches the form to edit mode and shows its device, action
+                // and gas, which Save writes back. Null switches it to add mode with time "0" and
+                // leaves the combos as they are.
                 _SelectedCommand = value;
                 if (_SelectedCommand != null)
                 {
                     timeTextBox.Text = _SelectedCommand.Time.ToString();
                     actionParametersStringTextBox.Text = _SelectedCommand.ActionParametersString;
+                    SetSelectedDevice(_SelectedCommand.Device);
+                    actionTypeComboBox.SelectedItem = _SelectedCommand.ActionType.GetEnumDescription();
+                    int gas;
+                    if (_SelectedCommand.ActionType == ActionType.ChangeGas && int.TryParse(_SelectedCommand.ActionParameters.FirstOrDefault(), out gas))
+                        comboBox1.SelectedValue = gas;
 
                     button1.Text = "Save";
                     button2.Visible = true;
@@ -377,9 +385,9 @@ namespace Cyvira.Winforms.ScriptControls
                 timeTextBox.Text = (t + 1).ToString();
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                Error(ex.Message);
             }
 
         }
