@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.IO;
 using Cyvira.Devices;
 using Cyvira.Devices.CommunicationProviders;
@@ -39,18 +38,12 @@ namespace FlowVision.Tests
         [Fact]
         public void Measurement_ReadsDottedReadings_UnderACommaCulture()
         {
-            var culture = CultureInfo.CurrentCulture;
-            try
+            LoggingTests.InGermanCulture(() =>
             {
-                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                 var parsed = Measurement.Parse("14.70 PSIA");
                 Assert.Equal(new object[] { 14.70m, 2, "PSIA" }, new object[] { parsed.Reading, parsed.Decimals, parsed.Units });
                 Assert.Equal(14.70m, Measurement.CreateAutoMeasurement(14.70m, "PSIA").Reading);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
+            });
         }
 
         [Fact]
@@ -69,16 +62,10 @@ namespace FlowVision.Tests
             {
                 var factory = NewFactory(new LowLevelDeviceCommunicationProviderFactory(false));
                 var a = (DeviceExtended)factory.GetDevice("A", 81, 19200);
-                var culture = CultureInfo.CurrentCulture;
-                try
+                LoggingTests.InGermanCulture(() =>
                 {
-                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                     Assert.Equal(14.70m, a.Poll().Pressure.Reading);
-                }
-                finally
-                {
-                    CultureInfo.CurrentCulture = culture;
-                }
+                });
 
                 a.ControlType = MeasurementType.Temperature;
                 a.ChangeSetPointUnits(40m);
@@ -100,18 +87,12 @@ namespace FlowVision.Tests
                 var providers = new LowLevelDeviceCommunicationProviderFactory(false);
                 var factory = NewFactory(providers);
                 var f = (DeviceExtended)factory.GetDevice("F", 83, 19200);
-                var culture = CultureInfo.CurrentCulture;
-                try
+                LoggingTests.InGermanCulture(() =>
                 {
-                    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
                     f.Poll();
                     Assert.Equal(new[] { 14.9, 14.9 }, new[] { f.LastDataFrameFP.AbsolutePressure, f.PollFPMeasurementFrame().AbsolutePressure });
                     Assert.Equal(30m, Commands6V.GetDataFrameUnits(providers.GetProvider(83, 19200), "F")[2].Range);
-                }
-                finally
-                {
-                    CultureInfo.CurrentCulture = culture;
-                }
+                });
                 factory.StopPollingDevices();
             }
         }
