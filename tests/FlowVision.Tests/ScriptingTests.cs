@@ -52,12 +52,14 @@ namespace FlowVision.Tests
         [Fact]
         public void Executor_StartedTwiceAtOnce_RunsTheScriptOnce()
         {
-            var executor = new ScriptExecutor(new Script { Name = "twice", Loops = 1 });
+            // The pause before the second pass keeps the first run going while Start is called again.
+            var executor = new ScriptExecutor(new Script { Name = "twice", Loops = 2, LoopWaitTime = 5 });
             var passes = 0;
             executor.OnScriptStarted += (s, e) => Interlocked.Increment(ref passes);
             executor.Start();
             executor.Start();
             Thread.Sleep(1000);
+            executor.Stop();
             Assert.Equal(1, passes);
         }
 
