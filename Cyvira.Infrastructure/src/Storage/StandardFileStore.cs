@@ -58,9 +58,9 @@ namespace Cyvira.Infrastructure.Storage
                 File.Delete(fName);
         }
 
-        public void WriteTextToFile(string fileName, string contents, Encoding unicode)
+        public void WriteTextToFile(string fileName, string contents, Encoding encoding)
         {
-            File.WriteAllText(Path.Combine(FileRoot, fileName), contents, unicode);
+            File.WriteAllText(Path.Combine(FileRoot, fileName), contents, encoding);
         }
 
         public string ReadTextFromFile(string fileName, Encoding encoding)
