@@ -27,7 +27,7 @@ namespace Cyvira.Infrastructure.Extensions
         {
             Collection<string> returnValue = new Collection<string>();
             foreach (var val in Enum.GetValues(enumType))
-                returnValue.Add(GetEnumDescription(val as Enum));
+                returnValue.Add(GetEnumDescription(val));
             return returnValue;
         }
 

@@ -35,7 +35,7 @@ namespace Cyvira.Infrastructure.Storage
         
         public FileStream GetFileStream(string fileName, FileMode mode)
         {
-            return new IsolatedStorageFileStream(fileName, mode, Store) as FileStream;
+            return new IsolatedStorageFileStream(fileName, mode, Store);
         }
 
         public void DeleteFiles(string searchPattern)
