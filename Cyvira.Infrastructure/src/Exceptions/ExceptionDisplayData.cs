@@ -9,10 +9,10 @@ namespace Cyvira.Infrastructure.Exceptions
         public string SimpleMessage { get; set; }
         public string AdvancedMessage { get; set; }
 
-        public ExceptionDisplayData(Exception x)
+        public ExceptionDisplayData(Exception exception)
         {
-            SimpleMessage = FlattenSimple(x);
-            AdvancedMessage = FlattenComplex(x);
+            SimpleMessage = FlattenSimple(exception);
+            AdvancedMessage = FlattenComplex(exception);
         }
 
         private string FlattenSimple(Exception exception)
