@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Runtime.Serialization;
 using Cyvira.Devices;
 using MySql.Data.MySqlClient;
-using Cyvira.Logging.Sinks;
 
 namespace Cyvira.Logging.Sinks
 {
