@@ -350,15 +350,15 @@ namespace Cyvira.Scripting
                     if (!this.Device.IsOnline)
                         return "Device offline";
 
-                    String command = "";
+                    String gasName = "";
                     int gasCode;
                     // With fewer than two parameters or a non-numeric code, nothing is sent and
                     // the step still reports success.
                     if(ActionParameters.Count > 1 && int.TryParse(ActionParameters[0], out gasCode)) {
 
-                        command = ActionParameters[1];
+                        gasName = ActionParameters[1];
                         this.Device.ClearLine();
-                        this.Device.SelectedGas = new Gas(gasCode, command);
+                        this.Device.SelectedGas = new Gas(gasCode, gasName);
                     }
 
                     return ""; 
