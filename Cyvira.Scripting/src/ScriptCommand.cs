@@ -122,9 +122,9 @@ namespace Cyvira.Scripting
             }
         }
 
-        private void Device_OnDeviceOnlineChanged(object o, EventArgs<bool> ex)
+        private void Device_OnDeviceOnlineChanged(object sender, EventArgs<bool> e)
         {
-            IsDeviceOnline = ex.Data;
+            IsDeviceOnline = e.Data;
         }
 
         [IgnoreDataMember]
