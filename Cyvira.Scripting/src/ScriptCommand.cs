@@ -299,10 +299,10 @@ namespace Cyvira.Scripting
         /// </summary>
         public int CompareTo(object o)
         {
-            ScriptCommand p = o as ScriptCommand;
-            if (p == null) { return 0; }
+            ScriptCommand other = o as ScriptCommand;
+            if (other == null) { return 0; }
 
-            return this.Time.CompareTo(p.Time);
+            return this.Time.CompareTo(other.Time);
         }
 
         public void Rebuild(IScript parent, IEnumerable<IDeviceExtended> devices)
