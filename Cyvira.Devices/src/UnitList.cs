@@ -132,8 +132,7 @@ namespace Cyvira.Devices
         /// </summary>
         public static MeasurementType GetUnitMeasurementTypeOfTotalizer(string units)
         {
-            var matchingUnits = GetStandardUnits().First(u => u.Label.ToLower() == units.ToLower());
-            return matchingUnits.SubType.Value;
+            return GetStandardUnits().First(u => u.Label.ToLower() == units.ToLower()).SubType.Value;
         }
 
         /// <summary>
