@@ -135,12 +135,12 @@ namespace Cyvira.Devices
         public static Measurement Parse(string value)
         {
             // Spaces are removed before matching, so "80 . 0 PSIA" still parses.
-            string without = value.Replace(" ", "").Trim();
+            string withoutSpaces = value.Replace(" ", "").Trim();
 
             // Takes the first number found; units containing digits lose those digits only if they
             // match first.
             Regex regex = new Regex(@"[-+]?[0-9]*\.?[0-9]+");
-            Match match = regex.Match(without);
+            Match match = regex.Match(withoutSpaces);
             int decimals = 0;
 
             if (match.Success)
@@ -157,7 +157,7 @@ namespace Cyvira.Devices
 
                 // Removes every copy of the number text, so a unit label that contains the same
                 // digits is altered.
-                string unit = without.Replace(reading, "");
+                string unit = withoutSpaces.Replace(reading, "");
 
                 // Convert F or C to degrees F and degrees C
                 if (unit == "F" || unit == "C")
