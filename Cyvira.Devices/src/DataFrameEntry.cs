@@ -19,7 +19,7 @@ namespace Cyvira.Devices
         /// the next offset and the last to the end of the row. For example, field 2 spans
         /// characters 2 to 5.
         /// </summary>
-        static readonly int[] format = new int[] { 0, 2, 6, 10, 37, 49, 55 };
+        static readonly int[] columnStarts = new int[] { 0, 2, 6, 10, 37, 49, 55 };
 
 
         public DataFrameEntry(string tableRow, string decimalTable)
@@ -37,12 +37,12 @@ namespace Cyvira.Devices
 
         void ParseRow(string row, string decimalTable)
         {
-            if (format.Length != 7)
+            if (columnStarts.Length != 7)
                 return;
 
             // Substring throws on any row shorter than 55 characters. The constructor catches that
             // and rethrows it wrapped.
-            var fields = format.Select((f, i) => (i + 1 < format.Length) ? row.Substring(f, format[i + 1] - f) : row.Substring(f)).ToList();
+            var fields = columnStarts.Select((start, i) => (i + 1 < columnStarts.Length) ? row.Substring(start, columnStarts[i + 1] - start) : row.Substring(start)).ToList();
             if (fields == null)
                 return;
 
