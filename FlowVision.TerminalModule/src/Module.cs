@@ -19,15 +19,12 @@ namespace FlowVision.TerminalModule {
 
 		/// <summary>
 		/// Creates the module's child work item with its ModuleController and runs it, which is
-		/// what makes the terminal list appear. The controller is cast to WorkItemController so Run
-		/// can be called on it.
+		/// what makes the terminal list appear.
 		/// </summary>
 		public override void Load() {
 			base.Load();
 
-			((WorkItemController)
-				_rootWorkItem.WorkItems.AddNew<ControlledWorkItem<ModuleController>>().Controller
-				).Run();
+			_rootWorkItem.WorkItems.AddNew<ControlledWorkItem<ModuleController>>().Controller.Run();
 		}
 	}
 }
