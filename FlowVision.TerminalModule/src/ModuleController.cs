@@ -99,19 +99,19 @@ namespace FlowVision.TerminalModule {
 		/// </summary>
 		protected override void CreateAndPopulateItems() {
 			try {
-                ICommunicationProviderFactory cpf = WorkItem.RootWorkItem.Items.Get<ICommunicationProviderFactory>("CommunicationProviderFactory");
+                ICommunicationProviderFactory providerFactory = WorkItem.RootWorkItem.Items.Get<ICommunicationProviderFactory>("CommunicationProviderFactory");
 
                 // Attempt to add provider to any terminals that lost communication due to closing of the port.
                 foreach (var t in Items.Where(t => t.CommunicationProvider == null)) {
                     try {
-                        t.SetCommunicationProvider(cpf.GetProviderById(t.CommunicationProviderId));
+                        t.SetCommunicationProvider(providerFactory.GetProviderById(t.CommunicationProviderId));
                     }
                     catch(Exception e) { DebugLogger.Log("Failed to bind communication providers to terminals:", e); }
                 }
 
 				// A provider gets a new terminal only if no existing terminal already references
 				// it.
-				foreach (var p in cpf.Providers.Where(p => !Items.Any(i => i.CommunicationProvider == p))) {
+				foreach (var p in providerFactory.Providers.Where(p => !Items.Any(i => i.CommunicationProvider == p))) {
 					var terminal = new Terminal(p);
 					terminal.PropertyChanged += T_PropertyChanged;
 					Items.Add(terminal);
