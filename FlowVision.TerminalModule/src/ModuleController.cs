@@ -34,11 +34,9 @@ namespace FlowVision.TerminalModule {
 			}
 
         public override void Run() {
-            var terminals = Items;
-
             // Subscribes the terminals present at Run; CreateAndPopulateItems hooks up the ones it
             // adds later and unhooks the ones it removes.
-            terminals.ForEach(t => t.PropertyChanged += T_PropertyChanged);
+            Items.ForEach(t => t.PropertyChanged += T_PropertyChanged);
 
             base.Run();
         }
