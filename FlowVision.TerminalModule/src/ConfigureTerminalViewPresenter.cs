@@ -20,7 +20,7 @@ namespace FlowVision.TerminalModule {
 		public event EventHandler<DataEventArgs<string>> DataProviderUpdate;
 
 		[EventPublication("RefreshItems", PublicationScope.Global)]
-		public event EventHandler<DataEventArgs<string>> RefreshDevices;
+		public event EventHandler<DataEventArgs<string>> RefreshItems;
 
         public Terminal Terminal {
             get; set;
@@ -48,8 +48,8 @@ namespace FlowVision.TerminalModule {
 			if(DataProviderUpdate != null)
     			DataProviderUpdate(this, new DataEventArgs<string>(""));
 				
-			if (RefreshDevices != null)
-				RefreshDevices(this, new DataEventArgs<string>(""));
+			if (RefreshItems != null)
+				RefreshItems(this, new DataEventArgs<string>(""));
 			
 			CloseView();
 			
