@@ -36,12 +36,12 @@ namespace FlowVision.TerminalModule {
         public override void Run() {
             // Subscribes the terminals present at Run; CreateAndPopulateItems hooks up the ones it
             // adds later and unhooks the ones it removes.
-            Items.ForEach(t => t.PropertyChanged += T_PropertyChanged);
+            Items.ForEach(t => t.PropertyChanged += Terminal_PropertyChanged);
 
             base.Run();
         }
 
-        private void T_PropertyChanged(object sender, PropertyChangedEventArgs e) {
+        private void Terminal_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             // Only online and offline changes rebuild the list. Other property changes are
             // ignored.
             if(e.PropertyName == "IsOnline") {
@@ -85,7 +85,7 @@ namespace FlowVision.TerminalModule {
             ViewItemFactory.Factory.Devices.RemoveAll(w => !devices.Devices.Contains(w.InternalDevice));
             WorkItem.Items.Get<TerminalWorkItem>(item.WorkItemIdentifier)?.Terminate();
             providerFactory.RemoveProvider(item.CommunicationProvider);
-            item.PropertyChanged -= T_PropertyChanged;
+            item.PropertyChanged -= Terminal_PropertyChanged;
 
             base.OnItemRemoving(item);
 		}
@@ -111,13 +111,13 @@ namespace FlowVision.TerminalModule {
 				// it.
 				foreach (var p in providerFactory.Providers.Where(p => !Items.Any(i => i.CommunicationProvider == p))) {
 					var terminal = new Terminal(p);
-					terminal.PropertyChanged += T_PropertyChanged;
+					terminal.PropertyChanged += Terminal_PropertyChanged;
 					Items.Add(terminal);
 				}
 
             // ToList takes a copy first, because removing items while enumerating Items directly
             // would throw.
-            Items.Where(t => t.CommunicationProvider == null).ToList().ForEach(r => { r.PropertyChanged -= T_PropertyChanged; Items.Remove(r); });
+            Items.Where(t => t.CommunicationProvider == null).ToList().ForEach(r => { r.PropertyChanged -= Terminal_PropertyChanged; Items.Remove(r); });
             }
             catch (Exception e) {
                 throw new Exception("Unable to refresh terminals.", e);
