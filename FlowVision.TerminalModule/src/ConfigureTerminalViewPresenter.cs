@@ -64,7 +64,7 @@ namespace FlowVision.TerminalModule {
             // state must be present or ToString throws. If no terminal matches, the view is
             // treated as a new terminal.
             if(Terminal == null && WorkItem != null) {
-                Terminal = ViewItemFactory.Factory.Terminals.FirstOrDefault(d => d.WorkItemIdentifier == WorkItem.State["TerminalName"].ToString());
+                Terminal = ViewItemFactory.Factory.Terminals.FirstOrDefault(t => t.WorkItemIdentifier == WorkItem.State["TerminalName"].ToString());
             }
 
 			if (smartPartInfoType == typeof(WindowSmartPartInfo)) {
