@@ -24,7 +24,7 @@ namespace FlowVision.Shell
     public class ShellForm : Form
     {
         /// <summary>
-        /// The modules, loaded in this order. Each module adds its line here.
+        /// The modules, loaded in this order.
         /// </summary>
         private static readonly Action<WorkItem>[] Modules =
         {
@@ -98,7 +98,6 @@ namespace FlowVision.Shell
 
         /// <summary>
         /// The kept lists, loaded after the devices (which they name) and before the modules.
-        /// Charts, logs (as a LogCollection) and scripts add their lines here and in SaveLists.
         /// </summary>
         private void LoadLists()
         {
