@@ -96,7 +96,7 @@ namespace FlowVision.ChartingModule
                 // For example, tickStart 5000 and now 12500 give 7.5 seconds.
                 double time2Rel = (time2 - this.tickStart) / 1000.0;
                 // A value that does not parse throws, and the catch below then closes the chart.
-                list.Add(time2Rel, Double.Parse(e.Data.YArray));
+                list.Add(time2Rel, Double.Parse(e.Data.YValue));
                 var series = sender as Infrastructure.Interface.ViewItems.ChartSeries;
                 if (series != null)
                 {

@@ -5,6 +5,6 @@ namespace FlowVision.Infrastructure.Interface.ViewItems
     /// </summary>
     public class ChartPoint
     {
-        public string YArray { get; set; }
+        public string YValue { get; set; }
     }
 }

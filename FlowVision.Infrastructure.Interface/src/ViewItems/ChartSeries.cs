@@ -106,7 +106,7 @@ namespace FlowVision.Infrastructure.Interface.ViewItems
 
         private void Raise(string value)
         {
-            var args = new EventArgs<ChartPoint>(new ChartPoint { YArray = value });
+            var args = new EventArgs<ChartPoint>(new ChartPoint { YValue = value });
             if (ui == null)
                 OnPointsUpdated?.Invoke(this, args);
             else if (OnPointsUpdated != null)
