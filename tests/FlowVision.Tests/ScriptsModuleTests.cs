@@ -92,7 +92,7 @@ namespace FlowVision.Tests
                 var part = step.Split('|');
                 Find<TextBox>(editor, "timeTextBox").Text = part[0];
                 Find<ComboBox>(editor, "actionTypeComboBox").SelectedItem = part[1];
-                var gases = Find<ComboBox>(editor, "comboBox1");
+                var gases = Find<ComboBox>(editor, "gasComboBox");
                 if (gases.Visible)
                     gases.SelectedIndex = gases.FindStringExact(part[2]);
                 else

@@ -36,7 +36,7 @@ namespace Cyvira.Winforms.ScriptControls
         private Label actionParametersStringLabel;
         private Label actionTypeLabel;
         private Label timeLabel;
-        private ComboBox comboBox1;
+        private ComboBox gasComboBox;
         private Button removeButton;
         private Panel panel2;
         private Panel panel1;
@@ -118,7 +118,7 @@ namespace Cyvira.Winforms.ScriptControls
                     actionTypeComboBox.SelectedItem = _SelectedCommand.ActionType.GetEnumDescription();
                     int gas;
                     if (_SelectedCommand.ActionType == ActionType.ChangeGas && int.TryParse(_SelectedCommand.ActionParameters.FirstOrDefault(), out gas))
-                        comboBox1.SelectedValue = gas;
+                        gasComboBox.SelectedValue = gas;
 
                     button1.Text = "Save";
                     button2.Visible = true;
@@ -361,7 +361,7 @@ namespace Cyvira.Winforms.ScriptControls
                 {
                     // Gas parameters are built as the gas's value (GasNumber), then ", ", then the
                     // item's text. Gas number 3 gives "3, " followed by that text.
-                    c.ActionParametersString =comboBox1.SelectedValue.ToString()+", "+ comboBox1.SelectedItem.ToString();
+                    c.ActionParametersString =gasComboBox.SelectedValue.ToString()+", "+ gasComboBox.SelectedItem.ToString();
                     var paramsMsg = c["ActionParameters"];
 
                     if (paramsMsg.Length > 0)
@@ -439,11 +439,11 @@ namespace Cyvira.Winforms.ScriptControls
             var sampleGasDevice = (deviceComboBox.SelectedItem as ComboItem<IDeviceExtended>)?.Value;
            if(sampleGasDevice == null)
                 return;
-            comboBox1.DataSource = sampleGasDevice.AvailableGasses;
-            comboBox1.DisplayMember = "ShortGasName";
-            comboBox1.ValueMember = "GasNumber";
+            gasComboBox.DataSource = sampleGasDevice.AvailableGasses;
+            gasComboBox.DisplayMember = "ShortGasName";
+            gasComboBox.ValueMember = "GasNumber";
             // DropDownList allows only a listed gas, never typed text.
-            comboBox1.DropDownStyle = ComboBoxStyle.DropDownList;
+            gasComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
         }
 
         private void actionTypeComboBox_SelectedIndexChanged(object sender, EventArgs e)
@@ -452,14 +452,14 @@ namespace Cyvira.Winforms.ScriptControls
             // the text box's visibility to decide which one supplies the parameters.
             if(actionTypeComboBox.SelectedItem.ToString().GetEnumFromDescription<ActionType>()==ActionType.ChangeGas)
             {
-                comboBox1.Visible = true;
+                gasComboBox.Visible = true;
                 actionParametersStringTextBox.Visible = false;
                 PopulateGasList();
             }
             else
             {
                 actionParametersStringTextBox.Visible = true;
-                comboBox1.Visible = false;
+                gasComboBox.Visible = false;
             }
         }
 
@@ -492,7 +492,7 @@ namespace Cyvira.Winforms.ScriptControls
             this.timeTextBox = new TextBox();
             this.button1 = new Button();
             this.removeButton = new Button();
-            this.comboBox1 = new ComboBox();
+            this.gasComboBox = new ComboBox();
             this.button2 = new Button();
             this.panel2 = new Panel();
             this.panel1 = new Panel();
@@ -626,14 +626,14 @@ namespace Cyvira.Winforms.ScriptControls
             this.removeButton.UseVisualStyleBackColor = true;
             this.removeButton.Visible = false;
             // 
-            // comboBox1
+            // gasComboBox
             // 
-            this.comboBox1.FormattingEnabled = true;
-            this.comboBox1.Location = new Point(72, 80);
-            this.comboBox1.Name = "comboBox1";
-            this.comboBox1.Size = new Size(121, 21);
-            this.comboBox1.TabIndex = 21;
-            this.comboBox1.Visible = false;
+            this.gasComboBox.FormattingEnabled = true;
+            this.gasComboBox.Location = new Point(72, 80);
+            this.gasComboBox.Name = "gasComboBox";
+            this.gasComboBox.Size = new Size(121, 21);
+            this.gasComboBox.TabIndex = 21;
+            this.gasComboBox.Visible = false;
             // 
             // button2
             // 
@@ -651,7 +651,7 @@ namespace Cyvira.Winforms.ScriptControls
             this.panel2.AutoScroll = true;
             this.panel2.Controls.Add(this.removeButton);
             this.panel2.Controls.Add(this.timeLabel);
-            this.panel2.Controls.Add(this.comboBox1);
+            this.panel2.Controls.Add(this.gasComboBox);
             this.panel2.Controls.Add(this.actionParametersStringTextBox);
             this.panel2.Controls.Add(this.button2);
             this.panel2.Controls.Add(this.actionParametersStringLabel);
