@@ -97,7 +97,7 @@ namespace FlowVision.Tests
                     gases.SelectedIndex = gases.FindStringExact(part[2]);
                 else
                     Find<TextBox>(editor, "actionParametersStringTextBox").Text = part[2];
-                Find<Button>(editor, "button1").PerformClick();
+                Find<Button>(editor, "addOrSaveButton").PerformClick();
                 Assert.Equal("", Find<Label>(editor, "errorLabel").Text);
             }
             Find<Button>(editor, "saveButton").PerformClick();
@@ -134,7 +134,7 @@ namespace FlowVision.Tests
             foreach (var row in new[] { 1, 0 })
             {
                 Find<ListView>(editor, "listView1").Items[row].Selected = true;
-                Find<Button>(editor, "button1").PerformClick();
+                Find<Button>(editor, "addOrSaveButton").PerformClick();
                 Assert.Equal("", Find<Label>(editor, "errorLabel").Text);
             }
             Assert.Equal(new[] { "Display Data", "Change Gas - N2" }, script.Commands.Select(c => c.Description.Replace("  ", " ")));

@@ -30,8 +30,8 @@ namespace Cyvira.Winforms.ScriptControls
         private TextBox actionParametersStringTextBox;
         private ComboBox actionTypeComboBox;
         private TextBox timeTextBox;
-        private Button button1;
-        private Button button2;
+        private Button addOrSaveButton;
+        private Button cancelButton;
         private Label deviceLabel;
         private Label actionParametersStringLabel;
         private Label actionTypeLabel;
@@ -120,8 +120,8 @@ namespace Cyvira.Winforms.ScriptControls
                     if (_SelectedCommand.ActionType == ActionType.ChangeGas && int.TryParse(_SelectedCommand.ActionParameters.FirstOrDefault(), out gas))
                         gasComboBox.SelectedValue = gas;
 
-                    button1.Text = "Save";
-                    button2.Visible = true;
+                    addOrSaveButton.Text = "Save";
+                    cancelButton.Visible = true;
                     removeButton.Visible = true;
                 }
                 else
@@ -129,8 +129,8 @@ namespace Cyvira.Winforms.ScriptControls
                     timeTextBox.Text = "0";
                     actionParametersStringTextBox.Text = "";
 
-                    button1.Text = "Add";
-                    button2.Visible = false;
+                    addOrSaveButton.Text = "Add";
+                    cancelButton.Visible = false;
                     removeButton.Visible = false;
                 }
             }
@@ -287,7 +287,7 @@ namespace Cyvira.Winforms.ScriptControls
         /// before it is checked. When editing, an error therefore leaves the fields before it
         /// already changed.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void addOrSaveButton_Click(object sender, EventArgs e)
         {
             if (this.Script == null)
             {
@@ -392,7 +392,7 @@ namespace Cyvira.Winforms.ScriptControls
 
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void cancelButton_Click(object sender, EventArgs e)
         {
             // Edits reach a command only through Save, so Cancel leaves it unchanged.
             SelectedCommand = null;
@@ -490,10 +490,10 @@ namespace Cyvira.Winforms.ScriptControls
             this.actionParametersStringTextBox = new TextBox();
             this.actionTypeComboBox = new ComboBox();
             this.timeTextBox = new TextBox();
-            this.button1 = new Button();
+            this.addOrSaveButton = new Button();
             this.removeButton = new Button();
             this.gasComboBox = new ComboBox();
-            this.button2 = new Button();
+            this.cancelButton = new Button();
             this.panel2 = new Panel();
             this.panel1 = new Panel();
             ((ISupportInitialize)(this.scriptCommandBindingSource)).BeginInit();
@@ -605,15 +605,15 @@ namespace Cyvira.Winforms.ScriptControls
             this.timeTextBox.Size = new Size(148, 20);
             this.timeTextBox.TabIndex = 0;
             // 
-            // button1
+            // addOrSaveButton
             // 
-            this.button1.Location = new Point(413, 106);
-            this.button1.Name = "button1";
-            this.button1.Size = new Size(67, 23);
-            this.button1.TabIndex = 4;
-            this.button1.Text = "Add";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new EventHandler(this.button1_Click);
+            this.addOrSaveButton.Location = new Point(413, 106);
+            this.addOrSaveButton.Name = "addOrSaveButton";
+            this.addOrSaveButton.Size = new Size(67, 23);
+            this.addOrSaveButton.TabIndex = 4;
+            this.addOrSaveButton.Text = "Add";
+            this.addOrSaveButton.UseVisualStyleBackColor = true;
+            this.addOrSaveButton.Click += new EventHandler(this.addOrSaveButton_Click);
             // 
             // removeButton
             // 
@@ -635,16 +635,16 @@ namespace Cyvira.Winforms.ScriptControls
             this.gasComboBox.TabIndex = 21;
             this.gasComboBox.Visible = false;
             // 
-            // button2
+            // cancelButton
             // 
-            this.button2.Location = new Point(340, 106);
-            this.button2.Name = "button2";
-            this.button2.Size = new Size(67, 23);
-            this.button2.TabIndex = 20;
-            this.button2.TabStop = false;
-            this.button2.Text = "Cancel";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new EventHandler(this.button2_Click);
+            this.cancelButton.Location = new Point(340, 106);
+            this.cancelButton.Name = "cancelButton";
+            this.cancelButton.Size = new Size(67, 23);
+            this.cancelButton.TabIndex = 20;
+            this.cancelButton.TabStop = false;
+            this.cancelButton.Text = "Cancel";
+            this.cancelButton.UseVisualStyleBackColor = true;
+            this.cancelButton.Click += new EventHandler(this.cancelButton_Click);
             // 
             // panel2
             // 
@@ -653,10 +653,10 @@ namespace Cyvira.Winforms.ScriptControls
             this.panel2.Controls.Add(this.timeLabel);
             this.panel2.Controls.Add(this.gasComboBox);
             this.panel2.Controls.Add(this.actionParametersStringTextBox);
-            this.panel2.Controls.Add(this.button2);
+            this.panel2.Controls.Add(this.cancelButton);
             this.panel2.Controls.Add(this.actionParametersStringLabel);
             this.panel2.Controls.Add(this.actionTypeLabel);
-            this.panel2.Controls.Add(this.button1);
+            this.panel2.Controls.Add(this.addOrSaveButton);
             this.panel2.Controls.Add(this.deviceComboBox);
             this.panel2.Controls.Add(this.timeTextBox);
             this.panel2.Controls.Add(this.actionTypeComboBox);
