@@ -36,7 +36,7 @@ namespace Cyvira.Winforms
                 {
                     // Invoke blocks the calling thread until the UI thread has run the updater, so
                     // the caller sees the update done before continuing.
-                    uiElement.Invoke((Delegate)updater);
+                    uiElement.Invoke(updater);
                 }
 
                 catch

@@ -207,7 +207,7 @@ namespace Cyvira.Winforms.ScriptControls
 
                     // A command whose device is offline gets " (!)" after the device name and
                     // crimson text. A command with no device shows "?" in black.
-                    if (c.Device != null && !((ICanBePolled)c.Device).IsOnline)
+                    if (c.Device != null && !c.Device.IsOnline)
                     {
                         txt += " (!)";
                         color = Color.Crimson;
