@@ -21,20 +21,20 @@ namespace Cyvira.Winforms
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="device"></param>
-        public ComboItem(T device)
+        /// <param name="value"></param>
+        public ComboItem(T value)
         {
-            // A null device becomes a selectable "<None>" entry whose Value is the default of T,
+            // A null value becomes a selectable "<None>" entry whose Value is the default of T,
             // so callers can offer an empty choice.
-            if (device == null)
+            if (value == null)
             {
                 Value = default(T);
                 Text = "<None>";
                 return;
             }
 
-            Value = device;
-            Text = device.ToString();
+            Value = value;
+            Text = value.ToString();
         }
 
         /// <summary>
