@@ -436,10 +436,10 @@ namespace Cyvira.Winforms.ScriptControls
         private void PopulateGasList()
         {
             // With no device selected, the gas list is left as it is.
-            var sampleGasDevice = (deviceComboBox.SelectedItem as ComboItem<IDeviceExtended>)?.Value;
-           if(sampleGasDevice == null)
+            var selectedDevice = (deviceComboBox.SelectedItem as ComboItem<IDeviceExtended>)?.Value;
+           if(selectedDevice == null)
                 return;
-            gasComboBox.DataSource = sampleGasDevice.AvailableGasses;
+            gasComboBox.DataSource = selectedDevice.AvailableGasses;
             gasComboBox.DisplayMember = "ShortGasName";
             gasComboBox.ValueMember = "GasNumber";
             // DropDownList allows only a listed gas, never typed text.
