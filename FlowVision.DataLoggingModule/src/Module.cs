@@ -24,8 +24,7 @@ namespace FlowVision.DataLoggingModule
         {
             base.Load();
 
-            var c = _rootWorkItem.WorkItems.AddNew<ControlledWorkItem<ModuleController>>();
-            c.Controller.Run();
+            _rootWorkItem.WorkItems.AddNew<ControlledWorkItem<ModuleController>>().Controller.Run();
         }
     }
 }
