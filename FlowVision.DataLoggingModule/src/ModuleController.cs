@@ -148,11 +148,11 @@ namespace FlowVision.DataLoggingModule
         {
             // One shared work item key is reused, so repeated adds show the same new-log work item
             // instead of creating another.
-            var c = WorkItem.Items.Get<NewDataLogWorkItem>("NewLog");
-            if (c == null)
-                c = WorkItem.Items.AddNew<NewDataLogWorkItem>("NewLog");
+            var logWorkItem = WorkItem.Items.Get<NewDataLogWorkItem>("NewLog");
+            if (logWorkItem == null)
+                logWorkItem = WorkItem.Items.AddNew<NewDataLogWorkItem>("NewLog");
 
-            c.Show(WorkItem.Workspaces["MainWorkspace"], null);
+            logWorkItem.Show(WorkItem.Workspaces["MainWorkspace"], null);
         }
 
         protected override void OnItemEditing(LogWrapper item)
@@ -166,11 +166,11 @@ namespace FlowVision.DataLoggingModule
 
             // Edit work items are keyed by log name, so each log gets at most one editor at a
             // time.
-            var c = WorkItem.Items.Get<NewDataLogWorkItem>("EditLog-" + item.Name);
-            if (c == null)
-                c = WorkItem.Items.AddNew<NewDataLogWorkItem>("EditLog-" + item.Name);
+            var logWorkItem = WorkItem.Items.Get<NewDataLogWorkItem>("EditLog-" + item.Name);
+            if (logWorkItem == null)
+                logWorkItem = WorkItem.Items.AddNew<NewDataLogWorkItem>("EditLog-" + item.Name);
 
-            c.Show(WorkItem.Workspaces["MainWorkspace"], item);
+            logWorkItem.Show(WorkItem.Workspaces["MainWorkspace"], item);
         }
 
         protected override void OnItemRemoving(LogWrapper item)
