@@ -83,27 +83,27 @@ namespace FlowVision.DataLoggingModule
                 {
                     try
                     {
-                        var m = (LogWrapper)DockableWindow.SelectedItem;
+                        var log = (LogWrapper)DockableWindow.SelectedItem;
 
-                        if (m.LogType == PredefinedLogType.MultiFileSystem || m.LogType == PredefinedLogType.SingleFileSystem)
+                        if (log.LogType == PredefinedLogType.MultiFileSystem || log.LogType == PredefinedLogType.SingleFileSystem)
                         {
-                            var textLog = m.Log as TextFileLog;
+                            var textLog = log.Log as TextFileLog;
                             if (textLog != null)
                             {
-                                var w = new Process { StartInfo = { FileName = textLog.LogToDirectory } };
-                                w.Start();
+                                var process = new Process { StartInfo = { FileName = textLog.LogToDirectory } };
+                                process.Start();
                             }
                         }
-                        else if (m.LogType == PredefinedLogType.Access)
+                        else if (log.LogType == PredefinedLogType.Access)
                         {
-                            var w = m.Log as SinkedLog;
-                            if (w != null)
+                            var sinkedLog = log.Log as SinkedLog;
+                            if (sinkedLog != null)
                             {
-                                var accessSink = w.DataSink as AccessDataSink;
+                                var accessSink = sinkedLog.DataSink as AccessDataSink;
                                 if (accessSink != null)
                                 {
-                                    var p = new Process { StartInfo = { FileName = accessSink.FilePath } };
-                                    p.Start();
+                                    var process = new Process { StartInfo = { FileName = accessSink.FilePath } };
+                                    process.Start();
                                 }
                             }
                         }
