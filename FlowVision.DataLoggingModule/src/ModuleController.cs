@@ -54,16 +54,16 @@ namespace FlowVision.DataLoggingModule
                 {
                     try
                     {
-                        var w = (LogWrapper)DockableWindow.SelectedItem;
-                        if (w.IsLogging)
+                        var log = (LogWrapper)DockableWindow.SelectedItem;
+                        if (log.IsLogging)
                         {
-                            w.StopLogging();
-                            w.OnError -= Item_OnError;
+                            log.StopLogging();
+                            log.OnError -= Item_OnError;
                         }
                         else
                         {
-                            w.OnError += Item_OnError;
-                            w.StartLogging();
+                            log.OnError += Item_OnError;
+                            log.StartLogging();
                         }
                         OnItemsRefreshing();
                     }
