@@ -207,7 +207,7 @@ namespace FlowVision.DataLoggingModule
             }
         }
 
-        private void t_StoppedLogging(object sender, EventArgs<string> e)
+        private void Item_StoppedLogging(object sender, EventArgs<string> e)
         {
             // Removing inside the loop is followed immediately by return, so the enumerator is
             // never advanced after the list changes; when a match is found, the refresh below is
@@ -224,7 +224,7 @@ namespace FlowVision.DataLoggingModule
             OnItemsRefreshing();
         }
 
-        private void t_StartedLogging(object sender, EventArgs<string> e)
+        private void Item_StartedLogging(object sender, EventArgs<string> e)
         {
             var l = new ToolStripStatusLabel("Logging " + e.Data) { Tag = (sender as LogWrapper) };
             LoggingMenu.Add(l);
