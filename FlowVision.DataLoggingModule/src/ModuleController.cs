@@ -135,8 +135,6 @@ namespace FlowVision.DataLoggingModule
 
         protected override void CreateAndPopulateItems()
         {
-            var p = WorkItem.RootWorkItem.Items.Get<DeviceFactory>("DeviceFactory");
-
             // Refresh the view whenever a log's online or logging state changes, logs added since
             // the last refresh included.
             Items.ForEach(i => { i.PropertyChanged -= OnPropertyChanged; i.PropertyChanged += OnPropertyChanged; });
