@@ -210,11 +210,11 @@ namespace FlowVision.DataLoggingModule
             // Removing inside the loop is followed immediately by return, so the enumerator is
             // never advanced after the list changes; when a match is found, the refresh below is
             // skipped.
-            foreach (var m in LoggingMenu)
+            foreach (var label in LoggingMenu)
             {
-                if (((LogWrapper)m.Tag) == ((LogWrapper)sender))
+                if (((LogWrapper)label.Tag) == ((LogWrapper)sender))
                 {
-                    LoggingMenu.Remove(m);
+                    LoggingMenu.Remove(label);
                     return;
                 }
             }
@@ -224,8 +224,8 @@ namespace FlowVision.DataLoggingModule
 
         private void Item_StartedLogging(object sender, EventArgs<string> e)
         {
-            var l = new ToolStripStatusLabel("Logging " + e.Data) { Tag = (sender as LogWrapper) };
-            LoggingMenu.Add(l);
+            var label = new ToolStripStatusLabel("Logging " + e.Data) { Tag = (sender as LogWrapper) };
+            LoggingMenu.Add(label);
 
             OnItemsRefreshing();
         }
