@@ -311,14 +311,14 @@ namespace FlowVision.ScriptingModule
         public List<KeyValuePair<Assembly, Type>> GetScriptableObjects()
         {
             var list = new List<KeyValuePair<Assembly, Type>>();
-            foreach (var Asm in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                System.Diagnostics.Debug.WriteLine(Asm.FullName);
-                foreach (var t in Asm.GetTypes())
+                System.Diagnostics.Debug.WriteLine(assembly.FullName);
+                foreach (var type in assembly.GetTypes())
                 {
-                    if (t.IsClass && t.GetInterface("FlowVision.Infrastructure.Interface.IScriptableObjects") != null)
+                    if (type.IsClass && type.GetInterface("FlowVision.Infrastructure.Interface.IScriptableObjects") != null)
                     {
-                        list.Add(new KeyValuePair<Assembly, Type>(Asm, t));
+                        list.Add(new KeyValuePair<Assembly, Type>(assembly, type));
                     }
                 }
             }
