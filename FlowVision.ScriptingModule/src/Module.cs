@@ -325,7 +325,7 @@ namespace FlowVision.ScriptingModule
             return list;
         }
 
-        public IDevice FindDevice(string WI)
+        public IDevice FindDevice(string workItemIdentifier)
         {
             return null;
         }
