@@ -39,7 +39,7 @@ namespace FlowVision.ScriptingModule
             base.Load();
 
             // add controller work item to main work item controller
-            ((WorkItemController)_rootWorkItem.WorkItems.AddNew<ControlledWorkItem<ModuleController>>().Controller).Run();
+            _rootWorkItem.WorkItems.AddNew<ControlledWorkItem<ModuleController>>().Controller.Run();
         }
     }
 
