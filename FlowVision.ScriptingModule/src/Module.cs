@@ -273,7 +273,7 @@ namespace FlowVision.ScriptingModule
 
         public ObservableCollection<IDeviceExtended> GetDeviceList()
         {
-            return new ObservableCollection<IDeviceExtended>(ViewItemFactory.Factory.Devices.Select(l => l.InternalDevice));
+            return new ObservableCollection<IDeviceExtended>(ViewItemFactory.Factory.Devices.Select(device => device.InternalDevice));
         }
 
         /// <summary>
