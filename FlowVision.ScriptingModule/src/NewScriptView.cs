@@ -44,7 +44,7 @@ namespace FlowVision.ScriptingModule
             scriptControl1.Devices = _presenter.GetDeviceList();
             // The handler reads the Script property when a save fires, not when it is attached, so
             // a later reassignment is what gets saved.
-            scriptControl1.OnScriptSaved += (o, ex) => _presenter.SaveScript(Script, this.FindForm());
+            scriptControl1.OnScriptSaved += (sender, args) => _presenter.SaveScript(Script, this.FindForm());
 
             this._presenter.OnViewReady();
             base.OnLoad(e);
