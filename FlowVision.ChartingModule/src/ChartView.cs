@@ -23,12 +23,12 @@ namespace FlowVision.ChartingModule
         /// </summary>
         private int tickStart;
 
-        private ChartView2Presenter _presenter;
+        private ChartViewPresenter _presenter;
         
         private bool Paused { get; set; } = false;
 
         [CreateNew]
-        public ChartView2Presenter Presenter
+        public ChartViewPresenter Presenter
         {
             set
             {

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 namespace FlowVision.ChartingModule
 {
-    public class ChartView2Presenter : Presenter<IChartView>
+    public class ChartViewPresenter : Presenter<IChartView>
     {
         /// <summary>
         /// Set only in GetSmartPartInfo; the other getters read it and need it set first.
