@@ -43,9 +43,9 @@ namespace FlowVision.ChartingModule
             // Unsubscribing keeps the series from calling into a disposed view.
             Disposed += (o, ex) =>
             {
-                foreach(var chart in this._presenter.GetChartSeries())
+                foreach(var series in this._presenter.GetChartSeries())
                 {
-                    chart.OnPointsUpdated -= S_OnPointsUpdated;
+                    series.OnPointsUpdated -= Series_OnPointsUpdated;
                 }
                 this._presenter.OnCloseView(this.FindForm());
             };
@@ -58,13 +58,13 @@ namespace FlowVision.ChartingModule
             myPane.Title.Text = this._presenter.GetChartTitle();
             myPane.XAxis.Title.Text = $"Time, Seconds";
             myPane.YAxis.Title.Text = this._presenter.GetChartingUnits();
-            foreach (var chart in this._presenter.GetChartSeries())
+            foreach (var series in this._presenter.GetChartSeries())
             {
                 RollingPointPairList list = new RollingPointPairList(ChartPointHistory);
-                LineItem curve = myPane.AddCurve(chart.Caption, list, chart.LineColor, SymbolType.None);
+                LineItem curve = myPane.AddCurve(series.Caption, list, series.LineColor, SymbolType.None);
                 // The tag lets the update handler find the curve whose series raised the event.
-                curve.Tag = chart;
-                chart.OnPointsUpdated += S_OnPointsUpdated;
+                curve.Tag = series;
+                series.OnPointsUpdated += Series_OnPointsUpdated;
 
             }   
 
@@ -74,7 +74,7 @@ namespace FlowVision.ChartingModule
             base.OnLoad(e);
         }
 
-        private void S_OnPointsUpdated(object sender, Cyvira.Devices.Common.Events.EventArgs<FlowVision.Infrastructure.Interface.ViewItems.ChartPoint> e)
+        private void Series_OnPointsUpdated(object sender, Cyvira.Devices.Common.Events.EventArgs<FlowVision.Infrastructure.Interface.ViewItems.ChartPoint> e)
         {
             // Readings that arrive while paused are dropped. Queued amount marks stay queued and
             // are drawn on the first update after resuming.
