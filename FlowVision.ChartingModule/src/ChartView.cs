@@ -92,11 +92,11 @@ namespace FlowVision.ChartingModule
                     return;
                 if (!(curve.Points is IPointListEdit list))
                     return;
-                int time2 = Environment.TickCount;
+                int now = Environment.TickCount;
                 // For example, tickStart 5000 and now 12500 give 7.5 seconds.
-                double time2Rel = (time2 - this.tickStart) / 1000.0;
+                double time = (now - this.tickStart) / 1000.0;
                 // A value that does not parse throws, and the catch below then closes the chart.
-                list.Add(time2Rel, Double.Parse(e.Data.YValue));
+                list.Add(time, Double.Parse(e.Data.YValue));
                 var series = sender as Infrastructure.Interface.ViewItems.ChartSeries;
                 if (series != null)
                 {
@@ -126,9 +126,9 @@ namespace FlowVision.ChartingModule
                 // Once the newest point comes within one major step of the right edge, the window
                 // moves to a 30 second span ending one step past it. With step 5 and Max 30, a
                 // point at 26 gives Max 31, Min 1.
-                if (time2Rel > scale.Max - scale.MajorStep)
+                if (time > scale.Max - scale.MajorStep)
                 {
-                    scale.Max = time2Rel + scale.MajorStep;
+                    scale.Max = time + scale.MajorStep;
                     scale.Min = scale.Max - 30.0;
                 }
                 this.zedGraphControl1.AxisChange();
