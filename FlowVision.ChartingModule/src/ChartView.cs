@@ -150,9 +150,9 @@ namespace FlowVision.ChartingModule
             return this._presenter.GetSmartPartInfo(smartPartInfoType);
         }
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void pauseCheckBox_CheckedChanged(object sender, EventArgs e)
         {
-            this.Paused = this.checkBox1.Checked;
+            this.Paused = this.pauseCheckBox.Checked;
         }
 
 
@@ -177,7 +177,7 @@ namespace FlowVision.ChartingModule
         {
             this.components = new System.ComponentModel.Container();
             this.zedGraphControl1 = new ZedGraph.ZedGraphControl();
-            this.checkBox1 = new System.Windows.Forms.CheckBox();
+            this.pauseCheckBox = new System.Windows.Forms.CheckBox();
             this.SuspendLayout();
             // 
             // zedGraphControl1
@@ -197,23 +197,23 @@ namespace FlowVision.ChartingModule
             this.zedGraphControl1.Size = new System.Drawing.Size(620, 417);
             this.zedGraphControl1.TabIndex = 0;
             // 
-            // checkBox1
+            // pauseCheckBox
             // 
-            this.checkBox1.AutoSize = true;
-            this.checkBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.checkBox1.Location = new System.Drawing.Point(442, 13);
-            this.checkBox1.Name = "checkBox1";
-            this.checkBox1.Size = new System.Drawing.Size(144, 22);
-            this.checkBox1.TabIndex = 1;
-            this.checkBox1.Text = "Pause Chart Data";
-            this.checkBox1.UseVisualStyleBackColor = true;
-            this.checkBox1.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.pauseCheckBox.AutoSize = true;
+            this.pauseCheckBox.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.pauseCheckBox.Location = new System.Drawing.Point(442, 13);
+            this.pauseCheckBox.Name = "pauseCheckBox";
+            this.pauseCheckBox.Size = new System.Drawing.Size(144, 22);
+            this.pauseCheckBox.TabIndex = 1;
+            this.pauseCheckBox.Text = "Pause Chart Data";
+            this.pauseCheckBox.UseVisualStyleBackColor = true;
+            this.pauseCheckBox.CheckedChanged += new System.EventHandler(this.pauseCheckBox_CheckedChanged);
             // 
             // ChartView
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.checkBox1);
+            this.Controls.Add(this.pauseCheckBox);
             this.Controls.Add(this.zedGraphControl1);
             this.Name = "ChartView";
             this.Size = new System.Drawing.Size(610, 420);
@@ -226,7 +226,7 @@ namespace FlowVision.ChartingModule
 
         private System.ComponentModel.IContainer components;
         private ZedGraphControl zedGraphControl1;
-        private CheckBox checkBox1;
+        private CheckBox pauseCheckBox;
 
 
     }
