@@ -63,9 +63,9 @@ namespace FlowVision.ChartingModule
 
             // Other info types need a parameterless constructor. Title and description both take
             // the chart name.
-            var p = (ISmartPartInfo)Activator.CreateInstance(smartPartInfoType);
-            p.Description = p.Title = this.Chart.Name;
-            return p;
+            var info = (ISmartPartInfo)Activator.CreateInstance(smartPartInfoType);
+            info.Description = info.Title = this.Chart.Name;
+            return info;
         }
     }
 }
