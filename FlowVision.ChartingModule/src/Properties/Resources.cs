@@ -4,7 +4,7 @@ using FlowVision.Infrastructure.Interface;
 namespace FlowVision.ChartingModule.Properties
 {
     /// <summary>
-    /// The module's art; blank placeholders, as the original art is missing.
+    /// The module's art: blank placeholders.
     /// </summary>
     internal static class Resources
     {
