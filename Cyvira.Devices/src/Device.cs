@@ -1425,7 +1425,7 @@ namespace Cyvira.Devices
                     if (IsFP)
                         pollResponseFP = ParseQueryIntoDataFrameFP(data);
                     else
-                        pollResponse = ParseQueryIntoDataFrameAndFireEvent(data);
+                        pollResponse = ParseQueryIntoDataFrame(data);
                     // The first successful poll after being offline raises the online event, runs
                     // the version and FP checks again, and starts the unit poller if it is needed.
                     if (!IsOnline)
@@ -1665,12 +1665,12 @@ namespace Cyvira.Devices
                 if (IsFP)
                     ParseQueryIntoDataFrameFP(args.Data);
                 else
-                    ParseQueryIntoDataFrameAndFireEvent(args.Data);
+                    ParseQueryIntoDataFrame(args.Data);
         }
         #endregion
 
         #region Parsing
-        protected DataFrame ParseQueryIntoDataFrameAndFireEvent(string queryResult)
+        protected DataFrame ParseQueryIntoDataFrame(string queryResult)
         {
             return ParsePollStringIntoDataFrame(queryResult);
         }
