@@ -339,7 +339,7 @@ namespace Cyvira.Devices
         [Category("\t\t\tController")]
         [DisplayName("I")]
         [Addressed(23)]
-        public virtual int? AccelerationControlVariable
+        public virtual int? IntegralControlVariable
         {
             get { return (GetAddress(23)).Value; }
             set

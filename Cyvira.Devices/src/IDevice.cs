@@ -127,7 +127,7 @@ namespace Cyvira.Devices
 
         int? DifferentialControlVariable { get; set; }
 
-        int? AccelerationControlVariable { get; set; }
+        int? IntegralControlVariable { get; set; }
 
         PIDType PIDType { get; set; }
 

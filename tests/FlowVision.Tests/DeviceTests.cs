@@ -126,13 +126,13 @@ namespace FlowVision.Tests
                 a.PIDType = PIDType.PD2I;
                 a.ProportionalControlVariable = 100;
                 a.DifferentialControlVariable = 2500;
-                a.AccelerationControlVariable = 4000;
+                a.IntegralControlVariable = 4000;
                 a.PressureAveraging = 10;
                 a.FlowAveraging = 5;
                 a.HideGas = true;
                 a.ValveOffset = 1234;
                 Assert.Equal(new object[] { PIDType.PD2I, 100, 2500, 4000, 10, 5, true, 1234 },
-                    new object[] { a.PIDType, a.ProportionalControlVariable, a.DifferentialControlVariable, a.AccelerationControlVariable, a.PressureAveraging, a.FlowAveraging, a.HideGas, a.ValveOffset });
+                    new object[] { a.PIDType, a.ProportionalControlVariable, a.DifferentialControlVariable, a.IntegralControlVariable, a.PressureAveraging, a.FlowAveraging, a.HideGas, a.ValveOffset });
                 Assert.Equal(new[] { 2, 100, 2500, 4000, 0x0A05, 199 | 16384, 1234 }, new[] { 85, 21, 22, 23, 47, 16, 53 }.Select(a.ReadAddress));
                 Assert.Null(a.Poll().Gas);
 
