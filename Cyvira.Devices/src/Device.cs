@@ -435,7 +435,7 @@ namespace Cyvira.Devices
                 // bits from 0x0010 up are the range times 10^places times 2.048. For example,
                 // 20490 gives 20480 / 2.048 = 10000, and 10000 / 10^2 = 100.00 at 2 places.
                 int len = (addValue & 0x0007) > 4 ? 4 : (addValue & 0x0007);
-                return new Scale(((decimal)(addValue & 0xFFF0) / new decimal(2048, 0, 0, false, 3)) / (decimal)Math.Pow(10, len), PressureUnits, len);
+                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, len), PressureUnits, len);
             }
             set {
                 // The units are written to register 45 before the scale goes to register 40. An
@@ -465,7 +465,7 @@ namespace Cyvira.Devices
                     catch (Exception ex) { DebugLogger.Log("Failed to get mass units for 6V: ", ex); }
                 int addValue = GetAddress(44).Value;
                 int len = (addValue & 0x0007) > 4 ? 4 : (addValue & 0x0007);
-                return new Scale(((decimal)(addValue & 0xFFF0) / new decimal(2048, 0, 0, false, 3)) / (decimal)Math.Pow(10, len), MassUnits, len);
+                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, len), MassUnits, len);
             }
             set {
                 MassUnits = value.Units;
@@ -489,7 +489,7 @@ namespace Cyvira.Devices
                     catch (Exception ex) { DebugLogger.Log("Failed to get volumetric units for 6V: ", ex); }
                 int addValue = GetAddress(32).Value;
                 int len = (addValue & 0x0007) > 4 ? 4 : ((addValue & 0x0007));
-                return new Scale(((decimal)(addValue & 0xFFF0) / new decimal(2048, 0, 0, false, 3)) / (decimal)Math.Pow(10, len), VolumetricUnits, len);
+                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, len), VolumetricUnits, len);
             }
             set {
                 VolumetricUnits = value.Units;
