@@ -434,8 +434,8 @@ namespace Cyvira.Devices
                 // Register layout: the low 3 bits are the decimal places, capped at 4, and the
                 // bits from 0x0010 up are the range times 10^places times 2.048. For example,
                 // 20490 gives 20480 / 2.048 = 10000, and 10000 / 10^2 = 100.00 at 2 places.
-                int len = (addValue & 0x0007) > 4 ? 4 : (addValue & 0x0007);
-                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, len), PressureUnits, len);
+                int places = (addValue & 0x0007) > 4 ? 4 : (addValue & 0x0007);
+                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, places), PressureUnits, places);
             }
             set {
                 // The units are written to register 45 before the scale goes to register 40. An
@@ -464,8 +464,8 @@ namespace Cyvira.Devices
                     try { return Units[5]; }
                     catch (Exception ex) { DebugLogger.Log("Failed to get mass units for 6V: ", ex); }
                 int addValue = GetAddress(44).Value;
-                int len = (addValue & 0x0007) > 4 ? 4 : (addValue & 0x0007);
-                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, len), MassUnits, len);
+                int places = (addValue & 0x0007) > 4 ? 4 : (addValue & 0x0007);
+                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, places), MassUnits, places);
             }
             set {
                 MassUnits = value.Units;
@@ -488,8 +488,8 @@ namespace Cyvira.Devices
                     try { return Units[4]; }
                     catch (Exception ex) { DebugLogger.Log("Failed to get volumetric units for 6V: ", ex); }
                 int addValue = GetAddress(32).Value;
-                int len = (addValue & 0x0007) > 4 ? 4 : ((addValue & 0x0007));
-                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, len), VolumetricUnits, len);
+                int places = (addValue & 0x0007) > 4 ? 4 : ((addValue & 0x0007));
+                return new Scale(((decimal)(addValue & 0xFFF0) / 2.048m) / (decimal)Math.Pow(10, places), VolumetricUnits, places);
             }
             set {
                 VolumetricUnits = value.Units;
@@ -717,8 +717,8 @@ namespace Cyvira.Devices
                     var addValue = (GetAddress(48)).Value;
                     // The low 3 bits of register 48 give the decimal places, capped at 4. The
                     // range is always six digits, so 2 places gives 999999 / 100 = 9999.99.
-                    int len = (addValue & 0x07) > 4 ? 4 : (addValue & 0x07);
-                    var range = (decimal)999999 / (decimal)Math.Pow(10, len);
+                    int places = (addValue & 0x07) > 4 ? 4 : (addValue & 0x07);
+                    var range = (decimal)999999 / (decimal)Math.Pow(10, places);
                     // This is the fallback for older devices and for a failed 6V+ lookup: the
                     // units come from bits 0xF0 of register 48, matched against the unit list for
                     // the current totalizer input.
@@ -728,24 +728,24 @@ namespace Cyvira.Devices
                             u = PossibleUnitValues.FindByAddressValue(addValue & 0xF0, MeasurementType.Total, MeasurementType.MassFlow);
                         if(u == null)
                             throw new Exception("Unable to find the correct totalizer units.");
-                        return new Scale(range, u.Label, len);
+                        return new Scale(range, u.Label, places);
                     } else
-                        return new Scale(range, units, len);
+                        return new Scale(range, units, places);
                 } else
                     return null;
             } 
             set {
-                int v = value.DecimalPlaces;
-                var u = value.Units;
+                int places = value.DecimalPlaces;
+                var units = value.Units;
                 // SwitchUnits returns -1 for an unmatched label, which is refused. The unit code
                 // goes into bits 0xF0, the bits the getter reads.
-                var uv = SwitchUnits(u);
-                if (uv < 0)
-                    throw new ArgumentException("Unable to set the totalizer units to " + u + ".");
+                var unitCode = SwitchUnits(units);
+                if (unitCode < 0)
+                    throw new ArgumentException("Unable to set the totalizer units to " + units + ".");
                 // The unit code and the decimal places are two separate read-modify-write cycles,
                 // so the register is written to the device twice.
-                IntegrateIntoAddress(48, uv, 0xF0);
-                IntegrateIntoAddress(48, v, 0x07);
+                IntegrateIntoAddress(48, unitCode, 0xF0);
+                IntegrateIntoAddress(48, places, 0x07);
             } 
         }
 
