@@ -258,67 +258,67 @@ namespace Cyvira.Devices
         { 
             get 
             {
-                EPROMAddress ca = GetAddress(20);
+                EPROMAddress controlSetup = GetAddress(20);
                 // Mass is tested first, then the wider masks in falling order. The order decides
                 // the answer when more than one pattern matches.
-                if (ca.BitIsSet(1024))
+                if (controlSetup.BitIsSet(1024))
                     return MeasurementType.MassFlow;
-                if (ca.BitIsSet(768))
+                if (controlSetup.BitIsSet(768))
                     return MeasurementType.VolumetricFlow;
-                if (ca.BitIsSet(512))
+                if (controlSetup.BitIsSet(512))
                     return MeasurementType.Temperature;
-                if (ca.BitIsSet(256))
+                if (controlSetup.BitIsSet(256))
                     return MeasurementType.Pressure;
                 return null;
             } set
             {
-                EPROMAddress ca = GetAddress(38);
-                var num = 0;
+                EPROMAddress pressureType = GetAddress(38);
+                var controlCode = 0;
                 switch (value)
                 {
                     case null:
-                        num = 0;
+                        controlCode = 0;
                         break;
                     case MeasurementType.MassFlow:
-                        num = Is6VOrHigher ? 37 : 1024;
+                        controlCode = Is6VOrHigher ? 37 : 1024;
                         break;
                     case MeasurementType.VolumetricFlow:
-                        num = Is6VOrHigher ? 36 : 768;
+                        controlCode = Is6VOrHigher ? 36 : 768;
                         break;
                     case MeasurementType.Temperature:
-                        num = 512;
+                        controlCode = 512;
                         break;
                     case MeasurementType.Pressure:
                         // On 6V+ devices the pressure code depends on bits 0x4001 of register 38.
                         // This is the same selector PressureScale and PressureUnits use to choose
                         // between units index 6, 2 and 7.
                         if (Is6VOrHigher)
-                            switch (ca.Value & 16385)
+                            switch (pressureType.Value & 16385)
                             {
                                 case 0:
-                                    num = 38;
+                                    controlCode = 38;
                                     break;
                                 case 1:
-                                    num = 34;
+                                    controlCode = 34;
                                     break;
                                 case 16384:
-                                    num = 39;
+                                    controlCode = 39;
                                     break;
                                 default:
-                                    num = 34;
+                                    controlCode = 34;
                                     break;
                             }
                         else
-                            num = 256;
+                            controlCode = 256;
                         break;
                     default:
                         throw new ArgumentException("Unable to set the control type to " + value.ToString() + ". It is not a recognized control type value.");
                 }
                 // Temperature always goes through the register 20 field, even on 6V+ devices.
                 if (Is6VOrHigher && value != MeasurementType.Temperature)
-                    SetAddress(122, num);
+                    SetAddress(122, controlCode);
                 else
-                    IntegrateIntoAddress(20, num, 0x700);
+                    IntegrateIntoAddress(20, controlCode, 0x700);
             } 
         }
 
