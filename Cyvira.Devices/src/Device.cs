@@ -960,7 +960,7 @@ namespace Cyvira.Devices
             }
 
             ChangeStatus("Loading Gas Table", statusUpdateCallback);
-            GasList g = new GasList();
+            GasList gases = new GasList();
 
             // A non-empty reply to the G0 config query means the device can list its gas table
             // directly. Otherwise the gas table is found by trying each gas number in turn.
@@ -970,7 +970,7 @@ namespace Cyvira.Devices
                 if (gasTable.Count > 0)
                 {
                     foreach (var gas in gasTable)
-                        g.Add(gas.Key, gas.Value);
+                        gases.Add(gas.Key, gas.Value);
                 }
             }
             else // Legacy gas table query.
@@ -979,16 +979,16 @@ namespace Cyvira.Devices
                 // keeping the high byte, and reads the gas name back from a poll. The first
                 // failure ends the scan.
                 var origGasMode = ReadAddress(46);
-                var lowerBitMask = origGasMode & 0xFF00;
+                var highByte = origGasMode & 0xFF00;
                 for (var i = 0; i < 50; i++)
                 {
                     Thread.Sleep(15);
                     try
                     {
-                        WriteAddress(46, i + lowerBitMask);
+                        WriteAddress(46, i + highByte);
                         var gas = CurrentGas;
                         if (!string.IsNullOrEmpty(gas) && gas != "??GAS??")
-                            g.Add(i, gas);
+                            gases.Add(i, gas);
                     }
                     catch (Exception ex)
                     { DebugLogger.Log("Failed to set gas during legacy gas table query: ", ex); break; }
@@ -999,9 +999,9 @@ namespace Cyvira.Devices
             }
             // A table of exactly 30 gases counts as the standard list, and any other count marks
             // the list as custom.
-            if (g.Count > 30 || g.Count < 30)
+            if (gases.Count > 30 || gases.Count < 30)
                 HasCustomGasList = true;
-            AvailableGasses = g;
+            AvailableGasses = gases;
             
             ChangeStatus("End loading device " + DeviceIdentifier, statusUpdateCallback);
                                   
@@ -1033,17 +1033,17 @@ namespace Cyvira.Devices
         {
             // This combines bit tests on register 20, the control setup register, which the
             // register poller refreshes.
-            var m = GetAddress(20);
-            return !m.BitIsSet(14) && (m & 34) == 34;
+            var controlSetup = GetAddress(20);
+            return !controlSetup.BitIsSet(14) && (controlSetup & 34) == 34;
         }
 
         public double ReadAnalogInputVolts(double lowVolts, double highVolts)
         {
             // Register 7 is always reread from the device. The value is scaled linearly over
             // 0–65535, so 32767 across 0–10 V gives about 5.0 V.
-            var m = GetAddress(7, true);
+            var analogInput = GetAddress(7, true);
             var range = highVolts - lowVolts;
-            return lowVolts + range * ((double)m.Value / 65535.0);
+            return lowVolts + range * ((double)analogInput.Value / 65535.0);
         }
 
         public void SetPrimaryAnalogOutputVolts(double lowVolts, double highVolts, double volts)
@@ -1066,11 +1066,11 @@ namespace Cyvira.Devices
             {
                 // Strips the echoed identifier and reads the leading digits of the version reply.
                 // Any parse failure, including an empty number, counts as "not 6V+".
-                var q = LowLevelDeviceCommunicationProvider.TransactData(DeviceIdentifier + "ve\r").Trim();
-                if (q.StartsWith(DeviceIdentifier))
-					q = q.Substring(DeviceIdentifier.Length).Trim();
-                var filteredQ = new String(q.TakeWhile(c => Enumerable.Range(0, 10).Select(x => x.ToString()[0] ).Contains(c)).ToArray());
-                return Int32.Parse(filteredQ) >= 6;
+                var version = LowLevelDeviceCommunicationProvider.TransactData(DeviceIdentifier + "ve\r").Trim();
+                if (version.StartsWith(DeviceIdentifier))
+					version = version.Substring(DeviceIdentifier.Length).Trim();
+                var versionNumber = new String(version.TakeWhile(c => Enumerable.Range(0, 10).Select(x => x.ToString()[0] ).Contains(c)).ToArray());
+                return Int32.Parse(versionNumber) >= 6;
             }
             catch (Exception ex) { DebugLogger.Log("Failed to check for 6V support: ", ex); return false; }
             
