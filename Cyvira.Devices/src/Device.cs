@@ -1640,16 +1640,16 @@ namespace Cyvira.Devices
             var res = new Dictionary<int, string>();
             if (!String.IsNullOrEmpty(gastable))
             {
-                foreach (var v in gastable.Split('\r'))
+                foreach (var line in gastable.Split('\r'))
                 {
-                    var g = v.TrimEnd('\r').Replace('\b', ' ');
-                    g = System.Text.RegularExpressions.Regex.Replace(g, @"\s+", " ", System.Text.RegularExpressions.RegexOptions.Multiline);
-                    var vals = g.Split(' ');
+                    var cleaned = line.TrimEnd('\r').Replace('\b', ' ');
+                    cleaned = System.Text.RegularExpressions.Regex.Replace(cleaned, @"\s+", " ", System.Text.RegularExpressions.RegexOptions.Multiline);
+                    var tokens = cleaned.Split(' ');
                     // Each line is whitespace-split, and the second token is "G<number>" and the
                     // third is the name. For example, "A G12 X" maps 12 to "X". Lines with fewer
                     // tokens are skipped, and a repeated gas number throws on Add.
-                    if (vals.Length > 2)
-                        res.Add(Int32.Parse(vals[1].Replace("G", "")), vals[2]);
+                    if (tokens.Length > 2)
+                        res.Add(Int32.Parse(tokens[1].Replace("G", "")), tokens[2]);
                 }
             }
             return res;
@@ -1694,8 +1694,8 @@ namespace Cyvira.Devices
             var temperature = double.TryParse(tokens[5], NumberStyles.Float, CultureInfo.InvariantCulture, out double temp1) ? (double?)temp1 : null;
             // Token 5 is preferred and labelled "Probe". If it does not parse, token 4 is used and
             // the source is labelled "Stream".
-            var didWork = temperature != null;
-            if (!didWork)
+            var isProbe = temperature != null;
+            if (!isProbe)
                 temperature = double.TryParse(tokens[4], NumberStyles.Float, CultureInfo.InvariantCulture, out temp1) ? (double?)temp1 : null;
             var intFlow = double.TryParse(tokens[7], NumberStyles.Float, CultureInfo.InvariantCulture, out double p7) ? (double?)p7 : null;
             res.UnitID = tokens[0];
@@ -1706,7 +1706,7 @@ namespace Cyvira.Devices
             if (intFlow != null) res.VolumetricFlow = intFlow.Value;
             if (extFlow != null) res.MassFlow = extFlow.Value;
             if (humidity != null) res.RelativeHumidity = humidity.Value;
-            res.TempSource = didWork ? "Probe" : "Stream";
+            res.TempSource = isProbe ? "Probe" : "Stream";
             LastDataFrameFP = res;
             return res;
         }
