@@ -40,8 +40,7 @@ namespace Cyvira.Devices
                     var validation = DeviceIdentifier + location.ToString("000");
                     if (!audit.StartsWith(validation))
                         throw new FormatException("Cannot read address " + location.ToString() + ". The response from the device appears to be invalid (" + response + ")."); 
-                    var d0 = decimal.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
-                    return d0;
+                    return decimal.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
                 }
                 catch (Exception ex)
                 {

@@ -170,11 +170,9 @@ namespace Cyvira.Devices
 		/// </summary>
 		public bool IsExistingDevice(int COMPort, string identifier, int baudRate)
 		{
-			var exists = PollingThreads.Any(p => p.Device.DeviceIdentifier == identifier &&
+			return PollingThreads.Any(p => p.Device.DeviceIdentifier == identifier &&
 												p.Device.COMPort == COMPort &&
 												p.Device.Baud == baudRate);
-
-			return exists;
 		}
 
 		/// <summary>
