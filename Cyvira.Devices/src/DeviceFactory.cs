@@ -192,8 +192,8 @@ namespace Cyvira.Devices
 
 			try
 			{
-				var officeResponse = provider.TransactData(identifier + "\r");
-				if (!string.IsNullOrEmpty(officeResponse))
+				var response = provider.TransactData(identifier + "\r");
+				if (!string.IsNullOrEmpty(response))
 					return true;
 			}
 			catch (Exception ex)
