@@ -92,11 +92,11 @@ namespace Cyvira.Devices
                 // give no positive number, every access queries the device again.
                 if (this._SerialNumber <= 0)
                 {
-                    string temp = this.ReadConfig("M", 5).Replace("Serial No. ", "");
-                    temp = temp.Replace("M05", "");
-                    temp = temp.Trim();
-                    if (!string.IsNullOrEmpty(temp))
-                        int.TryParse(temp, out this._SerialNumber);
+                    string serialText = this.ReadConfig("M", 5).Replace("Serial No. ", "");
+                    serialText = serialText.Replace("M05", "");
+                    serialText = serialText.Trim();
+                    if (!string.IsNullOrEmpty(serialText))
+                        int.TryParse(serialText, out this._SerialNumber);
                     if (_SerialNumber <= 0)
                         _SerialNumber = ReadAddress(76);
                 }
