@@ -1581,12 +1581,12 @@ namespace Cyvira.Devices
                 throw new InvalidOperationException("The device is not a controller.");
             if (SetpointIsAnalog())
                 throw new InvalidOperationException("Cannot command setpoint for device with analog setpoint.");
-            var fsf = SetPointScale.Range;
+            var fullScale = SetPointScale.Range;
             if (units < 0)
                 throw new ArgumentOutOfRangeException("Cannot change the set point to less than zero.");
             // The limit is 102.1% of full scale, so a range of 100 allows up to 102.1.
-            if (units > fsf * ((decimal)1021 / 1000))
-                throw new ArgumentOutOfRangeException("Cannot change the set point to greater than the scale (" + fsf.ToString() + ").");
+            if (units > fullScale * ((decimal)1021 / 1000))
+                throw new ArgumentOutOfRangeException("Cannot change the set point to greater than the scale (" + fullScale.ToString() + ").");
             // The set point is sent as counts out of 64000 for full scale. For example, 50 of a
             // range of 100 sends 32000. A transport failure is logged and thrown to the caller.
             var newFlowValue = (int)((units / SetPointScale.Range) * 64000);
