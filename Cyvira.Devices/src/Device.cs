@@ -385,7 +385,7 @@ namespace Cyvira.Devices
                     try { IntegrateIntoAddress(85, value == PIDType.PD2I ? 2 : 1, 3); return; }
                     catch (Exception ex) { DebugLogger.Log("Failed to set PIDType: ", ex); }
                 }
-                IntegrateIntoAddress(23, (int)value == 0 ? 0 : 1, 1);
+                IntegrateIntoAddress(23, value == PIDType.PDF ? 0 : 1, 1);
             }
         }
 
