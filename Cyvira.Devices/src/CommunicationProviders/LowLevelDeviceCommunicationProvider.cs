@@ -225,8 +225,7 @@ namespace Cyvira.Devices.CommunicationProviders
                     {
                         if (address == 92)
                         {
-                            var floatValue = float.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
-                            valueResponse = (int)floatValue;
+                            valueResponse = (int)float.Parse(SplitAtEquals(response), CultureInfo.InvariantCulture);
                             return true;
                         }
                         else
