@@ -66,36 +66,36 @@ namespace FlowVision.ChartingModule
         {
             // One ChartWorkItem per WorkItemIdentifier, so selecting an open chart again reuses it
             // instead of opening a second one.
-            var c = WorkItem.Items.Get<ChartWorkItem>(item.WorkItemIdentifier);
-            if (c == null)
+            var chartWorkItem = WorkItem.Items.Get<ChartWorkItem>(item.WorkItemIdentifier);
+            if (chartWorkItem == null)
             {
-                c = WorkItem.Items.AddNew<ChartWorkItem>(item.WorkItemIdentifier);
+                chartWorkItem = WorkItem.Items.AddNew<ChartWorkItem>(item.WorkItemIdentifier);
             }
-            c.Show(WorkItem.Workspaces["MainWorkspace"], item);
+            chartWorkItem.Show(WorkItem.Workspaces["MainWorkspace"], item);
         }
 
         protected override void OnItemAdding()
         {
             // A single fixed key, so repeated adds share one new-chart work item.
-            var c = WorkItem.Items.Get<NewChartWorkItem>("NewChart");
-            if (c == null)
+            var newChartWorkItem = WorkItem.Items.Get<NewChartWorkItem>("NewChart");
+            if (newChartWorkItem == null)
             {
-                c = WorkItem.Items.AddNew<NewChartWorkItem>("NewChart");
+                newChartWorkItem = WorkItem.Items.AddNew<NewChartWorkItem>("NewChart");
             }
-            c.Show(WorkItem.Workspaces["MainWorkspace"], null);
+            newChartWorkItem.Show(WorkItem.Workspaces["MainWorkspace"], null);
         }
 
         protected override void OnItemEditing(Chart item)
         {
             // Any earlier edit of this chart is terminated and a fresh one built, so the editor
             // starts from the chart's current state. The key uses Name, not WorkItemIdentifier.
-            var c = WorkItem.Items.Get<NewChartWorkItem>("ModifyChart" + item.Name);
-            if (c != null)
+            var editWorkItem = WorkItem.Items.Get<NewChartWorkItem>("ModifyChart" + item.Name);
+            if (editWorkItem != null)
             {
-                c.Terminate();
+                editWorkItem.Terminate();
             }
-            c = WorkItem.Items.AddNew<NewChartWorkItem>("ModifyChart" + item.Name);
-            c.Show(WorkItem.Workspaces["MainWorkspace"], item);
+            editWorkItem = WorkItem.Items.AddNew<NewChartWorkItem>("ModifyChart" + item.Name);
+            editWorkItem.Show(WorkItem.Workspaces["MainWorkspace"], item);
             // The live view of the chart being edited is closed.
             WorkItem.Items.Get<ChartWorkItem>(item.WorkItemIdentifier)?.Close();
         }
